@@ -1,0 +1,14 @@
+using SBXMLCore;
+using SBXMLDefs;
+
+namespace SBXMLAdES
+{
+/// <summary>
+/// Holder for a single shared static TElXMLAnyTypeList reference.
+/// </summary>
+internal static class TElXMLOtherCertStatusValues
+{
+    public static TElXMLAnyTypeList Value;
+}
+
+}

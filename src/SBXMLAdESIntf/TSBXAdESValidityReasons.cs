@@ -1,0 +1,14 @@
+using System.Security;
+using SBUtils;
+
+namespace SBXMLAdESIntf
+{
+/// <summary>
+/// Holder for a single shared static int value.
+/// </summary>
+internal static class TSBXAdESValidityReasons
+{
+    public static int Value;
+}
+
+}

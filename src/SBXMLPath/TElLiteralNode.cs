@@ -1,0 +1,42 @@
+using System;
+using System.Runtime.InteropServices;
+
+
+namespace SBXMLPath
+{
+	// TElLiteralNode
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	[ComVisible(true)]
+    public class TElLiteralNode : TElXPathNode
+	{
+		internal String sLiteral;
+
+		public TElLiteralNode(TElXPath XPath) : base(XPath)
+		{
+            m_iNodeType = NODE_LITERAL;
+		}
+
+		public static TElXPathNode CreateNode(String sQuery, TElXPath XPath)
+		{
+			TElXPathNode retVal = null;
+
+			// Surrounding spaces are trimmed so only the quoted text itself has to match.
+			sQuery = CutSpaceHead(CutSpaceTail(sQuery));
+
+			String  s = GetLiteral(sQuery, ref sQuery);
+			// An empty literal is rejected, and so is any text left after the closing quote, such
+			// as "'a' b".
+			if ((s.Length == 0)||(sQuery.Length != 0))
+				return retVal;
+
+			retVal = new TElLiteralNode(XPath);
+			(retVal as TElLiteralNode).sLiteral = s;
+
+			return retVal;
+		}
+
+
+	}
+
+
+}

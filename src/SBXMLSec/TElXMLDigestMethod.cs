@@ -1,0 +1,13 @@
+using System.Security;
+
+namespace SBXMLSec
+{
+/// <summary>
+/// Holder for a single shared static short value.
+/// </summary>
+internal static class TElXMLDigestMethod
+{
+    public static short Value;
+}
+
+}

@@ -1,0 +1,143 @@
+namespace SBXMLSec {
+using System;
+using System.Runtime.InteropServices;
+using SBX509;
+using SBXMLCore;
+using SBXMLDefs;
+using SBXMLUtils;
+using SBASN1Tree;
+using SBUtils;
+using SBBinaryTreeUtils;
+using SBCSP;
+using SBCryptoProv;
+using SBRDN;
+using SBASN1;
+using SBCT;
+using SBRandom;
+using SBStrUtils;
+using SBMD;
+using SBHMAC;
+using SBPKCS7;
+using SBDigSign;
+using SBCustomCertStorage;
+using SBTrustedCertificateManager;
+using SBMerkleTree;
+using Microsoft.Win32;
+using SBCRLCommon;
+using SBHashTable;
+using SBNumberUtils;
+using SBSMIMECommon;
+using SBPEM;
+using SBHex;
+using SBPublicKeyCrypto;
+using SBRBTree;
+using SBDataInspectionProvider;
+using SBDigSignCommon;
+using SBOIDUtils;
+using SBProvInfo;
+using SBBer;
+using SBCAPI;
+using SBCAPICAdES;
+using SBHTTP;
+using SBSASLTypes;
+using SBGuardedUtils;
+using SBPadding;
+using SBSMS3;
+using SBASN1Objects;
+using SBEncryptedData;
+using SBUser;
+using SBPKCS12;
+using SBPDFCore;
+using SBPDF;
+using SBTSPCommon;
+using SBEncryptionOptions;
+using SBTimestampRequestBuilder;
+using SBTimestampedData;
+using SBSignedData;
+using SBAlertCore;
+using SBCAdES;
+using SBPKCS7Common;
+using SBOCSPClient;
+using SBOCSPCommon;
+using SBCMS;
+using SBSCVPAPI;
+using SBSMIME;
+using SBDigestStream;
+using SBStringAlgVector;
+using SBDigitalSignatureAsymmetricProvider;
+using SBReadOnlyFileBufferAdapter;
+using SBReadWriteFileBufferAdapter;
+using SBRMCKeyStorage;
+using SBADO;
+
+/// <summary>
+/// Holds the Type and URI attributes of a RetrievalMethod element. Nothing is fetched here.
+/// </summary>
+[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+[ComVisible(true)]
+public class TElXMLKeyInfoRetrievalMethod : TElXMLKeyInfoItem
+{
+    private string FDataType;
+    private string FURI;
+
+    protected internal override void LoadFromXML(SBXMLCore.TElXMLDOMNode Element) { 
+        if (Element == null) { 
+            throw new SBXMLDefs.EElXMLError("No XML element available.");
+        } 
+
+        // The element is accepted if it has the xmldsig namespace or the "ds" prefix. Either one
+        // alone is enough.
+        if ((!(Element is SBXMLCore.TElXMLDOMElement) || (Element.LocalName != "RetrievalMethod")) || ((Element.NamespaceURI != "http://www.w3.org/2000/09/xmldsig#") && (Element.Prefix != "ds"))) { 
+            throw new SBXMLDefs.EElXMLError("Invalid XML element.");
+        } 
+
+        // Only the attributes are read. Any child elements of RetrievalMethod, such as transforms,
+        // are ignored and will not be written back.
+        FDataType = ((SBXMLCore.TElXMLDOMElement)(Element))["Type"];
+        FURI = ((SBXMLCore.TElXMLDOMElement)(Element))["URI"];
+    } 
+
+    /// <summary>
+    /// Attributes that are null or empty are left out, so an unset URI produces a bare
+    /// RetrievalMethod element.
+    /// </summary>
+    protected internal override SBXMLCore.TElXMLDOMNode SaveToXML(SBXMLCore.TElXMLDOMDocument Document, SBXMLCore.TElXMLCustomFormatter Formatter = default(SBXMLCore.TElXMLCustomFormatter)) { 
+         SBXMLCore.TElXMLDOMNode Result;
+
+        Result = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "RetrievalMethod");
+        if ((FDataType != null ? FDataType.Length: 0) > 0 ) { 
+            ((SBXMLCore.TElXMLDOMElement)(Result))["Type"] = FDataType;
+        } 
+
+        if ((FURI != null ? FURI.Length: 0) > 0 ) { 
+            ((SBXMLCore.TElXMLDOMElement)(Result))["URI"] = FURI;
+        } 
+
+        return Result;
+    } 
+
+    public TElXMLKeyInfoRetrievalMethod() { 
+
+
+    } 
+
+    public string DataType { 
+        get { 
+            return FDataType;
+        } 
+        set { 
+            FDataType = value;
+        } 
+    } 
+
+    public string URI { 
+        get { 
+            return FURI;
+        } 
+        set { 
+            FURI = value;
+        } 
+    } 
+
+} // SBXMLSec
+} // namespace

@@ -1,0 +1,559 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Collections;
+
+using SBXMLDefs;
+using SBXML;
+using SBXMLCore;
+using SBXMLUtils;
+using SBXMLSec;
+using SBCustomCertStorage;
+using SBCryptoProv;
+using SBCryptoProvInterface;
+using SBASN1Tree;
+using SBStrUtils;
+using SBCryptoProvBase;
+using SBPrivateCryptoProv;
+using SBHashFunction;
+using SBUtils;
+
+
+namespace SBXMLTransform
+{
+using SBXMLPath;
+using System.Runtime.InteropServices;
+
+
+
+/// <summary>
+/// One filter step of an XPath Filter 2.0 transform: an expression, its prefixes and an intersect,
+/// subtract or union operation.
+/// </summary>
+[ComVisible(true)]
+
+public class TElXMLXPathFilterItem
+{
+	
+	protected internal TElXMLNamespaceMap FNamespaceMap;
+	
+	protected internal string FXPath;
+	
+	protected internal short FFilter;
+
+
+	protected internal TElXMLXPathFilterItem Clone()
+	{
+		TElXMLXPathFilterItem Self = this;
+		TElXMLXPathFilterItem Result = new TElXMLXPathFilterItem();
+		Result.FXPath = FXPath;
+		Result.FFilter = FFilter;
+		int tmp0 = Self.NamespaceMap.Count - 1;
+		for (int i = 0; i <= tmp0; i++) {
+			Result.NamespaceMap.AddNamespace(Self.NamespaceMap[i], Self.NamespaceMap.get_URI(i));
+		}
+		return Result;
+	}
+	
+	
+	public TElXMLXPathFilterItem()
+		: base ()
+	{
+		FNamespaceMap = new TElXMLNamespaceMap();
+	}
+	
+	
+	public short Filter
+	{
+		get { return FFilter; }
+		set { FFilter = value; }
+	}
+
+	
+	public TElXMLNamespaceMap NamespaceMap
+	{
+		get { return FNamespaceMap; }
+	}
+
+	
+	public string XPath
+	{
+		get { return FXPath; }
+		set { FXPath = value; }
+	}
+
+}
+
+/// <summary>
+/// Transform holding an ordered list of filter items, each evaluated against the same input.
+/// </summary>
+[ComVisible(true)]
+
+public class TElXMLXPathFilter2Transform : TElXMLTransform
+{
+	public class MetaClass : TElXMLTransform.MetaClass 
+	{
+		protected internal MetaClass()
+		{
+		}
+		internal readonly static MetaClass instance = new MetaClass();
+		public static MetaClass Instance 
+		{
+			get
+			{
+				return instance;
+			}			
+		}
+
+		
+		public override Type ActualType
+		{
+			get { return typeof(TElXMLXPathFilter2Transform); }
+		}
+		public override bool IsTransformAlgorithmSupported(string Algorithm)
+		{
+			return SBXMLDefs.__Global.xmlXPathFilter2.IsEqual(Algorithm);
+		}
+		
+		public override string GetDefaultTransformAlgorithmURI()
+		{
+			return SBXMLDefs.__Global.xmlXPathFilter2.DefaultVersion;
+		}
+		
+		public override object @new() 
+		{
+            return new TElXMLXPathFilter2Transform();
+		}
+	}
+
+
+	
+	protected internal ArrayList FItems;
+	
+	/// <summary>
+	/// Supplies the here() function by returning the transform's own XML element as a one-node set;
+	/// other function names leave List unchanged.
+	/// </summary>
+	protected internal void HandleCustomFunction(object Sender, string FunctionName, 
+		           ref ArrayList List)
+	{
+		if (FunctionName == "here")
+		{
+			List = new ArrayList();
+			List.Add(FXMLElement);
+		}
+	}
+
+	
+	protected internal int GetCount()
+	{
+		return FItems.Count;
+	}
+
+	
+	protected internal TElXMLXPathFilterItem GetFilter(int Index)
+	{
+		TElXMLXPathFilterItem result;
+		TElXMLXPathFilter2Transform Self = this;
+		if (Index >= 0 && Index < Self.Count)
+		{
+			result = (TElXMLXPathFilterItem)FItems[Index];
+		}
+		else
+		{
+			throw new SBXMLDefs.EElXMLTransformError(string.Format("Index out of bounds ({0}).", new object[] {Index}));
+		}
+		return result;
+	}
+
+
+	
+	protected internal override TElXMLTransform Clone()
+	{
+		TElXMLTransform result;
+		result = new TElXMLXPathFilter2Transform();
+		// The source element is shared rather than copied so that here() keeps resolving to the
+		// same node in the clone.
+		result.XMLElement = FXMLElement;
+		result.FTransformAlgorithmURI = FTransformAlgorithmURI;
+		int tmp0 = FItems.Count - 1;
+		for (int i = 0; i <= tmp0; i++) {
+			((TElXMLXPathFilter2Transform)(result)).FItems.Add(((TElXMLXPathFilterItem)(FItems[i])).Clone());
+		}
+		return result;
+	}
+	
+	
+	public TElXMLXPathFilter2Transform()
+		: base ()
+	{
+		FTransformProperties = (new SBUtils.TElSet((object)(new short[]{	
+														(short)(TransformPropertyEnum.tpSupportsBinaryData)})));
+		FItems = new ArrayList();
+	}
+	
+	
+	/// <summary>
+	/// A null filter is not stored and yields -1 instead of an index.
+	/// </summary>
+	public int Add(TElXMLXPathFilterItem AFilter)
+	{
+		int result;
+		if (AFilter != null)
+		{
+			result = FItems.Add(AFilter);
+		}
+		else
+		{
+			result = -1;
+		}
+		return result;
+	}
+
+	
+	public void Delete(int Index)
+	{
+		TElXMLXPathFilter2Transform Self = this;
+		if (Index >= 0 && Index < Self.Count)
+		{
+			FItems.RemoveAt(Index);
+		}
+		else
+		{
+			throw new SBXMLDefs.EElXMLTransformError(string.Format("Index out of bounds ({0}).", new object[] {Index}));
+		}
+	}
+	
+	
+	public override void Clear()
+	{
+		
+		base.Clear();
+		FItems.Clear();
+	}
+	
+	
+	public override void LoadFromXML(TElXMLDOMElement Element)
+	{
+		TElXMLXPathFilterItem Item;
+		TElXMLDOMNode ChildElement;
+		TElXMLDOMElement NextNode;
+		base.LoadFromXML(Element);
+		ChildElement = Element.FirstChild;
+		while (ChildElement != null) {
+			// Accepts XPath children in either filter2 namespace or the signature namespace; any
+			// other child is ignored.
+			if ((ChildElement.NodeType == 1) && (ChildElement.LocalName == "XPath") && ((ChildElement.NamespaceURI == "http://www.w3.org/2002/06/xmldsig-filter2") || (ChildElement.NamespaceURI == "http://www.w3.org/2002/04/xmldsig-filter2") || (ChildElement.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#"))) {
+				NextNode = ChildElement as TElXMLDOMElement;
+				Item = new TElXMLXPathFilterItem();
+				Item.XPath = SBXMLUtils.__Global.GetStrictTextFromXMLElement(NextNode);
+				// Matching is case-insensitive and trimmed; any other value, including an absent
+				// attribute, falls back to union.
+				string tmpStr0 = NextNode["Filter"];
+				tmpStr0 = tmpStr0.Trim().ToLower();
+				if (tmpStr0 == "intersect") {
+					Item.Filter = (short)(TSBXMLFilterType.xftIntersect);
+				} else if (tmpStr0 == "subtract") {
+					Item.Filter = (short)(TSBXMLFilterType.xftSubtract);
+				} else {
+					Item.Filter = (short)(TSBXMLFilterType.xftUnion);
+				}
+				
+				int tmp0 = NextNode.Attributes.Count - 1;
+				for (int i = 0; i <= tmp0; i++) {
+					if (NextNode.Attributes[i].Prefix == "xmlns") {
+						string ns = NextNode.Attributes[i].LocalName;
+						string ns_uri = NextNode.Attributes[i].NodeValue;
+						// An unprefixed declaration falls back to the element's own prefix and
+						// namespace, and an empty prefix is not added.
+						if (string.IsNullOrEmpty(ns)) {
+							ns = NextNode.Prefix;
+							ns_uri = NextNode.NamespaceURI;
+						}
+						if (!string.IsNullOrEmpty(ns)) {
+							Item.NamespaceMap.AddNamespace(ns, ns_uri);
+						}
+					}
+				}
+				FItems.Add(Item);
+			}
+			ChildElement = ChildElement.NextSibling;
+		}
+	}
+	
+	
+	public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, 
+		TElXMLCustomFormatter Formatter)
+	{
+		TElXMLDOMElement result;
+		TElXMLDOMElement TransformElement;
+		TElXMLXPathFilterItem Item;
+		TElXMLDOMElement XPathNode;
+		string Filter;
+		TransformElement = base.SaveToXML(Document, Formatter);
+		int tmp0 = FItems.Count - 1;
+		for (int i = 0; i <= tmp0; i++) {
+			Item = (TElXMLXPathFilterItem)(FItems[i]);
+			// Always written in the filter2 namespace whichever namespace the item was read from.
+			XPathNode = Document.CreateElementNS("http://www.w3.org/2002/06/xmldsig-filter2", "XPath");
+			if (Item.Filter == (short)(TSBXMLFilterType.xftIntersect)) {
+				Filter = "intersect";
+			} else if (Item.Filter == (short)(TSBXMLFilterType.xftSubtract)) {
+				Filter = "subtract";
+			} else {
+				Filter = "union";
+			}
+			XPathNode["Filter"] = Filter;
+			int tmp1 = Item.NamespaceMap.Count - 1;
+			for (int j = 0; j <= tmp1; j++) {
+				string prefix = Item.NamespaceMap[j];
+				// The xml prefix and empty prefixes cannot be declared as xmlns:, so they are
+				// skipped.
+				if ((prefix != null) && !(prefix.Length == 0) && prefix != "xml") {
+					XPathNode.SetAttributeNS("", ("xmlns:" + prefix), Item.NamespaceMap.get_URI(j));
+				}
+			}
+			if (Formatter != null)
+			{
+				Formatter.AppendElementWithText(TransformElement, XPathNode, Item.XPath, 0);
+			}
+			else
+			{
+				SBXMLUtils.__Global.AddTextToXMLElement(Item.XPath, XPathNode);
+				TransformElement.AppendChild(XPathNode);
+			}
+		}
+		result = TransformElement;
+		return result;
+	}
+	
+	
+	public override short TransformData(byte[] Data)
+	{
+		short result;
+		ClearData();
+		try 
+		{
+			this.FLoadedDocument = __Global.LoadDocumentFromData(Data);
+			result = TransformData((TElXMLDOMNode)this.FLoadedDocument.DocumentElement, (TElXMLDOMNode)null);
+		}
+		catch (Exception E)
+		{
+			throw new SBXMLDefs.EElXMLTransformError(string.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"XPath", E.Message}));
+		}
+		return result;
+	}
+	
+	
+	public override short TransformData(TElXMLDOMNode Node, TElXMLDOMNode Reference)
+	{
+		short result;
+		TElXMLXPathFilterItem Item;
+		string Expr;
+		TElXMLNodeSet Nodes;
+		int i;
+		int tmp0;
+		int i_2;
+		TElXMLDOMNode[] DerefNodes;
+		int tmp1;
+		int i_3;
+		ClearData();
+		// The value 4 is returned regardless of how many nodes the filters select.
+		result = 4;
+		if (Node == null)
+		{
+			return result;
+		}
+		tmp0 = FItems.Count - 1;
+		for (int n = 0; n <= tmp0; n++) {
+			Item = (TElXMLXPathFilterItem)(FItems[n]);
+			// An expression that already contains //namespace::* is used as written instead of
+			// being wrapped as a predicate.
+			if (SBUtils.__Global.Pos("//namespace::*", Item.XPath) > 0)
+			{
+				Expr = Item.XPath;
+			}
+			else if (!string.IsNullOrEmpty(Item.XPath))
+			{
+				Expr = string.Concat("(//. | //@* | //namespace::*)[", Item.XPath, "]");
+			}
+			else
+			{
+				Expr = "(//. | //@* | //namespace::*)";
+			}
+			// Unlike the node-list overload, this evaluation routes custom functions to
+			// HandleCustomFunction so here() is available.
+			Nodes = (TElXMLNodeSet)__Global.SelectNodes(Node, Expr, Item.NamespaceMap, new SBXMLPath.TSBXPathCustomFunctionEvent(HandleCustomFunction));
+			i_2 = 0;
+			i = Nodes.Count-1;
+			// Backwards iteration keeps remaining indices valid while entries are deleted.
+			if (i >= i_2) {
+				i_2--;
+				do {
+					if ((Nodes[i] is TElXMLDOMDocument) || (Nodes[i] is TElXMLDOMDocumentType) || ((Nodes[i] is TElXMLDOMElement) && (Nodes[i].NodeName == " ")))
+					{
+						Nodes.Delete(i);
+					}
+					i--;
+				} while (i != i_2);
+			}
+			DerefNodes = new TElXMLDOMNode[Nodes.Count];
+			tmp1 = Nodes.Count - 1;
+			i = 0;
+			if (i <= tmp1) {
+				i_3 = tmp1 + 1;
+				do {
+					if ((object)(Nodes[i]) == (object)(Node) && Reference != null)
+						DerefNodes[i] = Reference;
+					else 
+						DerefNodes[i] = Nodes[i].ParentNode;
+					i++;
+				} while (i != i_3);
+			}
+			// Every item's result is appended to the same output lists, so the operation stored in
+			// Filter does not change what is collected here.
+			__Global.ConvertNodesToList(Nodes, DerefNodes, ref FTransformedNodes
+				, ref FReferenceNodes);
+			object TMP0 = Nodes;
+			SBUtils.__Global.FreeAndNil(ref TMP0);
+			Nodes = (TElXMLNodeSet)TMP0;
+		}
+		return result;
+	}
+	
+	
+	public override short TransformData(TElXMLDOMNodeList Nodes, TElXMLDOMNode[] Reference)
+	{
+		short result;
+		TElXMLXPathFilterItem Item;
+		string Expr;
+		int i;
+		int tmp0;
+		int j;
+		TElXMLNodeSet NewNodeList;
+		int i_2;
+		bool f;
+		TElXMLDOMNode Node;
+		int i_3;
+		int tmp00;
+		TElXMLDOMNode[] DerefNodes;
+		int tmp1;
+		int i_4;
+		ClearData();
+		result = 4;
+		if (Nodes == null)
+		{
+			return result;
+		}
+		tmp0 = FItems.Count - 1;
+		for (int n = 0; n <= tmp0; n++) {
+			Item = (TElXMLXPathFilterItem)(FItems[n]);
+			if (!string.IsNullOrEmpty(Item.XPath))
+			{
+				Expr = string.Concat("(//. | //@* | //namespace::*)[", Item.XPath, "]");
+			}
+			else
+			{
+				Expr = "(//. | //@* | //namespace::*)";
+			}
+			tmp00 = Nodes.Length - 1;
+			j = 0;
+			if (j <= tmp00) {
+				int tmp01 = tmp00 + 1;
+				do {
+					// This path uses the item's own map only and has no handler for here().
+					NewNodeList = (TElXMLNodeSet)Nodes[j].SelectNodes(Expr, Item.NamespaceMap);
+					if (NewNodeList != null)
+					{
+						i_2 = 0;
+						i = NewNodeList.Count-1;
+						if (i >= i_2) {
+							i_2--;
+							do {
+								if ((NewNodeList[i] is TElXMLDOMDocument) || (NewNodeList[i] is TElXMLDOMDocumentType) || ((NewNodeList[i] is TElXMLDOMElement) && (NewNodeList[i].NodeName == " ")))
+								{
+									NewNodeList.Delete(i);
+								}
+								i--;
+							} while (i != i_2);
+						}
+						DerefNodes = new TElXMLDOMNode[NewNodeList.Count];
+						int tmp03 = NewNodeList.Count - 1;
+						i = 0;
+						if (i <= tmp03) {
+							tmp1 = tmp03 + 1;
+							do {
+								f = false;
+								Node = NewNodeList[i];
+								i_3 = -1;
+								i_4 = Nodes.Length - 1;
+								// tmp00 is reused as the search index; the outer loop bound is
+								// held in tmp01.
+								tmp00 = 0;
+								if (tmp00 <= i_4) {
+									int tmp02 = i_4 + 1;
+									do {
+										if ((object)(Node) == (object)(Nodes[tmp00]))
+										{
+											i_3 = tmp00;
+											f = true;
+											break;
+										}
+										tmp00++;
+									} while (tmp00 != tmp02);
+								}
+								// Reference is indexed by the matching input position and must
+								// cover every entry of Nodes.
+								if (f && Reference != null)
+									DerefNodes[i] = Reference[i_3];
+								else 
+									DerefNodes[i] = Node.ParentNode;
+								i++;
+							} while (i != tmp1);
+						}
+						__Global.ConvertNodesToList(NewNodeList, DerefNodes, ref FTransformedNodes
+							, ref FReferenceNodes);
+						object TMP0 = NewNodeList;
+						SBUtils.__Global.FreeAndNil(ref TMP0);
+						NewNodeList = (TElXMLNodeSet)TMP0;
+					}
+					j++;
+				} while (j != tmp01);
+			}
+		}
+		return result;
+	}
+	
+	
+	public override TElXMLTransform.MetaClass GetMetaClass() 
+	{
+		return TElXMLXPathFilter2Transform.MetaClass.instance;
+	}
+	
+	
+	public static bool IsTransformAlgorithmSupported(string Algorithm)
+	{
+		return TElXMLXPathFilter2Transform.MetaClass.instance.IsTransformAlgorithmSupported(Algorithm);
+	}
+	
+	
+	public static string GetDefaultTransformAlgorithmURI()
+	{
+		return TElXMLXPathFilter2Transform.MetaClass.instance.GetDefaultTransformAlgorithmURI();
+	}
+	
+	
+	public int Count
+	{
+		get { return GetCount(); }
+	}
+
+	
+	[System.Runtime.CompilerServices.IndexerName("Filter")]
+	public TElXMLXPathFilterItem this[int Index]
+	{
+		get { return GetFilter(Index); }
+	}
+
+}
+
+}
