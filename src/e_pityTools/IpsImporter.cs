@@ -18,9 +18,9 @@ namespace e_pityTools
       private bool _foundBiuroExe;
       public void ReadRegistry()
       {
-         // An empty machine name makes OpenRemoteBaseKey open the local machine's HKLM hive. No
-         // remote connection is made.
-         RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+         // Opens the local machine's HKLM hive in the default view (Mono keeps it under its
+         // registry folder, e.g. /etc/mono/registry/LocalMachine).
+         RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
          RegistryKey rs = rk.OpenSubKey(@"SOFTWARE\IPSPI\FromIPS\Params");
          string val = null;
          if (rs != null) val = rs.GetValue("LastPath").ToString();
