@@ -8,10 +8,13 @@ namespace e_pityTools
    /// </summary>
    public static class Log
    {
+      private static readonly object _lock = new object();
+
       public static void LogMsg(string msg)
       {
          string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "e_pityTools.log");
-         File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + msg + Environment.NewLine);
+         lock (_lock)
+            File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + msg + Environment.NewLine);
       }
    }
 }
