@@ -1,3 +1,4 @@
+#pragma warning disable 0436 // these declarations shadow the same-named BouncyCastle types
 using System.IO;
 using System.Runtime.InteropServices;
 
