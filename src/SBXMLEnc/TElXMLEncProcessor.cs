@@ -24,7 +24,6 @@ namespace SBXMLEnc {
     using SBConstants;
     using SBDecompressionFilter;
     using SBXMLSec;
-    using SBRandom;
     
     [System.Runtime.InteropServices.StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
     [System.ComponentModel.ToolboxItem(false)]

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using SBX509;
 using SBUtils;
 using SBCryptoProv;
-using SBMD;
 using SBASN1;
 using SBConstants;
 using SBResourceStrings;
