@@ -45,8 +45,21 @@ namespace SBUtils
 	[ComVisible(true)]
 	public class ESecureBlackboxError : Exception
 	{
+		public int ErrorCode;
+
 		public ESecureBlackboxError(string Message) : base(Message)
 		{
+		}
+
+		public ESecureBlackboxError(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake) : base(Message)
+		{
+			ErrorCode = Code;
+		}
+
+		public ESecureBlackboxError(string Message, int Code, bool InsertCodeToErrorMessage, [Optional, DefaultParameterValue(0)] int Fake)
+			: base(InsertCodeToErrorMessage ? Message + " (error code 0x" + Code.ToString("X") + ")" : Message)
+		{
+			ErrorCode = Code;
 		}
 	}
 
