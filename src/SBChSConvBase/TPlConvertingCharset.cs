@@ -16,6 +16,7 @@ public class TPlConvertingCharset : TPlCharset {
     public TPlConvertingCharset ( int Shift ) :
       base(Shift)
     {
+    fBase = (TPlCharset)GetBaseCharsetClass().@new();
     }
     
     public TPlConvertingCharset ( bool NoInit ) :
@@ -74,8 +75,8 @@ public class TPlConvertingCharset : TPlCharset {
       var C2 = self.Buffer.GetByte(Stream, ref Eos);
       if (Eos)
         {
-        var X1 = C1;
-        var X2 = C2;
+        int X1 = C1;
+        int X2 = C2;
         ConvertTo( ref X1, ref X2);
         if ((X1 < 0) || (X2 < 0))
           {
