@@ -15,7 +15,7 @@ public class TPlEUC_JP : TPlCustomEUCCharset {
   {
   // EUC-JP tables by index: single byte, two-byte, 0x8E-prefixed single byte, and 0x8F-prefixed
   // three-byte; the prefixes come from TPlCustomEUCCharset.
-  ctg = new TPlCharset.MetaClass[] {csJIS_0201.TPlJIS_0201.MetaClass.Instance, csJIS_0208.TPlJIS_0208.MetaClass.Instance, csJIS_0201.TPlJIS_0201.MetaClass.Instance, csJIS_0212.TPlJIS_0212.MetaClass.Instance};
+  ctg = new TPlCharset.MetaClass[] {TPlASCII.MetaClass.Instance, csJIS_0208.TPlJIS_0208.MetaClass.Instance, csJIS_0201.TPlJIS_0201.MetaClass.Instance, csJIS_0212.TPlJIS_0212.MetaClass.Instance};
   // Shift for each table in ctg; entries 1 and 3 use 128.
   cth = new int[] {0, 128, 0, 128};
   SBChSConvBase.__Global.RegisterCharset(TPlEUC_JP.MetaClass.Instance);

@@ -21,7 +21,7 @@ namespace Security.Tests
 		[InlineData("koi8-r", "koi8-r", "Привет, Hello")]
 		[InlineData("shift_jis", "shift_jis", "日本語のテキストｱｲｳ")]
 		[InlineData("shift_jis", "shift_jis", "Hello, World ~\\")]
-		[InlineData("euc-jp", "euc-jp", "日本語のテキスト")]
+		[InlineData("euc-jp", "euc-jp", "日本語のテキストｱｲｳ")]
 		[InlineData("euc-jp", "euc-jp", "Hello, World ~\\")]
 		[InlineData("iso-2022-jp", "iso-2022-jp", "日本語 text テキスト")]
 		[InlineData("iso-2022-jp", "iso-2022-jp", "Hello, World")]

@@ -53,7 +53,7 @@ namespace Security.Tests
 					break;
 				used += n;
 				if (c != 0xFFFF)
-					sb.Append(char.ConvertFromUtf32((int)c));
+					sb.Append(c > 0xFFFF ? char.ConvertFromUtf32((int)c) : ((char)c).ToString());
 			}
 			Rest = Data.Length - used;
 			return sb.ToString();
