@@ -1,4 +1,3 @@
-using SBStrUtils;
 
 namespace SBXMLCore
 {

@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBUtils.Inlines;
-using SBConstants;
-using SBMDStore;
 using SBXMLDefs;
-using SBXMLParser;
 using SBXMLUtils;
 using SBXMLCharsets;
 
@@ -212,7 +208,7 @@ namespace SBXMLCore
 
   [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
   [ComVisible(true)]
-  public class TElXMLDOMNodeList : IDisposable
+  public partial class TElXMLDOMNodeList : IDisposable
   {
     protected bool FDisposed;
     protected TElXMLDOMNode fNode; // children iterator

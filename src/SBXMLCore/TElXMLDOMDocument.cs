@@ -1,11 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBUtils.Inlines;
-using SBConstants;
-using SBMDStore;
 using SBXMLDefs;
-using SBXMLParser;
 using SBXMLUtils;
 using SBXMLCharsets;
 
@@ -200,7 +196,7 @@ namespace SBXMLCore
       for (TElXMLDOMNode e = self.FirstChild; e != null; e = e.NextSibling)
       {
         // if this node is an element, return it. Else, continue the search.
-        if (e.NodeType == ELEMENT_NODE)
+        if (e.NodeType == __Global.ELEMENT_NODE)
         {
           result = e as TElXMLDOMElement;
           return result;
@@ -217,7 +213,7 @@ namespace SBXMLCore
       for (TElXMLDOMNode e = self.FirstChild; e != null; e = e.NextSibling)
       {
         // if this node is a DTD, return it. Else continue the search
-        if (e.NodeType == DOCUMENT_TYPE_NODE)
+        if (e.NodeType == __Global.DOCUMENT_TYPE_NODE)
         {
           result = e as TElXMLDOMDocumentType;
           return result;
@@ -577,7 +573,7 @@ namespace SBXMLCore
 
     public TElXMLDOMDocument() : base(null)
     {
-      fNodeType = DOCUMENT_NODE;
+      fNodeType = __Global.DOCUMENT_NODE;
       fNodeName = "#document";
       // our document
       fOwnerDocument = this;
@@ -723,7 +719,7 @@ namespace SBXMLCore
       TElXMLDOMNode result = null;
       for (TElXMLDOMNode node = Element.FirstChild; node != null; node = node.NextSibling)
       {
-        if (node.NodeType == ELEMENT_NODE)
+        if (node.NodeType == __Global.ELEMENT_NODE)
         {
           if ((node as TElXMLDOMElement)["Id"] == aElementID)
           {

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Errors;
-using SBPEMParser;
 using SBUtils;
 namespace SBXMLCore
 {

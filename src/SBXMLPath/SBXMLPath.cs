@@ -110,8 +110,8 @@ namespace SBXMLPath
 						n3 = 0;
 					}
 				}
-				tmp = Bubaleh1; __Global.FreeAndNil(ref tmp); Bubaleh1 = tmp as ArrayList;
-				tmp = Bubaleh2; __Global.FreeAndNil(ref tmp); Bubaleh2 = tmp as ArrayList;
+				tmp = Bubaleh1; SBUtils.__Global.FreeAndNil(ref tmp); Bubaleh1 = tmp as ArrayList;
+				tmp = Bubaleh2; SBUtils.__Global.FreeAndNil(ref tmp); Bubaleh2 = tmp as ArrayList;
 				return n3;
 			}
 			
@@ -155,8 +155,8 @@ namespace SBXMLPath
 				}
 			}
 			
-			tmp = Bubaleh1; __Global.FreeAndNil(ref tmp); Bubaleh1 = tmp as ArrayList;
-			tmp = Bubaleh2; __Global.FreeAndNil(ref tmp); Bubaleh2 = tmp as ArrayList;
+			tmp = Bubaleh1; SBUtils.__Global.FreeAndNil(ref tmp); Bubaleh1 = tmp as ArrayList;
+			tmp = Bubaleh2; SBUtils.__Global.FreeAndNil(ref tmp); Bubaleh2 = tmp as ArrayList;
 			return n3;
 		}
 		#endregion  // Public methods

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SBASN1;
-using Org.Mentalis.Security.Cryptography;
-using Org.Mentalis.Security;
 using SBUtils;
-using SBVCL;
 using SBXMLDefs;
-using SBCustomCertStorage;
-using SBPKCS11Base;
-using SBCryptoProv;
 using System.Collections;
 using SBXMLCore;
 #region Used namespaces

@@ -1,9 +1,6 @@
 using SBUtils;
-using SBSimpleSymbolDefinitions;
 using SBXMLDefs;
 using SBXMLCore;
-using SBStrUtils;
-using SBTypes;
 
 namespace SBXMLPath
 {
@@ -12,7 +9,7 @@ namespace SBXMLPath
 	/// </summary> 
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 	[System.Runtime.InteropServices.ComVisible(true)]
-	public class TElXPathNode
+	public partial class TElXPathNode
 	{
 		
 		/// <summary>

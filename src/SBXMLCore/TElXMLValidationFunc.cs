@@ -1,0 +1,5 @@
+namespace SBXMLCore
+{
+	/// <summary>Tells whether the parser accepts the character.</summary>
+	public delegate bool TElXMLValidationFunc(char C);
+}

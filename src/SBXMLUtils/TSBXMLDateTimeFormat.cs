@@ -1,0 +1,13 @@
+namespace SBXMLUtils
+{
+	public enum TSBXMLDateTimeFormat
+	{
+		xdfYear,
+		xdfYearMonth,
+		xdfFullDate,
+		xdfDateHoursMinutes,
+		xdfDateTimeWithSeconds,
+		xdfDateTimeWithSecondFraction,
+		xdfFullDateTime
+	}
+}
