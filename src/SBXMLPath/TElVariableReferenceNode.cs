@@ -36,7 +36,7 @@ namespace SBXMLPath
 
 			// GetNCName is handed the whole query with the leading dollar still in place, and it
 			// moves sQuery past the name it reads.
-			String sPrefix = GetNCName(sQuery, ref sQuery);
+			String sPrefix = GetNCName(sQuery.Substring(1), ref sQuery);
 			if (sPrefix.Length == 0)
 				return retVal;
 

@@ -1048,7 +1048,7 @@ namespace SBXMLPath
 		{
 			TElString Result;
 			Result = new TElString();
-			Result.m_sValue = Value.NodeValue;
+			Result.m_sValue = (Value is TElXMLDOMElement) ? (Value as TElXMLDOMElement).TextContent : Value.NodeValue;
 			Result.m_bIsNaN = false;
 			return Result;
 		}
@@ -1059,7 +1059,7 @@ namespace SBXMLPath
 			Result = new TElString();
 			if (Value.Count > 0)
 			{
-				Result.m_sValue = SBUtils.__Global.BooleanStrings[(__Global.ElLength((Value[0] as TElXMLDOMNode).NodeValue) != 0)?1:0];
+				Result.m_sValue = string_func(Value[0] as TElXMLDOMNode).GetValue();
 			}
 			else
 			{
@@ -1406,7 +1406,7 @@ namespace SBXMLPath
 			// The minus sign is removed here and kept in m_bIsNegatif, because the text handed to
 			// TElNumberNode.CreateNode carries no sign. A null result from CreateNode means the
 			// text is not a number, and the result becomes NaN.
-			if (__Global.ElGetChar(Str, 1) == '-')
+			if ((__Global.ElLength(Str) > 0) && (__Global.ElGetChar(Str, 1) == '-'))
 			{
 				Result.m_bIsNegatif = true;
 				Str = __Global.ElCopy(Str, 2, __Global.ElLength(Str) - 1);
