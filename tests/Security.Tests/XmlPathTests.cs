@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Text;
+using SBXMLCore;
+using SBXMLDefs;
+using SBXMLPath;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class XmlPathTests
+	{
+		static readonly TElXMLDOMDocument Doc = XmlDocumentTests.Load(Encoding.UTF8.GetBytes(
+			"<lib xmlns:p=\"urn:p\"><book id=\"b1\" year=\"2001\"><title>Alpha</title><price>10</price></book>" +
+			"<book id=\"b2\" year=\"1999\"><title>Beta</title><price>25.5</price></book>" +
+			"<p:book id=\"b3\"><title>Gamma</title><price>7</price></p:book><!--note--></lib>"));
+
+		// Each node found, as its id attribute, its name or its text.
+		static string Eval(string Expr)
+		{
+			TElXMLNodeSet set = new TElXMLNodeSet(false);
+			TElXMLNamespaceMap ns = new TElXMLNamespaceMap();
+			ns.AddNamespace("p", "urn:p");
+			TElXMLVarMap vars = new TElXMLVarMap();
+			vars.AddNumber("y", 2001);
+			vars.AddString("s", "b2");
+			vars.AddBoolean("t", true);
+			new TElXPath().ProcessQuery(Expr, set, Doc, ns, vars);
+			List<string> r = new List<string>();
+			for (int i = 0; i < set.Count; i++)
+			{
+				TElXMLDOMElement e = set[i] as TElXMLDOMElement;
+				r.Add(e == null ? set[i].NodeValue : e.HasAttribute("id") ? e.GetAttribute("id") : e.NodeName);
+			}
+			return string.Join(",", r);
+		}
+
+		[Fact]
+		public void SelectsNodesOfALoadedDocument()
+		{
+			TElXMLNodeSet set = Doc.DocumentElement.SelectNodes("book[2]/title");
+			Assert.Equal(1, set.Count);
+			Assert.Equal("Beta", ((TElXMLDOMElement)set[0]).TextContent);
+		}
+
+		[Theory]
+		// location paths and axes
+		[InlineData("/lib/book", "b1,b2")]
+		[InlineData("//title/text()", "Alpha,Beta,Gamma")]
+		[InlineData("//p:book", "b3")]
+		[InlineData("//*[self::title][.='Beta']/..", "b2")]
+		[InlineData("//book[1]/following-sibling::*", "b2,b3")]
+		[InlineData("/descendant::book[2]/attribute::year", "1999")]
+		[InlineData("//comment()", "note")]
+		[InlineData("//title | //price[.>20]", "title,title,price,title")]
+		// predicates, comparisons and arithmetic
+		[InlineData("//book[@year>2000]", "b1")]
+		[InlineData("//book[@year <= 1999]", "b2")]
+		[InlineData("//book[@year != 1999]", "b1")]
+		[InlineData("//book[title='Beta']/@id", "b2")]
+		[InlineData("//book[price*2=20]", "b1")]
+		[InlineData("//book[price+1>26]", "b2")]
+		[InlineData("//book[price div 2 = 5]", "b1")]
+		[InlineData("//book[-@year < -2000]", "b1")]
+		[InlineData("//book[@year=1999 or @year=2001][last()]", "b2")]
+		[InlineData("//*[@year and @id='b1']", "b1")]
+		[InlineData("//book[1+1]", "b2")]
+		// functions
+		[InlineData("//book[position()<2]", "b1")]
+		[InlineData("//*[count(*)=3]", "lib")]
+		[InlineData("//*[local-name()='book'][namespace-uri()='urn:p']", "b3")]
+		[InlineData("//*[name()='p:book']", "b3")]
+		[InlineData("//book[contains(title,'lph')]", "b1")]
+		[InlineData("//book[starts-with(title,'B')]", "b2")]
+		[InlineData("//book[substring(@id,2,1)='2']", "b2")]
+		[InlineData("//book[concat(@id,'!')='b2!']", "b2")]
+		[InlineData("//book[translate(@id,'b','B')='B2']", "b2")]
+		[InlineData("//book[normalize-space(' Beta ')=title]", "b2")]
+		[InlineData("//book[string-length(title)=4]", "b2")]
+		[InlineData("//book[floor(@year div 10)=199]", "b2")]
+		[InlineData("//book[round(price)=26][ceiling(1.2)=2]", "b2")]
+		[InlineData("//book[sum(price)=10]", "b1")]
+		[InlineData("//book[number(@year)=1999][string(@year)='1999']", "b2")]
+		[InlineData("//book[not(@year=2001)][boolean(@id)]", "b2")]
+		[InlineData("id('b2')", "b2")]
+		// variables
+		[InlineData("//book[@year=$y]", "b1")]
+		[InlineData("//book[@id=$s]", "b2")]
+		[InlineData("//book[$t]", "b1,b2")]
+		// nothing found
+		[InlineData("//book[false()]", "")]
+		[InlineData("//book[@year=$unknown]", "")]
+		[InlineData("//book[", "")]
+		public void EvaluatesExpressions(string Expr, string Expected)
+		{
+			Assert.Equal(Expected, Eval(Expr));
+		}
+
+		[Fact]
+		public void VariableMapAcceptsOnlyXPathValues()
+		{
+			Assert.Throws<EElXMLPathError>(() => new TElXMLVarMap().Add("x", 1));
+		}
+
+		[Fact]
+		public void UnknownFunctionsGoToTheCustomHandler()
+		{
+			TElXPath q = new TElXPath();
+			q.OnCustomFunction += delegate (object Sender, string Name, ref System.Collections.ArrayList List)
+			{
+				if (Name == "here")
+					List = new System.Collections.ArrayList(new object[] { Doc.DocumentElement });
+			};
+			TElXMLNodeSet set = new TElXMLNodeSet(false);
+			q.ProcessQuery("//book[here()]", set, Doc, new TElXMLNamespaceMap(), null);
+			q.ProcessQuery("//book[nothere()]", set, Doc, new TElXMLNamespaceMap(), null);
+			Assert.Equal(2, set.Count);
+		}
+	}
+}
