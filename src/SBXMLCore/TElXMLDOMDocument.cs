@@ -62,6 +62,7 @@ namespace SBXMLCore
               }
               dtdParsed = true;
               AppendChild(node);
+              continue;
             }
             else if (self.Parser().CheckFor("<?", true))
               node = CreateProcessingInstruction(" ", "");
