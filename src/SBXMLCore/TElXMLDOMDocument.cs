@@ -782,6 +782,8 @@ namespace SBXMLCore
             self.Parser().ExpectString(new string(c, 1));
             TElXMLCodec tempCodec = TElXMLCodec.MetaClass.Instance.GetCodec(FOriginalEncoding);
             if (tempCodec == null) self.Parser().RaiseExc("ParseStartUp: einvalid encoding name");
+            // The byte order found from the BOM stands when UTF-16 is declared.
+            if ((tempCodec is TElXMLUnicodeCodec) && (fEnc is TElXMLUnicodeCodec)) ((TElXMLUnicodeCodec)tempCodec).BigEndian = ((TElXMLUnicodeCodec)fEnc).BigEndian;
             
             // Already-buffered input moves into the new codec before the old one is freed, so no
             // bytes are lost across the switch.

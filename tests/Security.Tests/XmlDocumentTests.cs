@@ -61,11 +61,13 @@ namespace Security.Tests
 		}
 
 		[Theory]
-		[InlineData("UTF-16BE", true)]
-		[InlineData("UTF-16", false)]
-		public void LoadsUtf16(string Charset, bool BigEndian)
+		[InlineData("UTF-16", true, true)]
+		[InlineData("UTF-16", false, true)]
+		[InlineData("UTF-16BE", true, false)]
+		[InlineData("UTF-16LE", false, false)]
+		public void LoadsUtf16(string Charset, bool BigEndian, bool Bom)
 		{
-			AssertTree(Load(Declared(Charset, new UnicodeEncoding(BigEndian, true), true)));
+			AssertTree(Load(Declared(Charset, new UnicodeEncoding(BigEndian, true), Bom)));
 		}
 
 		[Theory]
