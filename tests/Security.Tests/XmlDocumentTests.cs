@@ -99,6 +99,14 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void SaveReplacesWhatTheCharsetLacksAndRejectsUnknownCharsets()
+		{
+			TElXMLDOMDocument d = Load(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><r>\u65e5 \u0436</r>"));
+			Assert.Equal("? \u0436", Load(Save(d, "windows-1251")).DocumentElement.TextContent);
+			Assert.Throws<EElXMLEncodingError>(() => Save(d, "no-such-charset"));
+		}
+
+		[Fact]
 		public void SavesToFile()
 		{
 			string f = Path.GetTempFileName();
