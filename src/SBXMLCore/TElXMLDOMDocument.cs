@@ -1,11 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBUtils.Inlines;
-using SBConstants;
-using SBMDStore;
 using SBXMLDefs;
-using SBXMLParser;
 using SBXMLUtils;
 using SBXMLCharsets;
 
@@ -66,6 +62,7 @@ namespace SBXMLCore
               }
               dtdParsed = true;
               AppendChild(node);
+              continue;
             }
             else if (self.Parser().CheckFor("<?", true))
               node = CreateProcessingInstruction(" ", "");
@@ -200,7 +197,7 @@ namespace SBXMLCore
       for (TElXMLDOMNode e = self.FirstChild; e != null; e = e.NextSibling)
       {
         // if this node is an element, return it. Else, continue the search.
-        if (e.NodeType == ELEMENT_NODE)
+        if (e.NodeType == __Global.ELEMENT_NODE)
         {
           result = e as TElXMLDOMElement;
           return result;
@@ -217,7 +214,7 @@ namespace SBXMLCore
       for (TElXMLDOMNode e = self.FirstChild; e != null; e = e.NextSibling)
       {
         // if this node is a DTD, return it. Else continue the search
-        if (e.NodeType == DOCUMENT_TYPE_NODE)
+        if (e.NodeType == __Global.DOCUMENT_TYPE_NODE)
         {
           result = e as TElXMLDOMDocumentType;
           return result;
@@ -577,7 +574,7 @@ namespace SBXMLCore
 
     public TElXMLDOMDocument() : base(null)
     {
-      fNodeType = DOCUMENT_NODE;
+      fNodeType = __Global.DOCUMENT_NODE;
       fNodeName = "#document";
       // our document
       fOwnerDocument = this;
@@ -723,7 +720,7 @@ namespace SBXMLCore
       TElXMLDOMNode result = null;
       for (TElXMLDOMNode node = Element.FirstChild; node != null; node = node.NextSibling)
       {
-        if (node.NodeType == ELEMENT_NODE)
+        if (node.NodeType == __Global.ELEMENT_NODE)
         {
           if ((node as TElXMLDOMElement)["Id"] == aElementID)
           {
@@ -785,6 +782,8 @@ namespace SBXMLCore
             self.Parser().ExpectString(new string(c, 1));
             TElXMLCodec tempCodec = TElXMLCodec.MetaClass.Instance.GetCodec(FOriginalEncoding);
             if (tempCodec == null) self.Parser().RaiseExc("ParseStartUp: einvalid encoding name");
+            // The byte order found from the BOM stands when UTF-16 is declared.
+            if ((tempCodec is TElXMLUnicodeCodec) && (fEnc is TElXMLUnicodeCodec)) ((TElXMLUnicodeCodec)tempCodec).BigEndian = ((TElXMLUnicodeCodec)fEnc).BigEndian;
             
             // Already-buffered input moves into the new codec before the old one is freed, so no
             // bytes are lost across the switch.
