@@ -86,7 +86,7 @@ namespace SBPGPUtils
 			while (Start < Value.Length && Value[Start] == 0)
 				Start++;
 			int Len = Value.Length - Start;
-			int Bits = Len == 0 ? 0 : (Len - 1) * 8 + (32 - CountLeadingZeros(Value[Start]) - 24);
+			int Bits = Len == 0 ? 0 : (Len - 1) * 8 + (32 - CountLeadingZeros(Value[Start]));
 			byte[] Result = new byte[Len + 2];
 			Result[0] = (byte)(Bits >> 8);
 			Result[1] = (byte)Bits;
