@@ -185,4 +185,21 @@ public class PgpStreamTests
 		Assert.Equal(Data, Decrypt(enc, null, Pass, null, out name));
 		Assert.Equal(Data, BcDecrypt(enc, false, out name));
 	}
+
+	[Fact]
+	public void DataWithoutSessionKeyPacketUsesIdeaKeyFromMd5OfPassphrase()
+	{
+		byte[] key = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(Pass));
+		SBSymmetricCrypto.TElSymmetricCrypto c = null;
+		SBPGPUtils.__Global.SymmetricInitialize(1, ref c, key, new byte[8]);
+		byte[] prefix = { 1, 2, 3, 4, 5, 6, 7, 8, 7, 8 }, ct = new byte[10], lit = Literal(), body = new byte[lit.Length];
+		int n = 10, m = lit.Length;
+		c.Encrypt(prefix, 0, 10, ref ct, 0, ref n);
+		c.KeyMaterial.IV = ct.Skip(2).ToArray();
+		c.InitializeEncryption();
+		c.EncryptUpdate(lit, 0, lit.Length, ref body, 0, ref m);
+		byte[] enc = SBPGPEntities.__Global.PacketHeader(9, 10 + m, false).Concat(ct).Concat(body).ToArray();
+		string name;
+		Assert.Equal(Data, Decrypt(enc, null, Pass, null, out name));
+	}
 }
