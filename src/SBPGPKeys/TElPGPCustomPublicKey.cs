@@ -51,6 +51,12 @@ namespace SBPGPKeys
 			throw new EElPGPUnsupportedAlgorithmException(string.Format("Unsupported public key algorithm : {0}", PublicKeyAlgorithm));
 		}
 
+		/// <summary>The key as RSA or DSA key material (null for other algorithms); the caller owns it.</summary>
+		public SBPublicKeyCrypto.TElPublicKeyMaterial ExportKeyMaterial()
+		{
+			return __Global.KeyMaterial(FKeyData.GetKey(), null);
+		}
+
 		public virtual void Dispose()
 		{
 		}
@@ -64,6 +70,23 @@ namespace SBPGPKeys
 		{
 			get { return FEnabled; }
 			set { FEnabled = value; }
+		}
+	}
+
+	internal static class __Global
+	{
+		/// <summary>RSA or DSA key material holding Public and, when given, Secret; null for other kinds.</summary>
+		internal static SBPublicKeyCrypto.TElPublicKeyMaterial KeyMaterial(AsymmetricKeyParameter Public, AsymmetricKeyParameter Secret)
+		{
+			SBPublicKeyCrypto.TElPublicKeyMaterial Result;
+			if (Public is RsaKeyParameters)
+				Result = new SBPublicKeyCrypto.TElRSAKeyMaterial();
+			else if (Public is DsaPublicKeyParameters)
+				Result = new SBPublicKeyCrypto.TElDSAKeyMaterial();
+			else
+				return null;
+			Result.SetKeys(Public, Secret);
+			return Result;
 		}
 	}
 

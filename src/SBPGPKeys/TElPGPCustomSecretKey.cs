@@ -82,6 +82,17 @@ namespace SBPGPKeys
 			throw new EElPGPUnsupportedAlgorithmException("Unsupported public key algorithm");
 		}
 
+		/// <summary>
+		/// The key as RSA or DSA key material (null for other algorithms), with its secret part
+		/// unless PublicOnly; the secret part needs the key unlocked. The caller owns the result.
+		/// </summary>
+		public SBPublicKeyCrypto.TElPublicKeyMaterial ExportKeyMaterial(bool PublicOnly)
+		{
+			if (!PublicOnly && FPrivateKey == null)
+				throw new EElPGPInvalidPassphraseException("Invalid passphrase");
+			return __Global.KeyMaterial(FPublicKey.FKeyData.GetKey(), PublicOnly ? null : FPrivateKey.Key);
+		}
+
 		public virtual void Dispose()
 		{
 		}

@@ -23,7 +23,7 @@ public class PgpStreamTests
 		kpg.Init(new RsaKeyGenerationParameters(BigInteger.ValueOf(65537), new SecureRandom(), 1024, 12));
 		var kp = new PgpKeyPair(PublicKeyAlgorithmTag.RsaGeneral, kpg.GenerateKeyPair(), DateTime.UtcNow);
 		return new PgpKeyRingGenerator(PgpSignature.PositiveCertification, kp, "t", SymmetricKeyAlgorithmTag.Aes128,
-			HashAlgorithmTag.Sha1, true, KeyPass.ToCharArray(), true, null, null, new SecureRandom()).GenerateSecretKeyRing();
+			KeyPass.ToCharArray(), true, null, null, new SecureRandom()).GenerateSecretKeyRing();
 	}
 
 	static TElPGPKeyring Keyring(PgpSecretKeyRing ring, bool secret)
@@ -103,7 +103,8 @@ public class PgpStreamTests
 		if (byKey)
 			gen.AddMethod(Ring.GetPublicKey());
 		else
-			gen.AddMethodUtf8(Pass.ToCharArray(), HashAlgorithmTag.Sha256);
+			// the hash tag is taken from a signature: the library's Org folder declares a type of the same name
+			gen.AddMethodUtf8(Pass.ToCharArray(), Ring.GetPublicKey().GetSignatures().Cast<PgpSignature>().First().HashAlgorithm);
 		var m = new MemoryStream();
 		byte[] lit = Literal();
 		using (var o = gen.Open(m, new byte[4096]))
@@ -201,5 +202,20 @@ public class PgpStreamTests
 		byte[] enc = SBPGPEntities.__Global.PacketHeader(9, 10 + m, false).Concat(ct).Concat(body).ToArray();
 		string name;
 		Assert.Equal(Data, Decrypt(enc, null, Pass, null, out name));
+	}
+
+	[Fact]
+	public void KeysExportTheirKeyMaterialAndSecretPartOnlyWhenUnlocked()
+	{
+		var k = Keyring(Ring, true);
+		TElPGPCustomSecretKey sk = null;
+		Assert.Equal(1, k.FindSecretKeyByID(k[0].KeyID(), ref sk, 0));
+		var pub = (SBPublicKeyCrypto.TElRSAKeyMaterial)k[0].ExportKeyMaterial();
+		Assert.Equal(((RsaKeyParameters)Ring.GetPublicKey().GetKey()).Modulus.ToByteArrayUnsigned(), pub.PublicModulus);
+		Assert.False(pub.SecretKey);
+		Assert.Throws<EElPGPInvalidPassphraseException>(() => sk.ExportKeyMaterial(false));
+		sk.Passphrase = KeyPass;
+		Assert.True(sk.ExportKeyMaterial(false).SecretKey);
+		Assert.Same(sk, k[0].SecretKey);
 	}
 }
