@@ -218,4 +218,15 @@ public class PgpStreamTests
 		Assert.True(sk.ExportKeyMaterial(false).SecretKey);
 		Assert.Same(sk, k[0].SecretKey);
 	}
+
+	[Fact]
+	public void UnenvelopingStreamFeedsHashingPoolAndReportsTimestamp()
+	{
+		var pool = new SBPGPMD.TElPGPHashingPool();
+		pool.Add(2);
+		var u = new TElPGPUnenvelopingStream { HashingPool = pool };
+		Assert.Equal(Data, Run(u, Literal()));
+		Assert.Equal(System.Security.Cryptography.SHA1.Create().ComputeHash(Data), pool.GetDigest(2));
+		Assert.True(Math.Abs((DateTime.UtcNow - u.Timestamp).TotalMinutes) < 5);
+	}
 }
