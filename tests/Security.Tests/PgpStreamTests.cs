@@ -229,4 +229,32 @@ public class PgpStreamTests
 		Assert.Equal(System.Security.Cryptography.SHA1.Create().ComputeHash(Data), pool.GetDigest(2));
 		Assert.True(Math.Abs((DateTime.UtcNow - u.Timestamp).TotalMinutes) < 5);
 	}
+
+	[Fact]
+	public void ElGamalSubkeyRoundTrip()
+	{
+		var pg = new Org.BouncyCastle.Crypto.Generators.ElGamalParametersGenerator();
+		pg.Init(384, 20, new SecureRandom());
+		var eg = GeneratorUtilities.GetKeyPairGenerator("ELGAMAL");
+		eg.Init(new ElGamalKeyGenerationParameters(new SecureRandom(), pg.GenerateParameters()));
+		var kpg = GeneratorUtilities.GetKeyPairGenerator("RSA");
+		kpg.Init(new RsaKeyGenerationParameters(BigInteger.ValueOf(65537), new SecureRandom(), 1024, 12));
+		var gen = new PgpKeyRingGenerator(PgpSignature.PositiveCertification, new PgpKeyPair(PublicKeyAlgorithmTag.RsaGeneral, kpg.GenerateKeyPair(), DateTime.UtcNow),
+			"e", SymmetricKeyAlgorithmTag.Aes128, KeyPass.ToCharArray(), true, null, null, new SecureRandom());
+		gen.AddSubKey(new PgpKeyPair(PublicKeyAlgorithmTag.ElGamalEncrypt, eg.GenerateKeyPair(), DateTime.UtcNow));
+		var ring = gen.GenerateSecretKeyRing();
+		var pub = new TElPGPKeyring();
+		pub.Load(new MemoryStream(gen.GeneratePublicKeyRing().GetEncoded()), null);
+		pub[0].Enabled = false;
+		byte[] enc = Encrypt(pub, null, true);
+		string name;
+		Assert.Equal(Data, Decrypt(enc, Keyring(ring, true), null, KeyPass, out name));
+		var list = (PgpEncryptedDataList)new PgpObjectFactory(enc).NextPgpObject();
+		var ed = (PgpPublicKeyEncryptedData)list[0];
+		Assert.Equal(ring.GetSecretKeys().Cast<PgpSecretKey>().Last().KeyId, ed.KeyId);
+		var lit = (PgpLiteralData)new PgpObjectFactory(ed.GetDataStream(ring.GetSecretKey(ed.KeyId).ExtractPrivateKeyUtf8(KeyPass.ToCharArray()))).NextPgpObject();
+		var m = new MemoryStream();
+		lit.GetInputStream().CopyTo(m);
+		Assert.Equal(Data, m.ToArray());
+	}
 }
