@@ -194,6 +194,33 @@ namespace Security.Tests
 				Assert.True(net.VerifySignature(sha1, fixedRS));
 			}
 		}
+		[Fact]
+		public void Gost2001SignatureIsSThenRAndVerifiesFromRawKey()
+		{
+			var oid = new DerObjectIdentifier("1.2.643.2.2.35.1");
+			var dom = new ECGost3410Parameters(new ECNamedDomainParameters(oid, Org.BouncyCastle.Asn1.CryptoPro.ECGost3410NamedCurves.GetByOid(oid)),
+				oid, new DerObjectIdentifier("1.2.643.2.2.30.1"), null);
+			var g = new ECKeyPairGenerator();
+			g.Init(new ECKeyGenerationParameters(dom, PkiFixture.Rnd));
+			var pair = g.GenerateKeyPair();
+			var sec = new TElGOST2001KeyMaterial();
+			byte[] p8 = PkiFixture.Pkcs8(pair.Private);
+			sec.LoadSecret(p8, 0, p8.Length);
+			Assert.Equal(C.SB_OID_EC_GOST_CP_A, sec.ParamSet);
+			byte[] hash = new byte[32];
+			PkiFixture.Rnd.NextBytes(hash);
+			byte[] sig = Call(new TElGOST2001PublicKeyCrypto(null, null) { KeyMaterial = sec, InputIsHash = true }, 0, hash);
+			var bc = new Org.BouncyCastle.Crypto.Signers.ECGost3410Signer();
+			bc.Init(false, pair.Public);
+			Assert.True(bc.VerifySignature(hash, new BigInteger(1, sig.Take(32, 32)), new BigInteger(1, sig.Take(0, 32))));
+
+			var pub = new TElGOST2001KeyMaterial();
+			pub.LoadPublic(sec.Q, 0, 64);
+			var ver = new TElGOST2001PublicKeyCrypto(null, null) { KeyMaterial = pub, InputIsHash = true };
+			Assert.Equal(TSBPublicKeyVerificationResult.pkvrSuccess, ver.VerifyDetached(hash, 0, 32, sig, 0, sig.Length));
+			hash[0] ^= 1;
+			Assert.Equal(TSBPublicKeyVerificationResult.pkvrInvalidSignature, ver.VerifyDetached(hash, 0, 32, sig, 0, sig.Length));
+		}
 	}
 
 	static class Bytes
@@ -322,7 +349,7 @@ namespace Security.Tests
 			v.AddKnownOCSPResponses(r);
 			int reason;
 			Assert.Equal(TSBCertificateValidity.cvOk, Validate(v, out reason));
-			Assert.Equal(1, v.UsedOCSPResponses.Count);
+			Assert.Single(v.UsedOCSPResponses);
 			byte[] revoked = PkiFixture.Ocsp(new RevokedStatus(PkiFixture.Now.AddHours(-2), CrlReason.KeyCompromise));
 			r.Load(revoked, 0, revoked.Length);
 			Assert.False(copy.EqualsTo(r));
