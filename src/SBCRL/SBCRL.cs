@@ -53,12 +53,6 @@ namespace SBCRL
 			get { return FCrl == null ? DateTime.MinValue : FCrl.ThisUpdate.ToUniversalTime(); }
 		}
 
-		/// <summary>DateTime.MinValue when the CRL names no next update.</summary>
-		public DateTime NextUpdate
-		{
-			get { return FCrl == null || FCrl.NextUpdate == null ? DateTime.MinValue : FCrl.NextUpdate.Value.ToUniversalTime(); }
-		}
-
 		public TElCRLExtensions Extensions
 		{
 			get { return FExtensions; }

@@ -52,7 +52,7 @@ namespace SBPublicKeyCrypto
 		protected TElCustomCryptoProvider FCryptoProvider;
 		private byte[] FLastInput;
 		private byte[] FLastOutput;
-		private int FLastOp;
+		private string FLastKey;
 
 		protected TElPublicKeyCrypto(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
 		{
@@ -85,6 +85,12 @@ namespace SBPublicKeyCrypto
 
 		protected abstract bool IsSupportedKey(TElPublicKeyMaterial Key);
 
+		/// <summary>The subclass settings a kept result depends on.</summary>
+		protected virtual string Settings
+		{
+			get { return ""; }
+		}
+
 		protected abstract byte[] DoSign(byte[] Hash);
 
 		protected abstract bool DoVerify(byte[] Hash, byte[] Signature);
@@ -116,18 +122,15 @@ namespace SBPublicKeyCrypto
 			if (FKeyMaterial == null)
 				throw new EElPublicKeyCryptoError("No key material");
 			byte[] input = SBUtils.__Global.Copy(InBuffer, InStartIndex, InCount);
-			byte[] output = FLastOp == Op && FLastInput != null && SBUtils.__Global.CompareContent(FLastInput, input)
-				? FLastOutput : Fn(input);
-			FLastOp = Op;
+			string key = Op + "/" + FKeyMaterial.GetHashCode() + "/" + FKeyMaterial.Version + "/" + HashAlgorithm + "/" + InputIsHash + "/" + Settings;
+			byte[] output = key == FLastKey && SBUtils.__Global.CompareContent(FLastInput, input) ? FLastOutput : Fn(input);
+			FLastKey = key;
 			FLastInput = input;
 			FLastOutput = output;
 			int room = OutBuffer == null ? 0 : OutBuffer.Length - OutStartIndex;
 			OutCount = output.Length;
 			if (room >= output.Length)
-			{
 				Array.Copy(output, 0, OutBuffer, OutStartIndex, output.Length);
-				FLastInput = null;
-			}
 		}
 
 		public void SignDetached(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutCount)
@@ -236,6 +239,15 @@ namespace SBPublicKeyCrypto
 		public TSBRSAPublicKeyCryptoType CryptoType { get; set; }
 
 		public bool UseAlgorithmPrefix { get; set; }
+
+		protected override string Settings
+		{
+			get
+			{
+				TElRSAKeyMaterial km = (TElRSAKeyMaterial)FKeyMaterial;
+				return CryptoType + "/" + UseAlgorithmPrefix + "/" + km.HashAlgorithm + "/" + km.StrLabel;
+			}
+		}
 
 		protected override bool IsSupportedKey(TElPublicKeyMaterial Key)
 		{

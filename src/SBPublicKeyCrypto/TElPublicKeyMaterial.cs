@@ -36,6 +36,8 @@ namespace SBPublicKeyCrypto
 		protected AsymmetricKeyParameter FSecret;
 		protected TElCustomCryptoProviderManager FCryptoProviderManager;
 		protected TElCustomCryptoProvider FCryptoProvider;
+		/// <summary>Counts key changes, so kept crypto results of an older key aren't reused.</summary>
+		internal int Version;
 
 		protected TElPublicKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
 		{
@@ -74,6 +76,7 @@ namespace SBPublicKeyCrypto
 			FPublic = Source.FPublic;
 			FSecret = Source.FSecret;
 			PEMEncode = Source.PEMEncode;
+			Version++;
 		}
 
 		public virtual void LoadPublic(byte[] Buffer, int StartIndex, int Count)
@@ -137,6 +140,7 @@ namespace SBPublicKeyCrypto
 				throw new EElPublicKeyCryptoError("Unsupported key type");
 			FPublic = Public;
 			FSecret = Secret;
+			Version++;
 		}
 
 		protected abstract bool Accepts(AsymmetricKeyParameter Key);
@@ -317,6 +321,7 @@ namespace SBPublicKeyCrypto
 			FQ = q;
 			FPublic = null;
 			FSecret = null;
+			Version++;
 		}
 
 		internal override void SetKeys(AsymmetricKeyParameter Public, AsymmetricKeyParameter Secret)

@@ -26,12 +26,12 @@ namespace SBRDN
 			return FOIDs[Index];
 		}
 
-		public byte[] get_Values(int Index)
+		internal byte[] get_Values(int Index)
 		{
 			return FValues[Index];
 		}
 
-		public byte get_Tags(int Index)
+		internal byte get_Tags(int Index)
 		{
 			return FTags[Index];
 		}

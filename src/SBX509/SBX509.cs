@@ -111,12 +111,12 @@ namespace SBX509
 			get { return FExtensions; }
 		}
 
-		public DateTime ValidFrom
+		internal DateTime ValidFrom
 		{
 			get { return FCert.NotBefore.ToUniversalTime(); }
 		}
 
-		public DateTime ValidTo
+		internal DateTime ValidTo
 		{
 			get { return FCert.NotAfter.ToUniversalTime(); }
 		}
