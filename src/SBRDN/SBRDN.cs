@@ -75,19 +75,6 @@ namespace SBRDN
 					Add(__Global.Content(oid), __Global.Content(val), val[0]);
 				}
 		}
-
-		/// <summary>The name as a DER Name (one attribute per set).</summary>
-		internal X509Name ToName()
-		{
-			Asn1EncodableVector v = new Asn1EncodableVector();
-			for (int i = 0; i < Count; i++)
-			{
-				byte[] oid = __Global.Wrap(6, FOIDs[i]);
-				Asn1Object val = Asn1Object.FromByteArray(__Global.Wrap(FTags[i], FValues[i]));
-				v.Add(new DerSet(new DerSequence(Asn1Object.FromByteArray(oid), val)));
-			}
-			return X509Name.GetInstance(new DerSequence(v));
-		}
 	}
 
 	[ComVisible(true)]
@@ -142,14 +129,6 @@ namespace SBRDN
 			byte[] d = (byte[])Der.Clone();
 			d[0] = 4;
 			return ((Asn1OctetString)Asn1Object.FromByteArray(d)).GetOctets();
-		}
-
-		/// <summary>A DER element of the given one-byte tag around Content.</summary>
-		internal static byte[] Wrap(byte Tag, byte[] Content)
-		{
-			byte[] d = new DerOctetString(Content ?? SBUtils.__Global.EmptyArray).GetEncoded();
-			d[0] = Tag;
-			return d;
 		}
 	}
 }

@@ -42,11 +42,6 @@ namespace SBTSPClient
 		/// <summary>0 when the token's signature was verified by ParseCMS, else an SB_TSP_ERROR_* code.</summary>
 		public int LastValidationResult { get; private set; }
 
-		internal TimeStampToken Token
-		{
-			get { return FToken; }
-		}
-
 		public TElX509Certificate GetSignerCertificate()
 		{
 			return FSignerIndex < 0 ? null : FCertificates[FSignerIndex];
