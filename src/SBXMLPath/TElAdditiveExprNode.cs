@@ -16,8 +16,8 @@ namespace SBXMLPath
 		
 		/// <summary>
 		/// Splits at top-level '+' and '-' and passes each piece to the multiplicative parser. A
-		/// '-' counts only when preceded by a space or ')', so hyphenated names such as "a-b" and
-		/// negations are kept whole.
+		/// '-' that continues a name, as in "a-b", is kept in the name; after a number, a space,
+		/// ')' or ']' it is an operator. Negations are kept whole.
 		/// </summary>
 		public static TElXPathNode CreateNode(string sQuery, TElXPath XPath)
 		{
@@ -63,7 +63,10 @@ namespace SBXMLPath
 								iIndexSquareBraket == 0
 							)
 							{
-								if (((i <= sQuery.Length ? sQuery[i - 1] : ' ')== '-') && sQuery[i-2] != ' ' && sQuery[i-2] != ')') 
+								int j = i - 1;
+								while (j > 0 && (char.IsLetterOrDigit(sQuery[j - 1]) || ".-_".IndexOf(sQuery[j - 1]) >= 0))
+									j--;
+								if (((i <= sQuery.Length ? sQuery[i - 1] : ' ')== '-') && (char.IsLetter(sQuery[j]) || sQuery[j] == '_')) 
 								{
 									i = i + 1;
 									continue;

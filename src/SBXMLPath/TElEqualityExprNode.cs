@@ -151,7 +151,8 @@ namespace SBXMLPath
         /// <summary>
         /// Evaluates a chain of comparisons pairwise, with each right operand becoming the next
         /// left operand. The result is true only if every link holds, and evaluation stops at the
-        /// first false link. The first child is always treated as an operand.
+        /// first false link. A node set holds when any of its nodes does. The first child is
+        /// always treated as an operand.
         /// </summary>
         public TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, ArrayList List) {
 			TElBoolean Result = new TElBoolean();
@@ -178,73 +179,50 @@ namespace SBXMLPath
 				(m_listChields[(i + 1)] as TElXPathNode).GetResult(Context, List, ref lvri, ref lv_list, ref lv_boolean, ref lv_number, ref lv_string);
 
 				Result.m_bValue = false;
+				bool ne = (short)(m_listChields[i]) == 2;
 
 				if (lvls_pre == 0) {
 					
-					// For node list against node list, the result is true only if every value pair
-					// across the two lists matches. A mismatch ends the scan.
+					// For node list against node list, the result is true if any pair of string
+					// values across the two lists holds. A pair that holds ends the scan.
 					if (lvri == 0) {
-						Result.m_bValue = true;
 						for (int j = 0; j < lv_list_pre.Count; j++) {
 							for (int k = 0; k < lv_list.Count; k++) {
-								if (((lv_list_pre[j] as TElXMLDOMNode).NodeValue == (lv_list[k] as TElXMLDOMNode).NodeValue))
-									Result.m_bValue = true;
-								else
-									Result.m_bValue = false;
-								if (!Result.m_bValue)
+								Result.m_bValue = (string_func(lv_list_pre[j] as TElXMLDOMNode).GetValue() == string_func(lv_list[k] as TElXMLDOMNode).GetValue()) != ne;
+								if (Result.m_bValue)
 									break;
 							}
-							if (!Result.m_bValue)
+							if (Result.m_bValue)
 								break;
 						}
 					}
 					else if (lvri == 1) {
-						// A node list compared with a single value converts each node to that
-						// value's kind. Every node must match for the link to be true.
-						for (int j = 0; j < lv_list_pre.Count; j++) {
-							lv_boolean_pre = boolean_func(lv_list_pre[j] as TElXMLDOMNode);
-							if (((!lv_boolean_pre.IsNaN()) && (!lv_boolean.IsNaN()) && (lv_boolean_pre.GetValue() == lv_boolean.GetValue())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
-								break;
-						}
+						// A node list compared with a boolean is converted to a boolean as a whole;
+						// with a number or string, any node converted to that kind may match.
+						lv_boolean_pre = boolean_func(lv_list_pre);
+						Result.m_bValue = ((!lv_boolean.IsNaN()) && (lv_boolean_pre.GetValue() == lv_boolean.GetValue())) != ne;
 					}
 					else if (lvri == 2) {
 						for (int j = 0; j < lv_list_pre.Count; j++) {
 							lv_number_pre = number_func(lv_list_pre[j] as TElXMLDOMNode);
-							if (((!lv_number_pre.IsNaN()) && (!lv_number.IsNaN()) && (lv_number_pre.GetReal() == lv_number.GetReal())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
+							Result.m_bValue = ((!lv_number_pre.IsNaN()) && (!lv_number.IsNaN()) && (lv_number_pre.GetReal() == lv_number.GetReal())) != ne;
+							if (Result.m_bValue)
 								break;
 						}
 					}
 					else if (lvri == 3) {
 						for (int j = 0; j < lv_list_pre.Count; j++) {
 							lv_string_pre = string_func(lv_list_pre[j] as TElXMLDOMNode);
-							if (((!lv_string_pre.IsNaN()) && (!lv_string.IsNaN()) && (lv_string_pre.GetValue() == lv_string.GetValue())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
+							Result.m_bValue = ((!lv_string_pre.IsNaN()) && (!lv_string.IsNaN()) && (lv_string_pre.GetValue() == lv_string.GetValue())) != ne;
+							if (Result.m_bValue)
 								break;
 						}
 					}
 				}
 				else if (lvls_pre == 1) {
 					if (lvri == 0) {
-						for (int j = 0; j < lv_list.Count; j++) {
-							lv_boolean = boolean_func(lv_list[j] as TElXMLDOMNode);
-							if (((!lv_boolean_pre.IsNaN()) && (!lv_boolean.IsNaN()) && (lv_boolean_pre.GetValue() == lv_boolean.GetValue())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
-								break;
-						}
+						lv_boolean = boolean_func(lv_list);
+						Result.m_bValue = ((!lv_boolean_pre.IsNaN()) && (lv_boolean_pre.GetValue() == lv_boolean.GetValue())) != ne;
 					}
 					else {
 						// A boolean compared with a number or string converts the other side to a
@@ -264,11 +242,8 @@ namespace SBXMLPath
 					if (lvri == 0) {
 						for (int j = 0; j < lv_list.Count; j++) {
 							lv_number = number_func(lv_list[j] as TElXMLDOMNode);
-							if (((!lv_number_pre.IsNaN()) && (!lv_number.IsNaN()) && (lv_number_pre.GetReal() == lv_number.GetReal())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
+							Result.m_bValue = ((!lv_number_pre.IsNaN()) && (!lv_number.IsNaN()) && (lv_number_pre.GetReal() == lv_number.GetReal())) != ne;
+							if (Result.m_bValue)
 								break;
 						}
 					}
@@ -295,11 +270,8 @@ namespace SBXMLPath
 					if (lvri == 0) {
 						for (int j = 0; j < lv_list.Count; j++) {
 							lv_string = string_func(lv_list[j] as TElXMLDOMNode);
-							if (((!lv_string_pre.IsNaN()) && (!lv_string.IsNaN()) && (lv_string_pre.GetValue() == lv_string.GetValue())))
-								Result.m_bValue = true;
-							else
-								Result.m_bValue = false;
-							if (!Result.m_bValue)
+							Result.m_bValue = ((!lv_string_pre.IsNaN()) && (!lv_string.IsNaN()) && (lv_string_pre.GetValue() == lv_string.GetValue())) != ne;
+							if (Result.m_bValue)
 								break;
 						}
 					}
@@ -325,8 +297,8 @@ namespace SBXMLPath
 					}
 				}
 
-				// Operator code 2 ("!=") inverts the link's equality result.
-				if ((short)(m_listChields[i]) == 2)
+				// Operator code 2 ("!=") inverts the link's equality result; node sets did so per node.
+				if (ne && (lvls_pre != 0) && (lvri != 0))
 					Result.m_bValue = !Result.m_bValue;
 
 				if (!Result.m_bValue)

@@ -192,7 +192,7 @@ namespace SBXMLPath
 								if (EvaluatedNumber.GetReal() == 0) 
 									result.m_bIsNaN = true;
 								else 
-									result.SetReal(result.GetInteger() % EvaluatedNumber.GetInteger());
+									result.SetReal(result.GetReal() % EvaluatedNumber.GetReal());
 							}
 							else 
 							{

@@ -130,9 +130,8 @@ namespace SBXMLPath
 		
 		/// <summary>
 		/// Evaluates a chain such as "a &lt; b &lt; c" pair by pair, and stops at the first false
-		/// pair. Node sets are compared member by member through number conversion. In the node-set
-		/// versus node-set case, the first failing pair or NaN makes the result false. Any NaN
-		/// operand gives false.
+		/// pair. Node sets are compared member by member through number conversion, and hold when
+		/// any member (pair) does. Any NaN operand gives false.
 		/// </summary>
 		public TElBoolean GetResBoolean(TElXMLDOMNode Context, ArrayList List)
 		{
@@ -157,6 +156,7 @@ namespace SBXMLPath
 				// operand at i+1.
 				if (i > m_listChields.Count - 2) break;
 				(m_listChields[i + 1] as TElXPathNode).GetResult(Context, List, ref eval_type2, ref EvaluatedList2, ref EvaluatedBoolean2, ref EvaluatedNumber2, ref EvaluatedString2);
+				result.m_bValue = false;
 				if (eval_type == 0) 
 				{
 					if (eval_type2 == 0) 
@@ -168,10 +168,7 @@ namespace SBXMLPath
 								// Any NaN gives false for every operator, so NaN never compares as
 								// equal-or-greater.
 								if (EvaluatedNumber.IsNaN() || EvaluatedNumber2.IsNaN()) 
-								{
-									result.m_bValue = false;
-									break;
-								}
+									continue;
 								if ((short) (m_listChields[i]) == (short) (EExprOperator.eoBigger)) 
 								{
 									result.m_bValue = EvaluatedNumber.GetReal() > EvaluatedNumber2.GetReal();
@@ -200,10 +197,10 @@ namespace SBXMLPath
 										}
 									}
 								}
-								if (!result.m_bValue) 
+								if (result.m_bValue) 
 									break;
 							}
-							if (!result.m_bValue) 
+							if (result.m_bValue) 
 								break;
 						}
 					}
@@ -216,10 +213,7 @@ namespace SBXMLPath
 						for (int iIndex1 = 0; iIndex1 <= EvaluatedList.Count - 1; iIndex1 = iIndex1 + 1) {
 							EvaluatedNumber = lpSelf.number_func(EvaluatedList[iIndex1] as TElXMLDOMNode);
 							if (EvaluatedNumber.IsNaN() || EvaluatedNumber2.IsNaN()) 
-							{
-								result.m_bValue = false;
-								break;
-							}
+								continue;
 							if ((short) (m_listChields[i]) == (short) (EExprOperator.eoBigger)) 
 							{
 								result.m_bValue = EvaluatedNumber.GetReal() > EvaluatedNumber2.GetReal();
@@ -245,7 +239,7 @@ namespace SBXMLPath
 									}
 								}
 							}
-							if (!result.m_bValue) 
+							if (result.m_bValue) 
 								break;
 						}
 					}
@@ -270,10 +264,7 @@ namespace SBXMLPath
 						for (int iIndex1 = 0; iIndex1 <= EvaluatedList2.Count - 1; iIndex1 = iIndex1 + 1) {
 							EvaluatedNumber2 = lpSelf.number_func(EvaluatedList2[iIndex1] as TElXMLDOMNode);
 							if (EvaluatedNumber.IsNaN() || EvaluatedNumber2.IsNaN()) 
-							{
-								result.m_bValue = false;
-								break;
-							}
+								continue;
 							if ((short) (m_listChields[i]) == (short) (EExprOperator.eoBigger)) 
 							{
 								result.m_bValue = EvaluatedNumber.GetReal() > EvaluatedNumber2.GetReal();
@@ -299,7 +290,7 @@ namespace SBXMLPath
 									}
 								}
 							}
-							if (!result.m_bValue) 
+							if (result.m_bValue) 
 								break;
 						}
 					}

@@ -64,6 +64,15 @@ namespace Security.Tests
 		[InlineData("//book[@year=1999 or @year=2001][last()]", "b2")]
 		[InlineData("//*[@year and @id='b1']", "b1")]
 		[InlineData("//book[1+1]", "b2")]
+		[InlineData("//book[3-1][4 - 2.5-0.5]", "b2")]
+		[InlineData("//book[@year-1]", "")]                    // "year-1" is a name
+		[InlineData("/lib[25.5 mod 3 = 1.5]", "lib")]
+		// a node set compares true when any of its nodes does
+		[InlineData("/lib[book/price = 25.5][book/price > 20]", "lib")]
+		[InlineData("/lib[book/@id = //@id][book/price != //book/price]", "lib")]
+		[InlineData("//book[title = //p:book/title]", "")]
+		[InlineData("/lib[book/@none = false()]", "lib")]
+		[InlineData("/lib[book/@none != 1 or book/@none < 1]", "")]
 		// functions
 		[InlineData("//book[position()<2]", "b1")]
 		[InlineData("//*[count(*)=3]", "lib")]
