@@ -86,6 +86,7 @@ namespace SBXMLCore
 			}
 			if (Parser().CheckFor("<!--", false))
 			{
+				long start = Parser().LastPos;
 				// Bit 2 clear: skip the body but keep position and length, so the text can be
 				// loaded on demand.
 				if ((Mode & 2) != 2)
@@ -97,6 +98,9 @@ namespace SBXMLCore
 					fNodeValue = Parser().UntilString("-->", false);
 					fLoaded = true;
 				}
+				// Without "-->" the parser is put back where the text began.
+				if (Parser().LastPos == start)
+					Parser().RaiseExc("TElXMLDOMComment: '-->' expected");
 				Result = true;
 			} else
 			{
@@ -190,6 +194,7 @@ namespace SBXMLCore
 			}
 			if (Parser().CheckFor("<![CDATA[", false))
 			{
+				long start = Parser().LastPos;
 				// Bit 1 clear: skip to "]]>" and leave the content to be loaded on demand.
 				if ((Mode & 1) != 1)
 				{
@@ -200,6 +205,8 @@ namespace SBXMLCore
 					fNodeValue = Parser().UntilString("]]>", false);
 					fLoaded = true;
 				}
+				if (Parser().LastPos == start)
+					Parser().RaiseExc("TElXMLDOMCDATASection: ']]>' expected");
 				Result = true;
 			} else
 			{

@@ -750,7 +750,10 @@ namespace SBXMLCore
 				}
 				else
 				{
-					matched = 0;
+					// Falls back to the longest start of aArg that the text read ends with, so
+					// "]]]>" ends at "]]>".
+					string seen = aArg.Substring(0, matched) + fLast;
+					for (matched = seen.Length - 1; matched > 0 && !aArg.StartsWith(seen.Substring(seen.Length - matched), System.StringComparison.Ordinal); matched--) ;
 				}
 				parser.bufAddChar(ref result, fLast);
 
@@ -822,13 +825,14 @@ namespace SBXMLCore
 			int current, argLen;
 			do
 			{
-				if (fLast != aArg[matched + 0])
-				{
-					matched = 0;
-				}
 				if (fLast == aArg[matched + 0])
 				{
 					matched++;
+				}
+				else
+				{
+					string seen = aArg.Substring(0, matched) + fLast;
+					for (matched = seen.Length - 1; matched > 0 && !aArg.StartsWith(seen.Substring(seen.Length - matched), System.StringComparison.Ordinal); matched--) ;
 				}
 				if (parser.sEOF())
 				{

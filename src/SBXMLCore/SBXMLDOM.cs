@@ -374,16 +374,8 @@ namespace SBXMLCore
 				ReloadData(7);
 				Unload = true;
 			}
-			// Methods 0 and 5 write the stored text as it is. Every other method writes it
-			// normalized.
-			if ((aMethod == 0) || (aMethod == 5))
-			{
-				Parser().Write(fNodeValue);
-			}
-			else
-			{
-				Parser().Write(NormalizeText(fNodeValue));
-			}
+			// Every method writes the text normalized, so '&' and '<' in it are escaped.
+			Parser().Write(NormalizeText(fNodeValue));
 			if (Unload)
 			{
 				fNodeValue = "";

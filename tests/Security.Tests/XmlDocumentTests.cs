@@ -127,10 +127,14 @@ namespace Security.Tests
 		[InlineData("<a>&#;</a>")]
 		[InlineData("text")]
 		[InlineData("<a")]
+		[InlineData("<a/><!--x")]
+		[InlineData("<a><![CDATA[x</a>")]
 		[InlineData("<?xml version=\"1.0\" encoding=\"no-such-charset\"?><a/>")]
 		public void MalformedXmlFailsWithTheLibraryError(string Xml)
 		{
 			Assert.ThrowsAny<EElXMLError>(() => Load(Encoding.UTF8.GetBytes(Xml)));
+			if (Xml.Contains("<!"))
+				Assert.Throws<EXMLDOMSyntax>(() => Load(Encoding.UTF8.GetBytes(Xml)));
 		}
 
 		[Fact]
@@ -141,7 +145,7 @@ namespace Security.Tests
 			TElXMLDOMElement n = d.CreateElementNS("urn:n", "n:new");
 			n.SetAttribute("k", "v<\"");
 			n.SetAttributeNS("urn:n", "n:q", "1");
-			n.AppendChild(d.CreateTextNode("text"));
+			n.AppendChild(d.CreateTextNode("a & b <c> ]]>\r\n"));
 			r.InsertBefore(n, r.LastChild);
 			r.RemoveChild(r.FirstChild);
 			TElXMLDOMElement copy = (TElXMLDOMElement)n.CloneNode(true);
@@ -156,7 +160,7 @@ namespace Security.Tests
 			Assert.Equal("n", n2.Prefix);
 			Assert.Equal("v<\"", n2.GetAttribute("k"));
 			Assert.Equal("1", n2.GetAttributeNS("urn:n", "q"));
-			Assert.Equal("text", n2.TextContent);
+			Assert.Equal("a & b <c> ]]>\r\n", n2.TextContent);
 			Assert.Equal("b", r2.ChildNodes[1].NodeName);
 			Assert.Equal(n2.OuterXML, r2.ChildNodes[2].OuterXML);
 			Assert.Equal("end", r2.LastChild.NodeValue);

@@ -27,7 +27,7 @@ namespace Security.Tests
 		[InlineData("<!DOCTYPE r SYSTEM \"r.dtd\"><r/>")]
 		[InlineData("<!DOCTYPE r PUBLIC \"-//x\" \"r.dtd\"><r/>")]
 		[InlineData("<!DOCTYPE r [<!ELEMENT r (#PCDATA)>]><r/>")]
-		[InlineData("<r xmlns='urn:d'>&#65;&#x42;&lt;<![CDATA[<c>]]><!--n--></r>")]
+		[InlineData("<r xmlns='urn:d'>&#65;&#x42;&lt;<![CDATA[<c>]]]><!--n--></r>")]
 		[InlineData("<r/><!--after-->")]
 		public void SavesWhatItLoaded(string Xml)
 		{
