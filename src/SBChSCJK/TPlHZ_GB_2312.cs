@@ -137,6 +137,16 @@ cts = new SBChSConvBase.TPlCharset.MetaClass[]{SBChSConvBase.TPlASCII.MetaClass.
 			}
 			return result;
 		}
+		/// <summary>
+		/// Ends a line in ASCII mode, as RFC 1843 asks: an open GB run is closed with "~}".
+		/// </summary>
+		protected internal override uint WriteLineEnd()
+		{
+			if (FActive != FCharsets[1])
+				return 0;
+			FActive = FCharsets[0];
+			return (uint)WriteString(ctq);
+		}
 		public override int ConvertToUCS(Stream Stream, out uint Char)
 		{
 			bool Success = false;
@@ -163,13 +173,15 @@ cts = new SBChSConvBase.TPlCharset.MetaClass[]{SBChSConvBase.TPlASCII.MetaClass.
 							case 13 : 
 								result = 2;
 								Char = 0xFFFFU;
-								// Also swallows the LF of a CRLF pair; any other byte is pushed
-								// back for the next call.
+								// Also swallows (and counts) the LF of a CRLF pair; any other byte
+								// is pushed back for the next call.
 								b2 = Buffer.GetByte(Stream, ref Success);
 								if (Success && (b2 != 10))
 								{
 									Buffer.ReturnByte();
 								}
+								else if (Success)
+									result = 3;
 								break;
 							case 123 : 
 								result = 2;

@@ -185,15 +185,18 @@ namespace SBChSConv
 				}
 			} while (true);
 			
-			if (Exists)
+			// A run closed by '-' at the end of input keeps its bytes and gives no character.
+			if (Exists || ((fState == TPlUTF7State.usDirect) && (idx > 0)))
 			{
 				fTail = Tmp;
 				fTailBits = tb;
+				if (!Exists)
+					Char = 0xFFFF;
 			}
 			else
 			{
-				// On end of input, every byte read during this call is returned to the buffer, and
-				// the saved tail is left unchanged.
+				// On end of input inside a run, every byte read during this call is returned to
+				// the buffer, and the saved tail is left unchanged.
 				if (idx > 0)
 				{
 					self.Buffer.ReturnBytes(idx);

@@ -32,7 +32,7 @@ namespace Security.Tests
 		[InlineData("iso-2022-jp-2", "1B 24 28 44 30 21", "丂")]                   // JIS X 0212
 		[InlineData("iso-2022-jp-2", "1B 24 41 56 50 1B 24 28 43 47 51", "中한")]  // GB 2312, then KS X 1001
 		[InlineData("hz-gb-2312", "41 7E 7B 56 50 7E 7D 7E 7E 7E 0A 42", "A中~B")] // ~{ ~} ~~ and a line continuation
-		[InlineData("hz-gb-2312", "7E 0A 7E 78", "~x")]                           // ~LF continues; ~x stays as it is
+		[InlineData("hz-gb-2312", "7E 0D 0A 7E 0A 7E 78", "~x")]                  // ~CRLF and ~LF continue; ~x stays as it is
 		[InlineData("euc-jp", "8E B1 8F B0 A1 41", "ｱ丂A")]                         // single shifts 2 and 3
 		[InlineData("utf-7", "2B 5A 65 55 2D 2D 2B 2D 41", "日-+A")]                 // '-' ends base64; "+-" is '+'
 		[InlineData("utf-7", "2B 5A 65 55 21", "日!")]                              // any other byte ends it and is read again
@@ -70,7 +70,7 @@ namespace Security.Tests
 		[Theory]
 		[InlineData("iso-2022-jp", "日", "1B 24 42 46 7C 1B 28 42")]
 		[InlineData("utf-7", "é", "2B 41 4F 6B 2D")]
-		[InlineData("hz-gb-2312", "A中", "41 7E 7B 56 50")]
+		[InlineData("hz-gb-2312", "A中", "41 7E 7B 56 50 7E 7D")]
 		public void WritesLineEnd(string Name, string Text, string Bytes)
 		{
 			Assert.Equal(Bytes, Hex(CharsetTestUtil.Encode(CharsetTestUtil.Create(Name), Text)));

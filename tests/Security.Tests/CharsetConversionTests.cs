@@ -42,8 +42,7 @@ namespace Security.Tests
 			}
 			long rest;
 			Assert.Equal(Sample, CharsetTestUtil.Decode(CharsetTestUtil.Create(Name), b, out rest));
-			// UTF-7 leaves a closing '-' at the end of the input unread.
-			Assert.Equal(Name == "utf-7" && b[b.Length - 1] == '-' ? 1 : 0, rest);
+			Assert.Equal(0, rest);
 		}
 
 		[Fact]
