@@ -302,6 +302,15 @@ using SBChSConvBase;
 		}
 
 		/// <summary>
+		/// End the codec line, so a shifted charset (UTF-7, ISO-2022-JP, HZ) closes its last run
+		/// </summary>
+		public virtual void WriteFinish()
+		{
+			if (fCharset != null && fCharset.WriteLineEnd() > 0)
+				fConvBuffer.Flush(fStream);
+		}
+
+		/// <summary>
 		/// Autodetect encoding
 		/// </summary>
 		/// <param name="DefaultEncoding">Default encoding to use in if autodectection fails</param>

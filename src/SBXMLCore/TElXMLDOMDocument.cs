@@ -144,6 +144,10 @@ namespace SBXMLCore
       }
 
       self.SaveChildrenToStream(aMethod);
+      if (self.Parser().fOEnc != null)
+        self.Parser().fOEnc.WriteFinish();
+      else
+        self.Enc.WriteFinish();
     } // InternalSaveToStream
 
     /// <summary>

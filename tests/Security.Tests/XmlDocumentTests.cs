@@ -99,6 +99,12 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void SaveClosesTheLastUtf7Run()
+		{
+			Assert.Equal("<r>\u65e5</r>", Encoding.UTF7.GetString(Save(Load(Encoding.UTF8.GetBytes("<r>\u65e5</r>")), "utf-7")));
+		}
+
+		[Fact]
 		public void SaveReplacesWhatTheCharsetLacksAndRejectsUnknownCharsets()
 		{
 			TElXMLDOMDocument d = Load(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><r>\u65e5 \u0436</r>"));
