@@ -157,6 +157,9 @@ namespace SBXMLPath
 				if (i > m_listChields.Count - 2) break;
 				(m_listChields[i + 1] as TElXPathNode).GetResult(Context, List, ref eval_type2, ref EvaluatedList2, ref EvaluatedBoolean2, ref EvaluatedNumber2, ref EvaluatedString2);
 				result.m_bValue = false;
+				// A node set facing a boolean is compared as a boolean itself.
+				if ((eval_type == 0) && (eval_type2 == 1)) { EvaluatedBoolean = lpSelf.boolean_func(EvaluatedList); eval_type = 1; }
+				if ((eval_type2 == 0) && (eval_type == 1)) { EvaluatedBoolean2 = lpSelf.boolean_func(EvaluatedList2); eval_type2 = 1; }
 				if (eval_type == 0) 
 				{
 					if (eval_type2 == 0) 

@@ -71,7 +71,7 @@ namespace Security.Tests
 		[InlineData("/lib[book/price = 25.5][book/price > 20]", "lib")]
 		[InlineData("/lib[book/@id = //@id][book/price != //book/price]", "lib")]
 		[InlineData("//book[title = //p:book/title]", "")]
-		[InlineData("/lib[book/@none = false()]", "lib")]
+		[InlineData("/lib[book/@none = false()][book/@none < true()]", "lib")]
 		[InlineData("/lib[book/@none != 1 or book/@none < 1]", "")]
 		// functions
 		[InlineData("//book[position()<2]", "b1")]
