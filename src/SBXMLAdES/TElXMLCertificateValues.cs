@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 using SBUtils;
-using SBConstants;
 
 namespace SBXMLAdES
 {

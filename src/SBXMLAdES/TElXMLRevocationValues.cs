@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using SBUtils;
 using SBXMLDefs;
-using SBConstants;
 
 namespace SBXMLAdES
 {

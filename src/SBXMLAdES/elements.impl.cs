@@ -2,12 +2,8 @@ namespace SBXMLAdES {
     using SBXMLSec;
     using SBXMLCore;
     using SBXMLDefs;
-    using SBXMLProviders;
     using SBX509;
-    using SBSharedResource;
-    using SBSHA;
     using SBUtils;
-    using SBUtilsCore;
     using System;
     using System.Runtime.InteropServices;
     using System.Collections;

@@ -1,23 +1,9 @@
-using SBSimpleTypes;
-using SBX509;
-using SBCRL;
 using SBXMLDefs;
-using SBXMLAdESDefs;
-using SBMIME;
-using SBMIMEDefs;
 using SBXMLCore;
-using SBConstants;
 using SBXMLTransform;
-using SBPKCS10;
 using SBPKCS12;
 using SBUtils;
-using SBTrustProvider;
-using SBStrUtils;
 using SBXMLSec;
-using SBXMLAttr;
-using SBSPKI;
-using SBRDN;
-using SBXMLConsts;
 using SBXMLUtils;
 
 using System.Runtime.InteropServices;

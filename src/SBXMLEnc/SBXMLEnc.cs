@@ -8,7 +8,6 @@ namespace SBXMLEnc
 {
     using System.ComponentModel;
     using SBUtils;
-    using SBBridgeUtils;
     using SBXMLCore;
     #region TElXMLCustomDecryptionTransform
 

@@ -1,34 +1,18 @@
 using System;
-using SBArrayList;
 using ElArray = System.Byte[];
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
-using SBTypes;
 using SBXMLCore;
-using SBStrUtils;
 using SBXMLDefs;
 using TSBXMLDefs = SBXMLDefs.__Global;
-using SBAES;
-using SBCamellia;
-using SBTripleDES;
 using Encoding_ = SBXMLDefs.TSBEncoding;
-using SBConstants;
-using SBX509;
-using SBRSA;
-using SBDSA;
-using SBMD5;
-using SBSHA1;
 using SBHMAC;
-using SBSHA2;
-using SBRC4;
 using SBXMLSec;
 using TSBXMLSec = SBXMLSec.__Global;
 using TSBXMLUtils = SBXMLUtils.__Global;
 using SBCryptoProv;
 using System.Text;
 using TSBXMLEnc = SBXMLEnc.__Global;
-using SBAlgorithmIdentifier;
-using SBRDN;
 using SBPKCS12;
 
 namespace SBXMLEnc 

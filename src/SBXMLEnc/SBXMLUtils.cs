@@ -1,33 +1,15 @@
 using System;
 using ElString = System.String;
-using SBRDN;
 using TSBRDN = SBRDN.__Global;
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
-using SBTypes;
-using SBStrUtils;
-using SBX509;
 using TSBX509 = SBX509.__Global;
-using SBAlgorithmIdentifier;
 using TSBAlgorithmIdentifier = SBAlgorithmIdentifier.__Global;
 using SBPKCS12;
 
-using SBPEM;
 using TSBPEM = SBPEM.__Global;
-using SBPublicKeyCrypto;
 using TSBPublicKeyCrypto = SBPublicKeyCrypto.__Global;
-using SBRijndael;
-using SBDES;
-using SBRSA;
-using SBAES;
-using SBDSA;
-using SBRC4;
-using SBSHA1;
-using SBBlowfish;
-using SBMD5;
 using SBHMAC;
-using SBMD2;
-using SBConstants;
 using TSBBlowfish = SBBlowfish.__Global;
 using TSBRC4 = SBRC4.__Global;
 using TSBRijndael = SBRijndael.__Global;
@@ -38,13 +20,9 @@ using TSBAES = SBAES.__Global;
 using TSBMD5 = SBMD5.__Global;
 using TSBMD2 = SBMD2.__Global;
 using TSBSHA1 = SBSHA1.__Global;
-using SBASN1Tree;
-using SBHashFunction;
-using SBWinCertStorage;
 using TSBWinCertStorage = SBWinCertStorage.__Global;
 using SBASN1;
 using TSBHashFunction = SBHashFunction.__Global;
-using SBCryptoProv;
 using TSBCryptoProv = SBCryptoProv.__Global;
 
 namespace SBXMLEnc

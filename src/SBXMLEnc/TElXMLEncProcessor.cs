@@ -4,27 +4,13 @@ namespace SBXMLEnc {
     using System.Windows.Forms;
     using System.Runtime.InteropServices;
     using SBUtils;
-    using SBConstants;
-    using SBBlackbox;
-    using SBStrUtils;
-    using SBCustomCertStorage;
     using SBX509;
-    using SBRTLTypes;
-    using SBDT;
-    using SBEncoding;
     using SBXMLDefs;
     using SBXMLTransform;
-    using SBPKCS8;
-    using SBHashFunction;
     using SBSymmetricCrypto;
     using SBPublicKeyCrypto;
     using SBPGPKeys;
-    using SBPKCS10;
-    using SBPKCS7;
-    using SBConstants;
-    using SBDecompressionFilter;
     using SBXMLSec;
-    using SBRandom;
     
     [System.Runtime.InteropServices.StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
     [System.ComponentModel.ToolboxItem(false)]

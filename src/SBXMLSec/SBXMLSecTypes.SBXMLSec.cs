@@ -5,14 +5,9 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
-using SBX509;
 using SBUtils;
 using SBCryptoProv;
-using SBMD;
 using SBASN1;
-using SBConstants;
-using SBResourceStrings;
-using SBTypes;
 
 namespace SBXMLSec
 {

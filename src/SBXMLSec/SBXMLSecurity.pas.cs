@@ -2,11 +2,6 @@ using System;
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
 using SBCryptoProv;
-using SBX509;
-using SBAlgorithmIdentifier;
-using SBAES;
-using SBConstants;
-using SBTypes;
 using TSBXMLSec = SBXMLSec.__Global;
 
 namespace SBXMLSec 

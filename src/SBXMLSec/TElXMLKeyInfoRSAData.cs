@@ -1,10 +1,7 @@
 using System;
 using System.Security;
 using System.Runtime.InteropServices;
-using SBX509;
-using SBConstants;
 using SBUtils;
-using SBRSA;
 using SBASN1;
 using SBPublicKeyCrypto;
 using SBCryptoProv;

@@ -1,5 +1,4 @@
 using SBHashFunction;
-using SBCryptoProv;
 using SBPublicKeyCrypto;
 using SBXMLSec;
 using SBXMLDefs;

@@ -7,7 +7,6 @@ namespace SBXMLSig
 	using SBXMLDefs;
 	using SBXMLUtils;
 	using SBXMLCore;
-	using SBXMLTransforms;
 	using SBXMLSec;
 
     /// <summary>

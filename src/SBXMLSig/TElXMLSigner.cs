@@ -9,7 +9,6 @@ using SBXMLSec;
 using SBXMLUtils;
 using SBPublicKeyCrypto;
 using SBCryptoProv;
-using SBDC;
 using SBDCDef;
 using SBXMLAdESIntf;
 

@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using SBXMLCore;
 using SBXMLDefs;
 using SBUtils;
-using SBTypes;
 
 namespace SBXMLTransform
 {

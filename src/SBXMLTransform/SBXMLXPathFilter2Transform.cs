@@ -3,18 +3,9 @@ using System.Runtime.InteropServices;
 using System.Collections;
 
 using SBXMLDefs;
-using SBXML;
 using SBXMLCore;
 using SBXMLUtils;
 using SBXMLSec;
-using SBCustomCertStorage;
-using SBCryptoProv;
-using SBCryptoProvInterface;
-using SBASN1Tree;
-using SBStrUtils;
-using SBCryptoProvBase;
-using SBPrivateCryptoProv;
-using SBHashFunction;
 using SBUtils;
 
 
