@@ -7,9 +7,6 @@ using SBXMLDefs;
 using SBXMLSec;
 using SBXMLTransform;
 using SBXMLUtils;
-using IDispatch = SBUtils.IDispatch;
-using TObject = SBUtils.TObject;
-using Exception = System.Exception;
 
 namespace SBXMLAdES
 {

@@ -7,7 +7,6 @@ using SBXMLSec;
 using SBXMLUtils;
 
 using System.Runtime.InteropServices;
-using IDispatch = SBUtils.IDispatch;
 
 namespace SBXMLAdESIntf
 {

@@ -1,18 +1,14 @@
 using System;
-using ElArray = System.Byte[];
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
 using SBXMLCore;
 using SBXMLDefs;
-using TSBXMLDefs = SBXMLDefs.__Global;
-using Encoding_ = SBXMLDefs.TSBEncoding;
 using SBHMAC;
 using SBXMLSec;
 using TSBXMLSec = SBXMLSec.__Global;
 using TSBXMLUtils = SBXMLUtils.__Global;
 using SBCryptoProv;
 using System.Text;
-using TSBXMLEnc = SBXMLEnc.__Global;
 using SBPKCS12;
 
 namespace SBXMLEnc 

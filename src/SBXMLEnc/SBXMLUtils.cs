@@ -1,29 +1,9 @@
 using System;
-using ElString = System.String;
-using TSBRDN = SBRDN.__Global;
 using SBUtils;
-using TSBUtils = SBUtils.__Global;
-using TSBX509 = SBX509.__Global;
-using TSBAlgorithmIdentifier = SBAlgorithmIdentifier.__Global;
 using SBPKCS12;
 
-using TSBPEM = SBPEM.__Global;
-using TSBPublicKeyCrypto = SBPublicKeyCrypto.__Global;
 using SBHMAC;
-using TSBBlowfish = SBBlowfish.__Global;
-using TSBRC4 = SBRC4.__Global;
-using TSBRijndael = SBRijndael.__Global;
-using TSBDES = SBDES.__Global;
-using TSBRSA = SBRSA.__Global;
-using TSBDSA = SBDSA.__Global;
-using TSBAES = SBAES.__Global;
-using TSBMD5 = SBMD5.__Global;
-using TSBMD2 = SBMD2.__Global;
-using TSBSHA1 = SBSHA1.__Global;
-using TSBWinCertStorage = SBWinCertStorage.__Global;
 using SBASN1;
-using TSBHashFunction = SBHashFunction.__Global;
-using TSBCryptoProv = SBCryptoProv.__Global;
 
 namespace SBXMLEnc
 {

@@ -1,8 +1,6 @@
 using System;
 using SBUtils;
-using TSBUtils = SBUtils.__Global;
 using SBCryptoProv;
-using TSBXMLSec = SBXMLSec.__Global;
 
 namespace SBXMLSec 
 {
