@@ -394,7 +394,7 @@ namespace SBXMLAdES
 			// The section is written when the form is not Default, V131 or V141 even if it holds
 			// no properties, so higher forms keep their element; for those three forms it is
 			// written only when not empty.
-			if ((FUnsignedSignatureProperties != null) && (((FUnsignedSignatureProperties.XAdESForm != TSBXAdESForm.Default) && (FUnsignedSignatureProperties.XAdESForm != TSBXAdESForm.V131) && (FUnsignedSignatureProperties.XAdESForm != TSBXAdESForm.V141)) || (!FUnsignedSignatureProperties.IsEmpty())))
+			if ((FUnsignedSignatureProperties != null) && (((FUnsignedSignatureProperties.XAdESForm != __Global.XAdES) && (FUnsignedSignatureProperties.XAdESForm != __Global.XAdES_BES) && (FUnsignedSignatureProperties.XAdESForm != __Global.XAdES_EPES)) || (!FUnsignedSignatureProperties.IsEmpty())))
             {
                 if (Formatter != null)
                 {
@@ -642,7 +642,7 @@ namespace SBXMLAdES
             // Prefixes are declared on the container before children are added, so children can
             // use them; the v1.4.1 namespace is declared only for version XAdESv141.
             SBXMLUtils.__Global.AddPrefixes(el, FXAdESPrefix, FNamespaceURI);
-            if (FVersion == (int) TSBXAdESVersion.XAdESv141)
+            if (FVersion == TSBXAdESVersion.xv1_4_1)
             {
                 SBXMLUtils.__Global.AddPrefixes(el, FXAdESv141Prefix, "http://uri.etsi.org/01903/v1.4.1#");
             }
