@@ -390,7 +390,7 @@ namespace SBXMLAdES {
             // Non-element nodes are skipped.
             TElXMLDOMNode Node = Element.FirstChild;
             while (Node != null) {
-                if (Node.NodeType == (int)TXMLNodeTypes.ELEMENT_NODE) {
+                if (Node.NodeType == 1) {
                     lcn = SBUtils.__Global.LowerCase(Node.LocalName);
                     if (lcn == "commitmenttypeindication") {
                         TElXMLCommitmentTypeIndication commitmentTypeIndication = new TElXMLCommitmentTypeIndication(FVersion);
@@ -743,7 +743,7 @@ namespace SBXMLAdES {
                     // Only element children named "cert" (case-insensitive) are taken; text,
                     // comments and other elements inside SigningCertificate are skipped without
                     // error.
-                    if ((Node.NodeType == (short)TXMLNodeTypes.ELEMENT_NODE) && (SBUtils.__Global.LowerCase(Node.LocalName) == "cert")) {
+                    if ((Node.NodeType == 1) && (SBUtils.__Global.LowerCase(Node.LocalName) == "cert")) {
                         TElXMLCertID certId = new TElXMLCertID(FVersion);
                         // If a Cert fails to load, it is freed before being added and the error is
                         // rethrown. The list keeps the entries loaded before it, and the remaining

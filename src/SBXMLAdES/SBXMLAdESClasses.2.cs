@@ -349,7 +349,7 @@ namespace SBXMLAdES
                 
 				while (node != null)
                 {
-                    if ((node.NodeType == (int)(TXMLElementNodes.ELEMENT_NODE))  && SBUtils.__Global.LowerCase(node.LocalName) == "unsigneddataobjectproperty")
+                    if ((node.NodeType == 1)  && SBUtils.__Global.LowerCase(node.LocalName) == "unsigneddataobjectproperty")
                     {
                         TElXMLUnsignedDataObjectProperty udop = new TElXMLUnsignedDataObjectProperty(FVersion);
 						// A property that fails to load is freed before the exception is rethrown,

@@ -249,7 +249,7 @@ using SB_BASE_NS = TElXMLAdESElement;
 			TElXMLDOMNode ChildNode = Element.FirstChild;
 			while (ChildNode != null)
 			{
-				if (ChildNode.NodeType == TXmlNodeType.ntElement)
+				if (ChildNode.NodeType == 1)
 				{
 					string NodeName = SBUtils.__Global.LowerCase(ChildNode.LocalName);
 					if (NodeName == "countersignature")

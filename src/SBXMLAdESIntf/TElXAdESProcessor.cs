@@ -329,7 +329,7 @@ namespace SBXMLAdESIntf {
             int RetVal, i, n;
             TElXMLDOMElement Element;
             TElXMLNodeSet ElementsToTimestamp;
-            RetVal = (int) TSBXMLSecError.seSuccess;
+            RetVal = 0;
 
             // Throws if the signature has no QualifyingProperties. Otherwise creates the unsigned
             // containers the new timestamp is appended into.
@@ -412,7 +412,7 @@ namespace SBXMLAdESIntf {
                                 null);
                             // On failure nothing is appended and the half-built timestamp is freed
                             // below.
-                            if (RetVal == (int) TSBXMLSecError.seSuccess) {
+                            if (RetVal == 0) {
                               AppendUnsignedSignatureProperty(Timestamp, Formatter);
                             }
                         } finally
@@ -458,7 +458,7 @@ namespace SBXMLAdESIntf {
                                 ATSPClient,
                                 FCryptoProviderManager,
                                 null);
-                            if (RetVal == (int) TSBXMLSecError.seSuccess) {
+                            if (RetVal == 0) {
                               AppendUnsignedSignatureProperty(Timestamp122, Formatter);
                             }
                         } finally
@@ -501,7 +501,7 @@ namespace SBXMLAdESIntf {
                                 GenTimestamp.AddTimestampData(ElementsToTimestamp[i]);
                             }
                             RetVal = GenTimestamp.Timestamp();
-                            if (RetVal == (int) TSBXMLSecError.seSuccess) {
+                            if (RetVal == 0) {
                               AppendUnsignedSignatureProperty(GenTimestamp, Formatter);
                             }
                         } finally
@@ -521,7 +521,7 @@ namespace SBXMLAdESIntf {
             }
             // The in-memory property lists are rebuilt from XML so that later timestamps see the
             // one just added, with its RelativeIndex.
-            if (RetVal == (int) TSBXMLSecError.seSuccess) {
+            if (RetVal == 0) {
                 ReloadUnsignedSignatureProperties();
             }
             return RetVal;
@@ -1382,7 +1382,7 @@ namespace SBXMLAdESIntf {
                     // An orphan signature is written into the given element. A signature is
                     // generated only if SignedInfo has no canonicalization method yet, which is
                     // taken to mean it was never computed.
-                    XMLSigner.SignatureType = (Int32) TSBXMLSignatureType.xstOrphan;
+                    XMLSigner.SignatureType = xstOrphan;
                     if (String.IsNullOrEmpty(XMLSigner.Signature.SignedInfo.CanonicalizationMethod)) {
                         XMLSigner.GenerateSignature();
                     }
@@ -1421,7 +1421,7 @@ namespace SBXMLAdESIntf {
         /// The overloads without a digest method default to SHA-1 and no formatter.
         /// </summary>
         public void AddAttributeCertificateRefs(TElCustomCertStorage Certs) {
-            AddAttributeCertificateRefs(Certs, (Int16) TSBDigestMethodUri.smSHA1, null);
+            AddAttributeCertificateRefs(Certs, xdmSHA1, null);
         }
 
         public virtual void AddAttributeCertificateRefs(
@@ -1463,7 +1463,7 @@ namespace SBXMLAdESIntf {
         }
 
         public void AddCompleteCertificateRefs(TElCustomCertStorage Certs) {
-            AddCompleteCertificateRefs(Certs, (Int16) TSBDigestMethodUri.smSHA1, null);
+            AddCompleteCertificateRefs(Certs, xdmSHA1, null);
         }
 
         public virtual void AddCompleteCertificateRefs(
@@ -1510,7 +1510,7 @@ namespace SBXMLAdESIntf {
             AddAttributeRevocationRefs(
                 CRLs,
                 OCSPResponses,
-                (Int16) TSBDigestMethodUri.smSHA1,
+                xdmSHA1,
                 true,
                 null);
         }
@@ -1574,7 +1574,7 @@ namespace SBXMLAdESIntf {
             TElCustomCRLStorage CRLs,
             ArrayList OCSPResponses)
         {
-            AddCompleteRevocationRefs(CRLs, OCSPResponses, (Int16) TSBDigestMethodUri.smSHA1, true, null);
+            AddCompleteRevocationRefs(CRLs, OCSPResponses, xdmSHA1, true, null);
         }
 
         public void AddCompleteRevocationRefs(
@@ -1629,7 +1629,7 @@ namespace SBXMLAdESIntf {
         }
 
         public TSBXAdESValidity AddValidationDataRefs() {
-            return AddValidationDataRefs(null, true, true, (Int16) TSBDigestMethodUri.smSHA1, true, null);
+            return AddValidationDataRefs(null, true, true, xdmSHA1, true, null);
         }
 
         public virtual TSBXAdESValidity AddValidationDataRefs(

@@ -57,7 +57,7 @@ namespace SBXMLEnc
 					    // checked.
 					    for (int i = Result.Count - 1; i >= 0; i--)
 					    {
-						    if (Result[i].NodeType == TXmlNodeType.ntElement)
+						    if (Result[i].NodeType == 1)
 						    {
 							    TElXMLDOMElement el = Result[i] as TElXMLDOMElement;
 							    // The id is matched against the "Id", "id" and "ID" attributes,
@@ -152,7 +152,7 @@ namespace SBXMLEnc
 		    // rejects the whole transform.
 		    for (TElXMLDOMNode child = Element.FirstChild; child != null; child = child.NextSibling)
 		    {
-			    if ((child.NodeType == TXmlNodeType.ntElement) && (child.LocalName == "Except"))
+			    if ((child.NodeType == 1) && (child.LocalName == "Except"))
 			    {
 				    TElXMLDOMElement el = child as TElXMLDOMElement;
 				    // Id and URI are taken as they are. A missing attribute gives whatever the
@@ -161,7 +161,7 @@ namespace SBXMLEnc
 			    }
 			    else
 			    {
-				    if ((child.NodeType != TXmlNodeType.ntText) && (child.NodeType != TXmlNodeType.ntComment))
+				    if ((child.NodeType != 3) && (child.NodeType != 8))
 					    throw new SBXMLDefs.EElXMLTransformError("Invalid XML element.");
 			    }
 		    }
@@ -636,7 +636,7 @@ namespace SBXMLEnc
 	    private TElXMLDOMNode FindTextNode(TElXMLDOMNode Node, string Text)
 	    {
 		    TElXMLDOMNode Result = null;
-		    if ((Node.NodeType == TXmlNodeType.ntText) && ((Node as TElXMLDOMText).Data == Text))
+		    if ((Node.NodeType == 3) && ((Node as TElXMLDOMText).Data == Text))
 			    return Node;
 		    Node = Node.FirstChild;
 		    while ((Node != null) && (Result == null))
@@ -778,7 +778,7 @@ namespace SBXMLEnc
 			    {
 				    // Only element nodes are decrypted, and their plaintexts are concatenated in
 				    // the order the query returned them, without separators.
-				    if (NodeSet[i].NodeType == TXmlNodeType.ntElement)
+				    if (NodeSet[i].NodeType == 1)
 					    FTransformedData = SBUtils.__Global.SBConcatBuffers(FTransformedData, DecryptBinary(NodeSet[i] as TElXMLDOMElement));
 			    }
 		    }
@@ -805,7 +805,7 @@ namespace SBXMLEnc
 				    int to1_ = NodeSet.Count - 1;
 				    for (int i = 0; i <= to1_; i++)
 				    {
-					    if (NodeSet[i].NodeType == TXmlNodeType.ntElement)
+					    if (NodeSet[i].NodeType == 1)
 						    FTransformedData = SBUtils.__Global.SBConcatBuffers(FTransformedData, DecryptBinary(NodeSet[i] as TElXMLDOMElement));
 				    }
 			    }

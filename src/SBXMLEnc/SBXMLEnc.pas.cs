@@ -487,7 +487,7 @@ namespace SBXMLEnc
 					if (FKeyInfo[J] is TElXMLKeyInfoNode)
 					{
 						SBXMLCore.TElXMLDOMNode Node = (FKeyInfo[J] as TElXMLKeyInfoNode).Value;
-						if (Node.NodeType == SBXMLCore.TElXMLNodeType.Element && Node.LocalName == "EncryptedKey" && (Node.NamespaceURI == "http://www.w3.org/2001/04/xmlenc#" || Node.Prefix == "xenc"))
+						if (Node.NodeType == 1 && Node.LocalName == "EncryptedKey" && (Node.NamespaceURI == "http://www.w3.org/2001/04/xmlenc#" || Node.Prefix == "xenc"))
 						{
 							__self.EncryptedKey.LoadFromXML(Node as SBXMLCore.TElXMLDOMElement);
 							FKeyInfo.Delete(J);

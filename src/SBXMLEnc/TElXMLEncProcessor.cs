@@ -98,7 +98,7 @@ namespace SBXMLEnc {
             finally
             {
                 object cryptoObj = crypto;
-                __Global.FreeAndNil(ref cryptoObj);
+                SBUtils.__Global.FreeAndNil(ref cryptoObj);
                 crypto = cryptoObj as TElSymmetricCryptoFactory;
             }
             return result;
@@ -113,7 +113,7 @@ namespace SBXMLEnc {
             object toFree;
             if (FOwnRSAKeyMaterial) {
                 toFree = FRSAKeyMaterial;
-                __Global.FreeAndNil(ref toFree);
+                SBUtils.__Global.FreeAndNil(ref toFree);
                 FRSAKeyMaterial = toFree as TElRSAKeyMaterial;
             }
             else {
@@ -245,7 +245,7 @@ namespace SBXMLEnc {
                 }
                 else {
                     toFree = km;
-                    __Global.FreeAndNil(ref toFree);
+                    SBUtils.__Global.FreeAndNil(ref toFree);
                     km = toFree as TElPublicKeyMaterial;
                 }
             }
@@ -274,11 +274,11 @@ namespace SBXMLEnc {
                 try {
                     if (Disposing) {
                         object toFree = this.FEncryptedData;
-                        __Global.FreeAndNil(ref toFree);
+                        SBUtils.__Global.FreeAndNil(ref toFree);
                         this.FEncryptedData = toFree as TElXMLEncryptedData;
                         if (FOwnRSAKeyMaterial) {
                             toFree = FRSAKeyMaterial;
-                            __Global.FreeAndNil(ref toFree);
+                            SBUtils.__Global.FreeAndNil(ref toFree);
                             FRSAKeyMaterial = toFree as TElRSAKeyMaterial;
                         }
                         else {

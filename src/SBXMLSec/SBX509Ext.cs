@@ -184,7 +184,7 @@ namespace SBXMLSec
                 TElXMLKeyInfoItem item_ = null;
                 // Children count as signature elements by namespace or by the "ds" prefix alone,
                 // matching the test applied to the KeyInfo element itself.
-                if ((child_.NodeType == SBXMLDefs.TXMLNodeType.ntElement) &&
+                if ((child_.NodeType == 1) &&
                     ((child_.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#") || (child_.Prefix == "ds")))
                 {
                     if (child_.LocalName == "KeyName")
@@ -199,7 +199,7 @@ namespace SBXMLSec
                         TElXMLDOMNode keyValueChild_ = child_.FirstChild;
                         while (keyValueChild_ != null)
                         {
-                            if (keyValueChild_.NodeType == SBXMLDefs.TXMLNodeType.ntElement)
+                            if (keyValueChild_.NodeType == 1)
                             {
                                 if (keyValueChild_.LocalName == "RSAKeyValue")
                                 {
@@ -240,7 +240,7 @@ namespace SBXMLSec
                         item_ = new TElXMLKeyInfoNode(false);
                     }
                 }
-                else if ((child_.NodeType == SBXMLDefs.TXMLNodeType.ntElement) &&
+                else if ((child_.NodeType == 1) &&
                          ((child_.NamespaceURI == "http://www.w3.org/2001/04/xmlenc#") ||
                           (child_.Prefix == "xenc")))
                 {

@@ -377,7 +377,7 @@ public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCus
   Node = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "DigestValue");
   if (Formatter != null)
     Formatter.AppendElementWithText(Result, Node, SBXMLUtils.__Global.ConvertToBase64String(FDigestValue), 
-      TElXMLCustomFormatter.TextType.dataText);
+      1);
   else
   {
     SBXMLUtils.__Global.AddTextToXMLElement(SBXMLUtils.__Global.ConvertToBase64String(FDigestValue), Node);

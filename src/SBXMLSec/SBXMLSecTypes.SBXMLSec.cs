@@ -40,7 +40,7 @@ namespace SBXMLSec
 		{
 			TElXMLKeyInfoAgreementMethod _ = this;
 			FAlgorithm = "";
-			SBUtils.Unit.SetLength(ref FKANonce, 0);
+			SBUtils.__Global.SetLength(ref FKANonce, 0);
 			FDigestMethod = "";
 			if (Element == null)
 				throw new SBXMLDefs.EElXMLEncryptedDataStructureError("No XML element available.");
@@ -91,7 +91,7 @@ namespace SBXMLSec
 				string s;
 				s = SBXMLUtils.Unit.ConvertToBase64String(FKANonce);
 				if (Formatter != null)
-					Formatter.AppendElementWithText((node as SBXMLCore.TElXMLDOMElement), e, s, (short) (SBXMLCore.XTextType.xttBase64));
+					Formatter.AppendElementWithText((node as SBXMLCore.TElXMLDOMElement), e, s, 1);
 				else
 				{
 					SBXMLUtils.Unit.AddTextToXMLElement(s, e);
@@ -145,7 +145,7 @@ namespace SBXMLSec
 				// If any child fails, the partly built node is released before the exception is
 				// rethrown, and the caller receives nothing.
 				Object TempObj = node;
-				SBUtils.Unit.FreeAndNil(ref TempObj);
+				SBUtils.__Global.FreeAndNil(ref TempObj);
 				node = TempObj as SBXMLCore.TElXMLDOMNode;
 				throw;
 			}
@@ -777,7 +777,7 @@ namespace SBXMLSec
 			_stop1 = FOIDs.Count - 1;
 			for (int I = 0; I <= _stop1; I++)
 			{
-				if (SBUtils.Unit.CompareContent((FOIDs[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOIDs[I] as byte[]), OID ))
 				{
 					index = I;
 					break;
@@ -803,7 +803,7 @@ namespace SBXMLSec
 			if (index >= 0)
 				oid = (FOIDs[index] as byte[]);
 			else
-				oid = SBUtils.Unit.EmptyBuffer;
+				oid = SBUtils.__Global.EmptyBuffer;
 			return oid;
 		}
 		
@@ -832,7 +832,7 @@ namespace SBXMLSec
 			_stop1 = FOrders.Count - 1;
 			for (int I = 0; I <= _stop1; I++)
 			{
-				if (SBUtils.Unit.CompareContent((FOrders[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOrders[I] as byte[]), OID ))
 				{
 					index = I;
 					break;
@@ -855,12 +855,12 @@ namespace SBXMLSec
 				FOrders.Add(OID);
 			else if (Index < FOrders.Count)
 			{
-				if (!SBUtils.Unit.CompareContent((FOrders[Index] as byte[]), OID ))
+				if (!SBUtils.__Global.CompareContent((FOrders[Index] as byte[]), OID ))
 				{
 					// An empty placeholder slot, left by earlier padding, is overwritten. A real
 					// entry is pushed down by an insert instead, so OIDs already ordered keep
 					// their relative order.
-					if (SBUtils.Unit.CompareContent((FOrders[Index] as byte[]), SBUtils.Unit.EmptyBuffer ))
+					if (SBUtils.__Global.CompareContent((FOrders[Index] as byte[]), SBUtils.__Global.EmptyBuffer ))
 						FOrders[Index] = OID;
 					else
 						FOrders.Insert(Index, OID);
@@ -877,7 +877,7 @@ namespace SBXMLSec
 					int _stop1;
 					_stop1 = Index - FOrders.Count - 1;
 					for (int I = 0; I <= _stop1; I++)
-						FOrders.Add(SBUtils.Unit.EmptyBuffer);
+						FOrders.Add(SBUtils.__Global.EmptyBuffer);
 				}
 				FOrders.Add(OID);
 			}
@@ -889,7 +889,7 @@ namespace SBXMLSec
 			// the OID just appended at the end is removed as well.
 			for (int I = FOrders.Count - 1; I >= _stop2; I--)
 			{
-				if (SBUtils.Unit.CompareContent((FOrders[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOrders[I] as byte[]), OID ))
 					FOrders.RemoveAt(I);
 			}
 		}

@@ -58,7 +58,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
     /// </summary>
     protected internal override void LoadFromXML(SBXMLCore.TElXMLDOMNode Element) { 
 
-        SBXMLUtils.TElXMLIssuerSerial IssuerSerial = null;
+        SBXMLSec.TElXMLIssuerSerial IssuerSerial = null;
         SBRDN.TElRelativeDistinguishedName SubjectRDN = null;
         byte[] TempBuffer;
         SBX509.TElX509Certificate Certificate = null;
@@ -223,7 +223,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 // formatting. The other values are base64 and are trimmed.
                 TempStr = __Global.FormatRDN(FSubjectRDNs[I] as SBRDN.TElRelativeDistinguishedName);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SubjectRDN, TempStr, SBXMLCore.TElXMLFormatter.SpacePreserve);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SubjectRDN, TempStr, 0);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, SubjectRDN);
                     Result.AppendChild(SubjectRDN);
@@ -238,7 +238,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 SKI = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "X509SKI");
                 TempStr = SBXMLUtils.__Global.ConvertToBase64String(FSKIs[I] as byte[]);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SKI, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SKI, TempStr, 1);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, SKI);
                     Result.AppendChild(SKI);
@@ -259,7 +259,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                     SBUtils.__Global.Move(FCertStorage[I].CertificateBinary, 0, TempBuffer, 0, (int)FCertStorage[I].CertificateSize);
                     TempStr = SBXMLUtils.__Global.ConvertToBase64String(TempBuffer);
                     if (Formatter != null) { 
-                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, 1);
                     } else { 
                         SBXMLUtils.__Global.AddTextToXMLElement(TempStr, Certificate);
                         Result.AppendChild(Certificate);
@@ -272,7 +272,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                     SBUtils.__Global.Move(__self.Certificate.CertificateBinary, 0, TempBuffer, 0, (int)__self.Certificate.CertificateSize);
                     TempStr = SBXMLUtils.__Global.ConvertToBase64String(TempBuffer);
                     if (Formatter != null) { 
-                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, 1);
                     } else { 
                         SBXMLUtils.__Global.AddTextToXMLElement(TempStr, Certificate);
                         Result.AppendChild(Certificate);
@@ -289,7 +289,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 CRL = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "X509CRL");
                 TempStr = SBXMLUtils.__Global.ConvertToBase64String(FCRLData);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, CRL, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, CRL, TempStr, 1);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, CRL);
                     Result.AppendChild(CRL);
@@ -460,7 +460,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 } 
 
                 for (int I = 0; I <= FCertStorage.Count - 1; ++I) { 
-                    SBXMLUtils.TElXMLIssuerSerial IssuerSerial = new SBXMLUtils.TElXMLIssuerSerial();
+                    SBXMLSec.TElXMLIssuerSerial IssuerSerial = new SBXMLSec.TElXMLIssuerSerial();
                     IssuerSerial.IssuerRDN.Assign(FCertStorage[I].IssuerRDN);
                     IssuerSerial.SerialNumber = SBUtils.__Global.CloneBuffer(FCertStorage[I].SerialNumber);
                     FIssuerSerials.Add(IssuerSerial);
@@ -478,7 +478,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 } 
             } else { 
                 if (FCertificate != null) { 
-                    SBXMLUtils.TElXMLIssuerSerial IssuerSerial = new SBXMLUtils.TElXMLIssuerSerial();
+                    SBXMLSec.TElXMLIssuerSerial IssuerSerial = new SBXMLSec.TElXMLIssuerSerial();
                     IssuerSerial.IssuerRDN.Assign(__self.Certificate.IssuerRDN);
                     IssuerSerial.SerialNumber = SBUtils.__Global.CloneBuffer(__self.Certificate.SerialNumber);
                     FIssuerSerials.Add(IssuerSerial);

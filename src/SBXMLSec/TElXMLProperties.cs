@@ -81,7 +81,7 @@ namespace SBXMLSec
 			{
 				// Only element children whose namespace or prefix matches are accepted. Text and
 				// comment nodes are skipped, and any other node aborts the load.
-				if (n.NodeType == SBXMLCore.__Global.xeElementNode && (!((n.NamespaceURI != FNamespaceURI)) || n.Prefix == FPrefix))
+				if (n.NodeType == 1 && (!((n.NamespaceURI != FNamespaceURI)) || n.Prefix == FPrefix))
 				{
 					if (n.LocalName == FNamePrefix + "Property")
 					{
@@ -100,7 +100,7 @@ namespace SBXMLSec
 						throw new EElXMLError("Invalid XML element.");
 					}
 				}
-				else if (n.NodeType != SBXMLCore.__Global.xeTextNode && n.NodeType != SBXMLCore.__Global.xeCommentNode)
+				else if (n.NodeType != 3 && n.NodeType != 8)
 				{
 					throw new EElXMLError("Invalid XML element.");
 				}

@@ -31,6 +31,8 @@ namespace SBXMLSec
 		public const short xstDetached= 1;
 		public const short xstEnveloping= 2;
 		public const short xstEnveloped= 4;
+		// Saved into the given element, as a counter signature is.
+		public const short xstOrphan= 8;
 
 		public const short xsmDSS= 0;
 		public const short xsmRSA_MD5= 1;

@@ -49,7 +49,7 @@ namespace SBXMLSig
 			node = Element.FirstChild;
 			while (node != null)
 			{
-				if ((node.NodeType == TXMLDOMNodeType.ELEMENT_NODE) && (node.LocalName == "Reference") && ((node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#") || (node.Prefix == "ds")))
+				if ((node.NodeType == 1) && (node.LocalName == "Reference") && ((node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#") || (node.Prefix == "ds")))
 				{
 					reference = new TElXMLReference();
 					Add(reference);

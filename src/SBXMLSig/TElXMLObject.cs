@@ -63,7 +63,7 @@ namespace SBXMLSig
 			node = Element.FirstChild;
 			while (node != null)
 			{
-				if ((node.NodeType == TXMLDOMNodeType.ELEMENT_NODE) && ((node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#") || (node.Prefix == "ds")))
+				if ((node.NodeType == 1) && ((node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#") || (node.Prefix == "ds")))
 				{
 					if (node.LocalName == "SignatureProperties")
 					{
@@ -88,7 +88,7 @@ namespace SBXMLSig
 						FDataList.Add(node.CloneNode(true));
 					}
 				}
-				else if ((node.NodeType != TXMLDOMNodeType.TEXT_NODE) || !String.IsNullOrEmpty(SBUtils.__Global.Trim(node.NodeValue)))
+				else if ((node.NodeType != 3) || !String.IsNullOrEmpty(SBUtils.__Global.Trim(node.NodeValue)))
 				{
 					FDataList.Add(node.CloneNode(true));
 				}

@@ -37,7 +37,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
                 // A segment ends either at a step that needs finalizing or at the last step. For
                 // example, with steps A, F, B where F needs finalizing, the segments are A,F and
                 // B.
-                if (SBUtils.TElSet.op_In((short)TransformProperty.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) || 
+                if (SBUtils.TElSet.op_In(__Global.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) || 
                     ia == FTransforms.Count - 1)
                 {
                     C14NTransform = new TElXMLC14NTransform();
@@ -46,7 +46,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
                     // If the closing step needs finalizing, it is folded in with the rest of the
                     // segment. Otherwise it is left out here and handled on its own after the
                     // segment's C14N step is added.
-                    int j = SBUtils.TElSet.op_In((short)TransformProperty.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) ? ia : ia - 1;
+                    int j = SBUtils.TElSet.op_In(__Global.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) ? ia : ia - 1;
                     int jb = firstIndex;
                     if (jb <= j)
                     {
@@ -65,7 +65,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
                                     optimizedChain.Add(transform.Clone());
                             }
                             else if ((transform is TElXMLNullTransform) || 
-                                SBUtils.TElSet.op_In((short)TransformProperty.tpFinalizeRequired, (FTransforms[jb] as TElXMLTransform).FTransformProperties) || 
+                                SBUtils.TElSet.op_In(__Global.tpFinalizeRequired, (FTransforms[jb] as TElXMLTransform).FTransformProperties) || 
                                 optimizedChain.Count <= 0 || 
                                 !(optimizedChain.FTransforms[optimizedChain.Count - 1] as TElXMLTransform).ConcatTransforms(transform))
                             {
@@ -88,12 +88,12 @@ public class TElXMLTransformChain : TElXMLCustomElement
 
                     // The last step of the chain, when it needs no finalizing, is merged or
                     // appended after the segment's C14N step.
-                    if (!SBUtils.TElSet.op_In((short)TransformProperty.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties))
+                    if (!SBUtils.TElSet.op_In(__Global.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties))
                     {
                         TElXMLTransform transform = FTransforms[ia] as TElXMLTransform;
                         j = optimizedChain.Count;
                         if((transform is TElXMLNullTransform) || 
-                            SBUtils.TElSet.op_In((short)TransformProperty.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) || 
+                            SBUtils.TElSet.op_In(__Global.tpFinalizeRequired, (FTransforms[ia] as TElXMLTransform).FTransformProperties) || 
                             j <= 0 || 
                             !(optimizedChain.FTransforms[j - 1] as TElXMLTransform).ConcatTransforms(transform))
                         {
@@ -124,7 +124,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
             data = Data;
         else
             SBUtils.__Global.SetLength(ref data, 0);
-        short dataType = (short)TransformedDataType.tdtBytes;
+        short dataType = __Global.tdtBinary;
         TElXMLTransformChain chain = OptimizeTransformChain();
         try
         {
@@ -156,22 +156,22 @@ public class TElXMLTransformChain : TElXMLCustomElement
                             // pick their input from dataType.
                             SBUtils.__Global.SetLength(ref data, 0);
                         }
-                        else if (dataType == (short)TransformedDataType.tdtNodes)
+                        else if (dataType == __Global.tdtNodes)
                             dataType = transform.TransformData(Nodes, ReferenceNodes);
-                        else if (dataType == (short)TransformedDataType.tdtNode)
+                        else if (dataType == __Global.tdtNode)
                             dataType = transform.TransformData(Node, ReferenceNode);
                         else
                             dataType = transform.TransformData(data);
                     }
 
-                    if (dataType == (short)TransformedDataType.tdtBytes)
+                    if (dataType == __Global.tdtBinary)
                         data = transform.TransformedData;
-                    else if (dataType == (short)TransformedDataType.tdtNode)
+                    else if (dataType == __Global.tdtNode)
                     {
                         Node = transform.TransformedNode;
                         ReferenceNode = transform.ReferenceNode;
                     }
-                    else if (dataType == (short)TransformedDataType.tdtNodes)
+                    else if (dataType == __Global.tdtNodes)
                     {
                         Nodes = transform.TransformedNodes;
                         ReferenceNodes = transform.ReferenceNodes;
@@ -303,7 +303,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
         TElXMLDOMNode node = Element.FirstChild;
         while (node != null)
         {
-            if ((node.NodeType == (short)ELXMLDOMNodeType.ELNT_ELEMENT) && node.LocalName == "Transform")
+            if ((node.NodeType == 1) && node.LocalName == "Transform")
             {
                 TElXMLDOMElement transformElement = node as TElXMLDOMElement;
                 TElXMLTransform.MetaClass transformClass = __Global.FindTransformClass(transformElement["Algorithm"]);
@@ -318,8 +318,8 @@ public class TElXMLTransformChain : TElXMLCustomElement
                 Add(transform);
                 transform.LoadFromXML(transformElement);
             }
-            else if ((node.NodeType != (short)ELXMLDOMNodeType.ELNT_TEXT) && 
-                (node.NodeType != (short)ELXMLDOMNodeType.ELNT_COMMENT))
+            else if ((node.NodeType != 3) && 
+                (node.NodeType != 8))
                 throw(new EElXMLTransformError("Invalid XML element."));
             node = node.NextSibling;
         }

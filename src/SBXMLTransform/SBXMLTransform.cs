@@ -171,7 +171,7 @@ namespace SBXMLTransform
 
 		public TElXMLC14NTransform() : base()
 		{
-			FTransformProperties = new SBUtils.TElXMLTransformProperty[] {SBUtils.TElXMLTransformProperty.xtpCanonicalization, SBUtils.TElXMLTransformProperty.xtpCanonicalizationBlocking};
+			FTransformProperties = (SBUtils.TElSet)new object[] {__Global.xtpCanonicalization, __Global.xtpCanonicalizationBlocking};
 			FCanonicalizationMethod = 1; FInclNSPrefixList = "";
 		}
 
@@ -220,11 +220,11 @@ namespace SBXMLTransform
 			// throws as well.
 			for (TElXMLDOMNode curNode = Element.FirstChild; curNode != null; curNode = curNode.NextSibling)
 			{
-				if ((curNode.NodeType == SBXMLCore.__Global.XML_ELEMENT_NODE) && (curNode.LocalName == "InclusiveNamespaces"))
+				if ((curNode.NodeType == 1) && (curNode.LocalName == "InclusiveNamespaces"))
 				{
 					InclusiveNamespacesPrefixList = ((TElXMLDOMElement) curNode)["PrefixList"];
 				}
-				else if ((curNode.NodeType != SBXMLCore.__Global.XML_TEXT_NODE) && (curNode.NodeType != SBXMLCore.__Global.XML_COMMENT_NODE))
+				else if ((curNode.NodeType != 3) && (curNode.NodeType != 8))
 					throw new EElXMLTransformError("Invalid XML element.");
 			}
 
@@ -428,7 +428,7 @@ namespace SBXMLTransform
 
 		public TElXMLEnvelopedSignatureTransform() : base()
 		{
-			FTransformProperties = new SBUtils.TElXMLTransformProperty[] {SBUtils.TElXMLTransformProperty.xtpCanonicalization, SBUtils.TElXMLTransformProperty.xtpCanonicalizationBlocking};
+			FTransformProperties = (SBUtils.TElSet)new object[] {__Global.xtpCanonicalization, __Global.xtpCanonicalizationBlocking};
 			FStrictMode = __Global.DefaultEnvelopedSignatureTransformStrictMode;
 		}
 

@@ -29,6 +29,11 @@ namespace SBXMLTransform
 		/// </summary>
 		public const short tpConcatenate = (short)1;
 		public const short tpC14NCommutative = (short)2;
+		// A step that closes a segment of the optimized chain.
+		public const short tpFinalizeRequired = (short)3;
+		public const short tpSupportsBinaryData = (short)4;
+		public const short xtpCanonicalization = (short)5;
+		public const short xtpCanonicalizationBlocking = (short)6;
 		public const string sfCantApplyTransformToBinary = "Cann't apply {0} transform to binary data. ({1})";
 
 		internal const short C14NMethodNone = (short)0;
@@ -349,7 +354,7 @@ namespace SBXMLTransform
 						// Text directly under the document node is skipped for every method except
 						// None. This matches canonical XML, which emits no whitespace outside the
 						// document element.
-						if (aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && Node.NodeType == SBXMLCore.TElXMLNodeType.TEXT_NODE)
+						if (aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && Node.NodeType == 3)
 							continue;
 
 						string tmp = Node.GetOuterXMLCanonical(aMethod);
@@ -358,7 +363,7 @@ namespace SBXMLTransform
 						// once an element has been emitted, and after it otherwise. Example: a
 						// comment before the root gives "<!--c-->\n<root/>", and one after it
 						// gives "<root/>\n<!--c-->".
-						if (((tmp != null) ? tmp.Length : 0) > 0 && aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && (Node.NodeType == SBXMLCore.TElXMLNodeType.COMMENT_NODE || Node.NodeType == SBXMLCore.TElXMLNodeType.PROCESSING_INSTRUCTION_NODE))
+						if (((tmp != null) ? tmp.Length : 0) > 0 && aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && (Node.NodeType == 8 || Node.NodeType == 7))
 						{
                             if (Needtouse)
                                 tmp = "\n" + tmp;

@@ -178,7 +178,7 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 		: base ()
 	{
 		FTransformProperties = (new SBUtils.TElSet((object)(new short[]{	
-														(short)(TransformPropertyEnum.tpSupportsBinaryData)})));
+														__Global.tpSupportsBinaryData})));
 		FItems = new ArrayList();
 	}
 	
@@ -242,11 +242,11 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 				string tmpStr0 = NextNode["Filter"];
 				tmpStr0 = tmpStr0.Trim().ToLower();
 				if (tmpStr0 == "intersect") {
-					Item.Filter = (short)(TSBXMLFilterType.xftIntersect);
+					Item.Filter = __Global.xfIntersect;
 				} else if (tmpStr0 == "subtract") {
-					Item.Filter = (short)(TSBXMLFilterType.xftSubtract);
+					Item.Filter = __Global.xfSubtract;
 				} else {
-					Item.Filter = (short)(TSBXMLFilterType.xftUnion);
+					Item.Filter = __Global.xfUnion;
 				}
 				
 				int tmp0 = NextNode.Attributes.Count - 1;
@@ -286,9 +286,9 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 			Item = (TElXMLXPathFilterItem)(FItems[i]);
 			// Always written in the filter2 namespace whichever namespace the item was read from.
 			XPathNode = Document.CreateElementNS("http://www.w3.org/2002/06/xmldsig-filter2", "XPath");
-			if (Item.Filter == (short)(TSBXMLFilterType.xftIntersect)) {
+			if (Item.Filter == __Global.xfIntersect) {
 				Filter = "intersect";
-			} else if (Item.Filter == (short)(TSBXMLFilterType.xftSubtract)) {
+			} else if (Item.Filter == __Global.xfSubtract) {
 				Filter = "subtract";
 			} else {
 				Filter = "union";

@@ -111,7 +111,7 @@ public class TElXMLXPathTransform : TElXMLTransform
 		: base ()
 	{
 		FTransformProperties = (new SBUtils.TElSet((object)(new short[]{	
-														(short)(TransformPropertyEnum.tpSupportsBinaryData)})));
+														__Global.tpSupportsBinaryData})));
 		FNamespaceMap = new TElXMLNamespaceMap();
 		FFullNamespaceMap = new TElXMLNamespaceMap();
 	}
