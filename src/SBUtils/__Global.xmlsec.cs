@@ -16,6 +16,17 @@ namespace SBUtils
 			return Buffer == null ? "" : Encoding.UTF8.GetString(Buffer);
 		}
 
+		/// <summary>True when Count bytes of A from IndexA equal those of B from IndexB (false when either is too short).</summary>
+		public static bool CompareMem(byte[] A, int IndexA, byte[] B, int IndexB, int Count)
+		{
+			if (A == null || B == null || IndexA + Count > A.Length || IndexB + Count > B.Length)
+				return false;
+			for (int i = 0; i < Count; i++)
+				if (A[IndexA + i] != B[IndexB + i])
+					return false;
+			return true;
+		}
+
 		/// <summary>Writes A big-endian into Buffer, four bytes per word of A.</summary>
 		public static void LIntToPointer(SBMath.TLInt A, ref byte[] Buffer)
 		{

@@ -393,7 +393,7 @@ namespace SBXMLAdES
 			NoticeNumbers = Document.CreateElementNS(FNamespaceURI, "Organization");
 			if (Formatter != null)
 			{
-				Formatter.AppendElementWithText(result, NoticeNumbers, FOrganization);
+				Formatter.AppendElementWithText(result, NoticeNumbers, FOrganization, 0);
 			}
 			else
 			{
@@ -413,7 +413,7 @@ namespace SBXMLAdES
 				IntElement = Document.CreateElementNS(FNamespaceURI, "int");
 				if (Formatter != null)
 				{
-					Formatter.AppendElementWithText(NoticeNumbers, IntElement, SBUtils.__Global.IntToStr(FNoticeNumbers[I]));
+					Formatter.AppendElementWithText(NoticeNumbers, IntElement, SBUtils.__Global.IntToStr(FNoticeNumbers[I]), 0);
 				}
 				else
 				{

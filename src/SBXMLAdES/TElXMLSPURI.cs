@@ -68,7 +68,7 @@ namespace SBXMLAdES
 			// Text is written even when empty, so an empty URI produces an empty element.
 			if (Formatter != null)
 			{
-				Formatter.AppendText(result, FURI);
+				Formatter.AppendText(result, FURI, 0);
 			}
 			else
 			{

@@ -117,7 +117,7 @@ namespace SBXMLAdES
 				o = Document.CreateElementNS(FNamespaceURI, "ExplicitTex");
 				if (Formatter != null)
 				{
-					Formatter.AppendElementWithText(result, o, FExplicitTex);
+					Formatter.AppendElementWithText(result, o, FExplicitTex, 0);
 				}
 				else
 				{

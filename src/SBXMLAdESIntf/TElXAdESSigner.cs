@@ -396,7 +396,7 @@ namespace SBXMLAdESIntf
 			return Result;
 		}
 
-		public TElXAdESSigner(System.ComponentModel.Component AOwner)
+		public TElXAdESSigner(System.ComponentModel.Component AOwner) : base(AOwner)
 		{
 			FPolicyId = new SBXMLAdES.TElXMLSignaturePolicyId(1);
 			FProductionPlace = new SBXMLAdES.TElXMLSignatureProductionPlace(1);

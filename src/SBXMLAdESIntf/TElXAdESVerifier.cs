@@ -386,7 +386,7 @@ namespace SBXMLAdESIntf
 		}
 
 		// Constructor
-		public TElXAdESVerifier(System.ComponentModel.Component AOwner)
+		public TElXAdESVerifier(System.ComponentModel.Component AOwner) : base(AOwner)
 		{
 			FSigningCertificates = new SBCustomCertStorage.TElMemoryCertStorage(null);
 			FIndividualDataObjectsTSPInfos = new ArrayList();

@@ -600,7 +600,7 @@ namespace SBXMLEnc
 				    if ((((Reference != null) ? Reference.Length : 0)) > 0)
 				    {
 					    obj = FReferenceNodes;
-					    SBUtils.__Global.SetLength(ref obj, FTransformedNodes.Length);
+					    { var a = obj as TElXMLDOMNode[]; SBUtils.__Global.SetLength(ref a, FTransformedNodes.Length); obj = a; }
 					    FReferenceNodes = obj as TElXMLDOMNode[];
 					    int to1_ = FTransformedNodes.Length - 1;
 					    // Only the newly added nodes get Reference[i]. For example, if the first

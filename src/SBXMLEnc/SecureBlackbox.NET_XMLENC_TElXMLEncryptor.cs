@@ -754,7 +754,7 @@ namespace SBXMLEnc
 			
 		}
 
-		public TElXMLEncryptor()
+		public TElXMLEncryptor() : base(null)
 		{
 			
 		}

@@ -102,7 +102,7 @@ namespace SBXMLEnc
 				r = SBXMLUtils.__Global.ConvertToBase64String(FCipherValue);
 				if (Formatter != null)
 				{
-					Formatter.AppendElementWithText(e, t, r, true);
+					Formatter.AppendElementWithText(e, t, r, 1);
 				}
 				else
 				{

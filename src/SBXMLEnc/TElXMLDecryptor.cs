@@ -833,7 +833,7 @@ namespace SBXMLEnc
         }
 
         // Creates an instance of the class
-        public TElXMLDecryptor()
+        public TElXMLDecryptor() : base(null)
         {
         }
 		

@@ -114,7 +114,7 @@ namespace SBXMLEnc
 				{
 					// The last argument differs from the Base64 OAEPparams case below, which
 					// passes true.
-					Formatter.AppendElementWithText(e, t, r, false);
+					Formatter.AppendElementWithText(e, t, r, 0);
 				}
 				else
 				{
@@ -133,7 +133,7 @@ namespace SBXMLEnc
 				r = SBXMLUtils.__Global.ConvertToBase64String(FOAEPparams);
 				if (Formatter != null)
 				{
-					Formatter.AppendElementWithText(e, t, r, true);
+					Formatter.AppendElementWithText(e, t, r, 1);
 				}
 				else
 				{

@@ -264,7 +264,7 @@ namespace SBXMLTransform
                 else
                 {
                     Temp = ReferenceNodeList;
-                    SBUtils.__Global.SetLength(ref Temp, Nodes.Count);
+                    { var a = Temp as SBXMLCore.TElXMLDOMNode[]; SBUtils.__Global.SetLength(ref a, Nodes.Count); Temp = a; }
                     ReferenceNodeList = Temp as SBXMLCore.TElXMLDOMNode[];
                 }
 
@@ -302,7 +302,7 @@ namespace SBXMLTransform
                 // The reference array was sized to the whole set and is trimmed to the number of
                 // copies actually appended.
                 Temp = ReferenceNodeList;
-                SBUtils.__Global.SetLength(ref Temp, Index);
+                { var a = Temp as SBXMLCore.TElXMLDOMNode[]; SBUtils.__Global.SetLength(ref a, Index); Temp = a; }
                 ReferenceNodeList = Temp as SBXMLCore.TElXMLDOMNode[];
 			}
 		}
