@@ -53,7 +53,7 @@ namespace SBXMLSec
 			SBXMLCore.TElXMLDOMElement e;
 			e = __Global.FindChildElementEnc((Element as SBXMLCore.TElXMLDOMElement), "KA-Nonce");
 			if (e != null)
-				FKANonce = SBXMLUtils.Unit.ConvertFromBase64String(SBXMLUtils.Unit.GetStrictTextFromXMLElement(e));
+				FKANonce = SBXMLUtils.__Global.ConvertFromBase64String(SBXMLUtils.__Global.GetStrictTextFromXMLElement(e));
 			e = __Global.FindChildElementSig((Element as SBXMLCore.TElXMLDOMElement), "DigestMethod");
 			if (e != null)
 				FDigestMethod = e["Algorithm"];
@@ -89,12 +89,12 @@ namespace SBXMLSec
 			{
 				e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "KA-Nonce");
 				string s;
-				s = SBXMLUtils.Unit.ConvertToBase64String(FKANonce);
+				s = SBXMLUtils.__Global.ConvertToBase64String(FKANonce);
 				if (Formatter != null)
 					Formatter.AppendElementWithText((node as SBXMLCore.TElXMLDOMElement), e, s, 1);
 				else
 				{
-					SBXMLUtils.Unit.AddTextToXMLElement(s, e);
+					SBXMLUtils.__Global.AddTextToXMLElement(s, e);
 					node.AppendChild(e);
 				}
 			}
@@ -376,12 +376,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 				Parent.AppendChild(Child);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, Child);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, Child);
 			}
 			else
 				Parent.AppendChild(Child);
@@ -425,13 +425,13 @@ namespace SBXMLSec
 					if ((tagPrefix != null ? 
 					     tagPrefix.Length : 
 					     0) > 0)
-						SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+						SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 					Parent.AppendChild(node);
 				}
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, node);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, node);
 			}
 			else
 			{
@@ -451,7 +451,7 @@ namespace SBXMLSec
 			TElXMLFormatter _ = this;
 			if (FOnFormatElement == null && FOnFormatText == null)
 			{
-				SBXMLUtils.Unit.AddTextToXMLElement(ChildText, Child);
+				SBXMLUtils.__Global.AddTextToXMLElement(ChildText, Child);
 				Parent.AppendChild(Child);
 			}
 			else
@@ -475,12 +475,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 				Parent.AppendChild(Child);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, Child);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, Child);
 			}
 		}
 		
@@ -507,10 +507,10 @@ namespace SBXMLSec
 					FPath = prevPath;
 					FLevel--;
 				}
-				SBXMLUtils.Unit.AddTextToXMLElement(FormattedText, Parent);
+				SBXMLUtils.__Global.AddTextToXMLElement(FormattedText, Parent);
 			}
 			else
-				SBXMLUtils.Unit.AddTextToXMLElement(Text, Parent);
+				SBXMLUtils.__Global.AddTextToXMLElement(Text, Parent);
 		}
 		
 		public override void  InsertBefore(SBXMLCore.TElXMLDOMElement Parent, SBXMLCore.TElXMLDOMNode ChildRef, SBXMLCore.TElXMLCustomElement Child, SBXMLCore.TElXMLDOMDocument Document)
@@ -537,12 +537,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.InsertTextBeforeXMLElement(tagPrefix, Parent, ChildRef);
+					SBXMLUtils.__Global.InsertTextBeforeXMLElement(tagPrefix, Parent, ChildRef);
 				Parent.InsertBefore(node, ChildRef);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, node);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, node);
 			}
 			else
 				Parent.InsertBefore(Child.SaveToXML(Document, this), ChildRef);
