@@ -21,7 +21,7 @@ namespace SBXMLSig
 		protected byte[] CalculateHMAC(byte[] Buf, TElHMACKeyMaterial Key, short aMethod)
 		{
 			byte[] result = null;
-			__Global.SetLength(ref result, 0);
+			SBUtils.__Global.SetLength(ref result, 0);
 			
 			int sz = 0;
 			if (Buf != null)
@@ -45,7 +45,7 @@ namespace SBXMLSig
 			}
 			finally {
 				object hashObj = SBHashFunction_T;
-				__Global.FreeAndNil(ref hashObj);
+				SBUtils.__Global.FreeAndNil(ref hashObj);
 				SBHashFunction_T = hashObj as TElHashFunction;
 			}
 			return result;
@@ -64,7 +64,7 @@ namespace SBXMLSig
 			if (FOwnKeyMaterial)
 			{
 				obj = FKeyMaterial;
-				__Global.FreeAndNil(ref obj);
+				SBUtils.__Global.FreeAndNil(ref obj);
 				FKeyMaterial = obj as TElPublicKeyMaterial;
 			}
 			else FKeyMaterial = null;
@@ -225,7 +225,7 @@ namespace SBXMLSig
 				else
 				{
 					obj = keymat;
-					__Global.FreeAndNil(ref obj);
+					SBUtils.__Global.FreeAndNil(ref obj);
 					keymat = obj as TElPublicKeyMaterial;
 				}
 			}
@@ -257,7 +257,7 @@ namespace SBXMLSig
 						if (FOwnKeyMaterial)
 						{
 							object obj = FKeyMaterial;
-							__Global.FreeAndNil(ref obj);
+							SBUtils.__Global.FreeAndNil(ref obj);
 							FKeyMaterial = obj as TElPublicKeyMaterial;
 						}
 						else FKeyMaterial = null;
