@@ -61,11 +61,13 @@ namespace Security.Tests
 		}
 
 		[Theory]
-		[InlineData("UTF-16BE", true)]
-		[InlineData("UTF-16", false)]
-		public void LoadsUtf16(string Charset, bool BigEndian)
+		[InlineData("UTF-16", true, true)]
+		[InlineData("UTF-16", false, true)]
+		[InlineData("UTF-16BE", true, false)]
+		[InlineData("UTF-16LE", false, false)]
+		public void LoadsUtf16(string Charset, bool BigEndian, bool Bom)
 		{
-			AssertTree(Load(Declared(Charset, new UnicodeEncoding(BigEndian, true), true)));
+			AssertTree(Load(Declared(Charset, new UnicodeEncoding(BigEndian, true), Bom)));
 		}
 
 		[Theory]
@@ -94,6 +96,14 @@ namespace Security.Tests
 			TElXMLDOMDocument d2 = Load(Save(d, Charset));
 			AssertTree(d2);
 			Assert.Equal(d.DocumentElement.OuterXML, d2.DocumentElement.OuterXML);
+		}
+
+		[Fact]
+		public void SaveReplacesWhatTheCharsetLacksAndRejectsUnknownCharsets()
+		{
+			TElXMLDOMDocument d = Load(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><r>\u65e5 \u0436</r>"));
+			Assert.Equal("? \u0436", Load(Save(d, "windows-1251")).DocumentElement.TextContent);
+			Assert.Throws<EElXMLEncodingError>(() => Save(d, "no-such-charset"));
 		}
 
 		[Fact]
