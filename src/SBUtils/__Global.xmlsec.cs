@@ -16,6 +16,12 @@ namespace SBUtils
 			return Buffer == null ? "" : Encoding.UTF8.GetString(Buffer);
 		}
 
+		/// <summary>A copy of the whole buffer (null gives an empty one).</summary>
+		public static byte[] Copy(byte[] Buffer)
+		{
+			return Buffer == null ? new byte[0] : (byte[])Buffer.Clone();
+		}
+
 		/// <summary>Writes A big-endian into Buffer, four bytes per word of A.</summary>
 		public static void LIntToPointer(SBMath.TLInt A, ref byte[] Buffer)
 		{
