@@ -642,49 +642,49 @@ namespace SBXMLSec
 			_.ClearOrders();
 			if (Value == TElXMLRDNCompatibilityMode.RFC)
 			{
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME, "CN");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY, "C");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION, "O");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "E");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAIL");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAILADDRESS");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY, "L");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME, "CN");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY, "C");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION, "O");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "E");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAIL");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAILADDRESS");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY, "L");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
 				// The same OID is added under several labels. FindDescriptor returns the first
 				// label added, so in RFC mode a state or province maps back to "ST", while FindOID
 				// accepts any of the labels.
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "S");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STREET_ADDRESS, "STREET");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_USER_ID, "UID");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "S");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STREET_ADDRESS, "STREET");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_USER_ID, "UID");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
 			}
 			else if (Value == TElXMLRDNCompatibilityMode.DotNET)
 			{
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME, "CN");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY, "C");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION, "O");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "E");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAIL");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAILADDRESS");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY, "L");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME, "CN");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY, "C");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION, "O");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "E");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAIL");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAILADDRESS");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY, "L");
 				// In DotNET mode "S" comes before "ST", so FindDescriptor returns "S" for a state
 				// or province.
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "S");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STREET_ADDRESS, "STREET");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_USER_ID, "UID");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "S");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STREET_ADDRESS, "STREET");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_USER_ID, "UID");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
 				// The DotNET order puts email first and country last. OIDs not listed here get -1
 				// from GetOrder.
-				_.SetOrder(0, (byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL);
-				_.SetOrder(1, (byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME);
-				_.SetOrder(2, (byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT);
-				_.SetOrder(3, (byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION);
-				_.SetOrder(4, (byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY);
-				_.SetOrder(5, (byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE);
-				_.SetOrder(6, (byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY);
+				_.SetOrder(0, (byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL);
+				_.SetOrder(1, (byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME);
+				_.SetOrder(2, (byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT);
+				_.SetOrder(3, (byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION);
+				_.SetOrder(4, (byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY);
+				_.SetOrder(5, (byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE);
+				_.SetOrder(6, (byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY);
 			}
 			FCompatibilityMode = Value;
 		}
