@@ -163,12 +163,12 @@ namespace SBXMLAdES
 					Formatter.Push(Result);
 				for (int i = 0; i < FCertifiedRoles.Count; i++)
 				{
-					FCertifiedRoles[i].FName = "CertifiedRole";
+					((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i].FName = "CertifiedRole";
 					if (Formatter != null)
-						Formatter.AppendElement(child, FCertifiedRoles[i], Document);
+						Formatter.AppendElement(child, ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i], Document);
 					else
 					{
-						TElXMLDOMElement el = FCertifiedRoles[i].SaveToXML(Document);
+						TElXMLDOMElement el = ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i].SaveToXML(Document);
 						child.AppendChild(el);
 					}
 				}

@@ -173,14 +173,14 @@ namespace SBXMLAdES
 			{
 				// Resets the child's name before writing, so an item added under a different name
 				// is still saved with the schema name.
-				FEncapsulatedX509Certificates[I].FName = "EncapsulatedX509Certificate";
+				((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[I].FName = "EncapsulatedX509Certificate";
 				// When a formatter is given it builds the child, which allows it to add
 				// indentation or whitespace. Without one the child saves itself directly.
 				if (Formatter != null)
-					Formatter.AppendElement(Result, FEncapsulatedX509Certificates[I], Document);
+					Formatter.AppendElement(Result, ((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[I], Document);
 				else
 				{
-					SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)FEncapsulatedX509Certificates[I]).SaveToXML(Document);
+					SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[I]).SaveToXML(Document);
 					Result.AppendChild(Temp);
 				}
 			}

@@ -259,12 +259,12 @@ namespace SBXMLAdES
 					{
 						// Every CRL item is written as EncapsulatedCRLValue, even one that was
 						// loaded as CRLValue.
-						FCRLValues[J].FName = "EncapsulatedCRLValue";
+						((TElXMLEncapsulatedPKIDataList)FCRLValues)[J].FName = "EncapsulatedCRLValue";
 						if (Formatter != null)
-							Formatter.AppendElement(Elem, FCRLValues[J], Document);
+							Formatter.AppendElement(Elem, ((TElXMLEncapsulatedPKIDataList)FCRLValues)[J], Document);
 						else
 						{
-							SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)FCRLValues[J]).SaveToXML(Document);
+							SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)((TElXMLEncapsulatedPKIDataList)FCRLValues)[J]).SaveToXML(Document);
 							Elem.AppendChild(Temp);
 						}
 						J ++;
@@ -295,12 +295,12 @@ namespace SBXMLAdES
 					do
 					{
 						// OCSP items are likewise always written as EncapsulatedOCSPValue.
-						FOCSPValues[J].FName = "EncapsulatedOCSPValue";
+						((TElXMLEncapsulatedPKIDataList)FOCSPValues)[J].FName = "EncapsulatedOCSPValue";
 						if (Formatter != null)
-							Formatter.AppendElement(Elem, FOCSPValues[J], Document);
+							Formatter.AppendElement(Elem, ((TElXMLEncapsulatedPKIDataList)FOCSPValues)[J], Document);
 						else
 						{
-							SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)FOCSPValues[J]).SaveToXML(Document);
+							SBXMLCore.TElXMLDOMElement Temp = ((TElXMLEncapsulatedPKIData)((TElXMLEncapsulatedPKIDataList)FOCSPValues)[J]).SaveToXML(Document);
 							Elem.AppendChild(Temp);
 						}
 						J ++;

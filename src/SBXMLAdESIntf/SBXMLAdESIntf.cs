@@ -1,7 +1,6 @@
 using SBXMLDefs;
 using SBXMLCore;
 using SBXMLTransform;
-using SBPKCS12;
 using SBUtils;
 using SBXMLSec;
 using SBXMLUtils;

@@ -9,7 +9,6 @@ using TSBXMLSec = SBXMLSec.__Global;
 using TSBXMLUtils = SBXMLUtils.__Global;
 using SBCryptoProv;
 using System.Text;
-using SBPKCS12;
 
 namespace SBXMLEnc 
 {

@@ -1,6 +1,5 @@
 using System;
 using SBUtils;
-using SBPKCS12;
 
 using SBHMAC;
 using SBASN1;

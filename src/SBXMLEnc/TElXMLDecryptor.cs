@@ -10,7 +10,6 @@ using System.Threading;
 
 using SBUtils;
 using SBASN1;
-using SBPKCS12;
 using SBPublicKeyCrypto;
 using SBSymmetricCrypto;
 using SBHMAC;

@@ -1,7 +1,6 @@
 namespace SBXMLEnc {
     using System.ComponentModel;
     using System.Drawing.Design;
-    using System.Windows.Forms;
     using System.Runtime.InteropServices;
     using SBUtils;
     using SBX509;

@@ -8,7 +8,6 @@ using SBUtils;
 using SBASN1;
 using SBHMAC;
 using Microsoft.Win32;
-using SBPKCS12;
 
 /// <summary>
 /// Holds an arbitrary KeyInfo child node as it is, without interpreting it.

@@ -8,7 +8,6 @@ using SBUtils;
 using SBASN1;
 using SBHMAC;
 using Microsoft.Win32;
-using SBPKCS12;
 
 /// <summary>
 /// Holds the Type and URI attributes of a RetrievalMethod element. Nothing is fetched here.

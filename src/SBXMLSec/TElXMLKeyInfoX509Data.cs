@@ -11,7 +11,6 @@ using SBASN1;
 using System.ComponentModel;
 using SBHMAC;
 using Microsoft.Win32;
-using SBPKCS12;
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 [ComVisible(true)]
