@@ -4,15 +4,8 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using SBUtils;
-using SBConstants;
 using SBRDN;
 using SBCRL;
-using SBX509;
-using SBX520Attributes;
-using SBPKCS10;
-using SBPKCS7Utils;
-using SBSMIMEMessage;
-using SBCMSStructure;
 using SBXMLUtils;
 using SBXMLCore;
 using SBXMLDefs;
@@ -170,12 +163,12 @@ namespace SBXMLAdES
 					Formatter.Push(Result);
 				for (int i = 0; i < FCertifiedRoles.Count; i++)
 				{
-					FCertifiedRoles[i].FName = "CertifiedRole";
+					((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i].FName = "CertifiedRole";
 					if (Formatter != null)
-						Formatter.AppendElement(child, FCertifiedRoles[i], Document);
+						Formatter.AppendElement(child, ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i], Document);
 					else
 					{
-						TElXMLDOMElement el = FCertifiedRoles[i].SaveToXML(Document);
+						TElXMLDOMElement el = ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[i].SaveToXML(Document);
 						child.AppendChild(el);
 					}
 				}

@@ -1,27 +1,11 @@
-using SBSimpleTypes;
-using SBX509;
-using SBCRL;
 using SBXMLDefs;
-using SBXMLAdESDefs;
-using SBMIME;
-using SBMIMEDefs;
 using SBXMLCore;
-using SBConstants;
 using SBXMLTransform;
-using SBPKCS10;
-using SBPKCS12;
 using SBUtils;
-using SBTrustProvider;
-using SBStrUtils;
 using SBXMLSec;
-using SBXMLAttr;
-using SBSPKI;
-using SBRDN;
-using SBXMLConsts;
 using SBXMLUtils;
 
 using System.Runtime.InteropServices;
-using IDispatch = SBUtils.IDispatch;
 
 namespace SBXMLAdESIntf
 {

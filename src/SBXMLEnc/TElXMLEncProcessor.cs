@@ -1,28 +1,14 @@
 namespace SBXMLEnc {
     using System.ComponentModel;
     using System.Drawing.Design;
-    using System.Windows.Forms;
     using System.Runtime.InteropServices;
     using SBUtils;
-    using SBConstants;
-    using SBBlackbox;
-    using SBStrUtils;
-    using SBCustomCertStorage;
     using SBX509;
-    using SBRTLTypes;
-    using SBDT;
-    using SBEncoding;
     using SBXMLDefs;
     using SBXMLTransform;
-    using SBPKCS8;
-    using SBHashFunction;
     using SBSymmetricCrypto;
     using SBPublicKeyCrypto;
     using SBPGPKeys;
-    using SBPKCS10;
-    using SBPKCS7;
-    using SBConstants;
-    using SBDecompressionFilter;
     using SBXMLSec;
     
     [System.Runtime.InteropServices.StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
@@ -111,7 +97,7 @@ namespace SBXMLEnc {
             finally
             {
                 object cryptoObj = crypto;
-                __Global.FreeAndNil(ref cryptoObj);
+                SBUtils.__Global.FreeAndNil(ref cryptoObj);
                 crypto = cryptoObj as TElSymmetricCryptoFactory;
             }
             return result;
@@ -126,7 +112,7 @@ namespace SBXMLEnc {
             object toFree;
             if (FOwnRSAKeyMaterial) {
                 toFree = FRSAKeyMaterial;
-                __Global.FreeAndNil(ref toFree);
+                SBUtils.__Global.FreeAndNil(ref toFree);
                 FRSAKeyMaterial = toFree as TElRSAKeyMaterial;
             }
             else {
@@ -258,7 +244,7 @@ namespace SBXMLEnc {
                 }
                 else {
                     toFree = km;
-                    __Global.FreeAndNil(ref toFree);
+                    SBUtils.__Global.FreeAndNil(ref toFree);
                     km = toFree as TElPublicKeyMaterial;
                 }
             }
@@ -287,11 +273,11 @@ namespace SBXMLEnc {
                 try {
                     if (Disposing) {
                         object toFree = this.FEncryptedData;
-                        __Global.FreeAndNil(ref toFree);
+                        SBUtils.__Global.FreeAndNil(ref toFree);
                         this.FEncryptedData = toFree as TElXMLEncryptedData;
                         if (FOwnRSAKeyMaterial) {
                             toFree = FRSAKeyMaterial;
-                            __Global.FreeAndNil(ref toFree);
+                            SBUtils.__Global.FreeAndNil(ref toFree);
                             FRSAKeyMaterial = toFree as TElRSAKeyMaterial;
                         }
                         else {

@@ -5,13 +5,9 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
-using SBX509;
 using SBUtils;
 using SBCryptoProv;
 using SBASN1;
-using SBConstants;
-using SBResourceStrings;
-using SBTypes;
 
 namespace SBXMLSec
 {
@@ -44,7 +40,7 @@ namespace SBXMLSec
 		{
 			TElXMLKeyInfoAgreementMethod _ = this;
 			FAlgorithm = "";
-			SBUtils.Unit.SetLength(ref FKANonce, 0);
+			SBUtils.__Global.SetLength(ref FKANonce, 0);
 			FDigestMethod = "";
 			if (Element == null)
 				throw new SBXMLDefs.EElXMLEncryptedDataStructureError("No XML element available.");
@@ -57,7 +53,7 @@ namespace SBXMLSec
 			SBXMLCore.TElXMLDOMElement e;
 			e = __Global.FindChildElementEnc((Element as SBXMLCore.TElXMLDOMElement), "KA-Nonce");
 			if (e != null)
-				FKANonce = SBXMLUtils.Unit.ConvertFromBase64String(SBXMLUtils.Unit.GetStrictTextFromXMLElement(e));
+				FKANonce = SBXMLUtils.__Global.ConvertFromBase64String(SBXMLUtils.__Global.GetStrictTextFromXMLElement(e));
 			e = __Global.FindChildElementSig((Element as SBXMLCore.TElXMLDOMElement), "DigestMethod");
 			if (e != null)
 				FDigestMethod = e["Algorithm"];
@@ -93,12 +89,12 @@ namespace SBXMLSec
 			{
 				e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "KA-Nonce");
 				string s;
-				s = SBXMLUtils.Unit.ConvertToBase64String(FKANonce);
+				s = SBXMLUtils.__Global.ConvertToBase64String(FKANonce);
 				if (Formatter != null)
-					Formatter.AppendElementWithText((node as SBXMLCore.TElXMLDOMElement), e, s, (short) (SBXMLCore.XTextType.xttBase64));
+					Formatter.AppendElementWithText((node as SBXMLCore.TElXMLDOMElement), e, s, 1);
 				else
 				{
-					SBXMLUtils.Unit.AddTextToXMLElement(s, e);
+					SBXMLUtils.__Global.AddTextToXMLElement(s, e);
 					node.AppendChild(e);
 				}
 			}
@@ -149,7 +145,7 @@ namespace SBXMLSec
 				// If any child fails, the partly built node is released before the exception is
 				// rethrown, and the caller receives nothing.
 				Object TempObj = node;
-				SBUtils.Unit.FreeAndNil(ref TempObj);
+				SBUtils.__Global.FreeAndNil(ref TempObj);
 				node = TempObj as SBXMLCore.TElXMLDOMNode;
 				throw;
 			}
@@ -380,12 +376,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 				Parent.AppendChild(Child);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, Child);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, Child);
 			}
 			else
 				Parent.AppendChild(Child);
@@ -429,13 +425,13 @@ namespace SBXMLSec
 					if ((tagPrefix != null ? 
 					     tagPrefix.Length : 
 					     0) > 0)
-						SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+						SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 					Parent.AppendChild(node);
 				}
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, node);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, node);
 			}
 			else
 			{
@@ -455,7 +451,7 @@ namespace SBXMLSec
 			TElXMLFormatter _ = this;
 			if (FOnFormatElement == null && FOnFormatText == null)
 			{
-				SBXMLUtils.Unit.AddTextToXMLElement(ChildText, Child);
+				SBXMLUtils.__Global.AddTextToXMLElement(ChildText, Child);
 				Parent.AppendChild(Child);
 			}
 			else
@@ -479,12 +475,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagPrefix, Parent);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagPrefix, Parent);
 				Parent.AppendChild(Child);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, Child);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, Child);
 			}
 		}
 		
@@ -511,10 +507,10 @@ namespace SBXMLSec
 					FPath = prevPath;
 					FLevel--;
 				}
-				SBXMLUtils.Unit.AddTextToXMLElement(FormattedText, Parent);
+				SBXMLUtils.__Global.AddTextToXMLElement(FormattedText, Parent);
 			}
 			else
-				SBXMLUtils.Unit.AddTextToXMLElement(Text, Parent);
+				SBXMLUtils.__Global.AddTextToXMLElement(Text, Parent);
 		}
 		
 		public override void  InsertBefore(SBXMLCore.TElXMLDOMElement Parent, SBXMLCore.TElXMLDOMNode ChildRef, SBXMLCore.TElXMLCustomElement Child, SBXMLCore.TElXMLDOMDocument Document)
@@ -541,12 +537,12 @@ namespace SBXMLSec
 				if ((tagPrefix != null ? 
 				     tagPrefix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.InsertTextBeforeXMLElement(tagPrefix, Parent, ChildRef);
+					SBXMLUtils.__Global.InsertTextBeforeXMLElement(tagPrefix, Parent, ChildRef);
 				Parent.InsertBefore(node, ChildRef);
 				if ((tagSuffix != null ? 
 				     tagSuffix.Length : 
 				     0) > 0)
-					SBXMLUtils.Unit.AddTextToXMLElement(tagSuffix, node);
+					SBXMLUtils.__Global.AddTextToXMLElement(tagSuffix, node);
 			}
 			else
 				Parent.InsertBefore(Child.SaveToXML(Document, this), ChildRef);
@@ -646,49 +642,49 @@ namespace SBXMLSec
 			_.ClearOrders();
 			if (Value == TElXMLRDNCompatibilityMode.RFC)
 			{
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME, "CN");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY, "C");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION, "O");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "E");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAIL");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAILADDRESS");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY, "L");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME, "CN");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY, "C");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION, "O");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "E");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAIL");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAILADDRESS");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY, "L");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
 				// The same OID is added under several labels. FindDescriptor returns the first
 				// label added, so in RFC mode a state or province maps back to "ST", while FindOID
 				// accepts any of the labels.
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "S");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STREET_ADDRESS, "STREET");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_USER_ID, "UID");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "S");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STREET_ADDRESS, "STREET");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_USER_ID, "UID");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
 			}
 			else if (Value == TElXMLRDNCompatibilityMode.DotNET)
 			{
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME, "CN");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY, "C");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION, "O");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "E");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAIL");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL, "EMAILADDRESS");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY, "L");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME, "CN");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY, "C");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION, "O");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT, "OU");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "E");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAIL");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL, "EMAILADDRESS");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY, "L");
 				// In DotNET mode "S" comes before "ST", so FindDescriptor returns "S" for a state
 				// or province.
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "S");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_STREET_ADDRESS, "STREET");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_USER_ID, "UID");
-				_.Add((byte[]) SBUtils.Unit.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "S");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE, "ST");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_STREET_ADDRESS, "STREET");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_USER_ID, "UID");
+				_.Add((byte[]) SBUtils.__Global.SB_CERT_OID_DOMAIN_COMPONENT, "DC");
 				// The DotNET order puts email first and country last. OIDs not listed here get -1
 				// from GetOrder.
-				_.SetOrder(0, (byte[]) SBUtils.Unit.SB_CERT_OID_EMAIL);
-				_.SetOrder(1, (byte[]) SBUtils.Unit.SB_CERT_OID_COMMON_NAME);
-				_.SetOrder(2, (byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION_UNIT);
-				_.SetOrder(3, (byte[]) SBUtils.Unit.SB_CERT_OID_ORGANIZATION);
-				_.SetOrder(4, (byte[]) SBUtils.Unit.SB_CERT_OID_LOCALITY);
-				_.SetOrder(5, (byte[]) SBUtils.Unit.SB_CERT_OID_STATE_OR_PROVINCE);
-				_.SetOrder(6, (byte[]) SBUtils.Unit.SB_CERT_OID_COUNTRY);
+				_.SetOrder(0, (byte[]) SBUtils.__Global.SB_CERT_OID_EMAIL);
+				_.SetOrder(1, (byte[]) SBUtils.__Global.SB_CERT_OID_COMMON_NAME);
+				_.SetOrder(2, (byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION_UNIT);
+				_.SetOrder(3, (byte[]) SBUtils.__Global.SB_CERT_OID_ORGANIZATION);
+				_.SetOrder(4, (byte[]) SBUtils.__Global.SB_CERT_OID_LOCALITY);
+				_.SetOrder(5, (byte[]) SBUtils.__Global.SB_CERT_OID_STATE_OR_PROVINCE);
+				_.SetOrder(6, (byte[]) SBUtils.__Global.SB_CERT_OID_COUNTRY);
 			}
 			FCompatibilityMode = Value;
 		}
@@ -781,7 +777,7 @@ namespace SBXMLSec
 			_stop1 = FOIDs.Count - 1;
 			for (int I = 0; I <= _stop1; I++)
 			{
-				if (SBUtils.Unit.CompareContent((FOIDs[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOIDs[I] as byte[]), OID ))
 				{
 					index = I;
 					break;
@@ -807,7 +803,7 @@ namespace SBXMLSec
 			if (index >= 0)
 				oid = (FOIDs[index] as byte[]);
 			else
-				oid = SBUtils.Unit.EmptyBuffer;
+				oid = SBUtils.__Global.EmptyBuffer;
 			return oid;
 		}
 		
@@ -836,7 +832,7 @@ namespace SBXMLSec
 			_stop1 = FOrders.Count - 1;
 			for (int I = 0; I <= _stop1; I++)
 			{
-				if (SBUtils.Unit.CompareContent((FOrders[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOrders[I] as byte[]), OID ))
 				{
 					index = I;
 					break;
@@ -859,12 +855,12 @@ namespace SBXMLSec
 				FOrders.Add(OID);
 			else if (Index < FOrders.Count)
 			{
-				if (!SBUtils.Unit.CompareContent((FOrders[Index] as byte[]), OID ))
+				if (!SBUtils.__Global.CompareContent((FOrders[Index] as byte[]), OID ))
 				{
 					// An empty placeholder slot, left by earlier padding, is overwritten. A real
 					// entry is pushed down by an insert instead, so OIDs already ordered keep
 					// their relative order.
-					if (SBUtils.Unit.CompareContent((FOrders[Index] as byte[]), SBUtils.Unit.EmptyBuffer ))
+					if (SBUtils.__Global.CompareContent((FOrders[Index] as byte[]), SBUtils.__Global.EmptyBuffer ))
 						FOrders[Index] = OID;
 					else
 						FOrders.Insert(Index, OID);
@@ -881,7 +877,7 @@ namespace SBXMLSec
 					int _stop1;
 					_stop1 = Index - FOrders.Count - 1;
 					for (int I = 0; I <= _stop1; I++)
-						FOrders.Add(SBUtils.Unit.EmptyBuffer);
+						FOrders.Add(SBUtils.__Global.EmptyBuffer);
 				}
 				FOrders.Add(OID);
 			}
@@ -893,7 +889,7 @@ namespace SBXMLSec
 			// the OID just appended at the end is removed as well.
 			for (int I = FOrders.Count - 1; I >= _stop2; I--)
 			{
-				if (SBUtils.Unit.CompareContent((FOrders[I] as byte[]), OID ))
+				if (SBUtils.__Global.CompareContent((FOrders[I] as byte[]), OID ))
 					FOrders.RemoveAt(I);
 			}
 		}
