@@ -354,39 +354,36 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 		{
 			return result;
 		}
+		// Filter 2.0: each item's XPath, evaluated from the document, selects whole subtrees;
+		// in turn they are intersected with, subtracted from or joined to the input, which is
+		// every node of the document.
+		SBXMLPath.TSBXPathCustomFunctionEvent Handler = new SBXMLPath.TSBXPathCustomFunctionEvent(HandleCustomFunction);
+		TElXMLNodeSet All = (TElXMLNodeSet)__Global.SelectNodes(Node, "(//. | //@* | //namespace::*)", new TElXMLNamespaceMap(), Handler);
+		TElXMLNodeSet[] Subtrees = new TElXMLNodeSet[FItems.Count];
 		tmp0 = FItems.Count - 1;
 		for (int n = 0; n <= tmp0; n++) {
 			Item = (TElXMLXPathFilterItem)(FItems[n]);
-			// An expression that already contains //namespace::* is used as written instead of
-			// being wrapped as a predicate.
-			if (SBUtils.__Global.Pos("//namespace::*", Item.XPath) > 0)
-			{
-				Expr = Item.XPath;
+			Subtrees[n] = new TElXMLNodeSet(false);
+			if (string.IsNullOrEmpty(Item.XPath))
+				continue;
+			Nodes = (TElXMLNodeSet)__Global.SelectNodes(Node, Item.XPath, Item.NamespaceMap, Handler);
+			for (i = 0; i < Nodes.Count; i++)
+				AddSubtree(Nodes[i], Subtrees[n]);
+		}
+		Nodes = new TElXMLNodeSet(false);
+		for (i = 0; i < All.Count; i++) {
+			if ((All[i] is TElXMLDOMDocument) || (All[i] is TElXMLDOMDocumentType) || ((All[i] is TElXMLDOMElement) && (All[i].NodeName == " ")))
+				continue;
+			bool Keep = true;
+			for (int n = 0; n <= tmp0; n++) {
+				bool Found = Subtrees[n].HasNode(All[i]);
+				short Op = ((TElXMLXPathFilterItem)(FItems[n])).Filter;
+				Keep = Op == __Global.xfIntersect ? Keep && Found : (Op == __Global.xfSubtract ? Keep && !Found : Keep || Found);
 			}
-			else if (!string.IsNullOrEmpty(Item.XPath))
-			{
-				Expr = string.Concat("(//. | //@* | //namespace::*)[", Item.XPath, "]");
-			}
-			else
-			{
-				Expr = "(//. | //@* | //namespace::*)";
-			}
-			// Unlike the node-list overload, this evaluation routes custom functions to
-			// HandleCustomFunction so here() is available.
-			Nodes = (TElXMLNodeSet)__Global.SelectNodes(Node, Expr, Item.NamespaceMap, new SBXMLPath.TSBXPathCustomFunctionEvent(HandleCustomFunction));
-			i_2 = 0;
-			i = Nodes.Count-1;
-			// Backwards iteration keeps remaining indices valid while entries are deleted.
-			if (i >= i_2) {
-				i_2--;
-				do {
-					if ((Nodes[i] is TElXMLDOMDocument) || (Nodes[i] is TElXMLDOMDocumentType) || ((Nodes[i] is TElXMLDOMElement) && (Nodes[i].NodeName == " ")))
-					{
-						Nodes.Delete(i);
-					}
-					i--;
-				} while (i != i_2);
-			}
+			if (Keep)
+				Nodes.Add(All[i]);
+		}
+		{
 			DerefNodes = new TElXMLDOMNode[Nodes.Count];
 			tmp1 = Nodes.Count - 1;
 			i = 0;
@@ -400,13 +397,8 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 					i++;
 				} while (i != i_3);
 			}
-			// Every item's result is appended to the same output lists, so the operation stored in
-			// Filter does not change what is collected here.
 			__Global.ConvertNodesToList(Nodes, DerefNodes, ref FTransformedNodes
 				, ref FReferenceNodes);
-			object TMP0 = Nodes;
-			SBUtils.__Global.FreeAndNil(ref TMP0);
-			Nodes = (TElXMLNodeSet)TMP0;
 		}
 		return result;
 	}
@@ -515,6 +507,13 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 	}
 	
 	
+	private static void AddSubtree(TElXMLDOMNode Node, TElXMLNodeSet Set)
+	{
+		Set.Add(Node);
+		for (TElXMLDOMNode Child = Node.FirstChild; Child != null; Child = Child.NextSibling)
+			AddSubtree(Child, Set);
+	}
+
 	public override TElXMLTransform.MetaClass GetMetaClass() 
 	{
 		return TElXMLXPathFilter2Transform.MetaClass.instance;

@@ -182,6 +182,8 @@ namespace Security.Tests
 			return Out(d);
 		}
 
+		const string Subtree = "descendant-or-self::node()|descendant-or-self::*/@*|descendant-or-self::*/namespace::*";
+
 		static Reference Ref(string Uri, string Digest, params Transform[] Ts)
 		{
 			var r = new Reference(Uri) { DigestMethod = Digest };
@@ -304,10 +306,7 @@ namespace Security.Tests
 			string xml = NetSigned(Rsa, SignedXml.XmlDsigRSASHA1Url, sx => sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform())));
 			XmlDocument d = Net(xml);
 			var si = (XmlElement)d.GetElementsByTagName("SignedInfo", Dsig)[0];
-			var nsd = new XmlDocument { PreserveWhitespace = true };
-			nsd.AppendChild(nsd.ImportNode(si, true));
-			((XmlElement)nsd.DocumentElement).SetAttribute("xmlns", "urn:d");
-			Assert.Equal(NetOutput(new XmlDsigC14NTransform(), nsd), Load(xml).SignedInfoC14N);
+			Assert.Equal(NetOutput(new XmlDsigC14NTransform(), si.SelectNodes(Subtree)), Load(xml).SignedInfoC14N);
 		}
 
 		[Theory]
@@ -348,6 +347,7 @@ namespace Security.Tests
 		{
 			string signed = NetSigned(Rsa, SignedXml.XmlDsigRSASHA1Url, sx => sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform())));
 			var env = new XmlDsigEnvelopedSignatureTransform();
+			typeof(XmlDsigEnvelopedSignatureTransform).GetProperty("SignaturePosition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(env, 1);
 			XmlDocument nd = Net(signed);
 			env.LoadInput(nd);
 			byte[] net = NetOutput(new XmlDsigC14NTransform(), env.GetOutput());
@@ -402,7 +402,6 @@ namespace Security.Tests
 			s.SignInto(d.DocumentElement, Uri);
 
 			XmlDocument back = Net(Text(d));
-			System.Console.WriteLine(Text(d));
 			Verifier v0 = Load(Text(d));
 			Assert.Equal("TTT", (v0.ReferenceValid(v0.References[0]) ? "T" : "F") + (v0.ReferenceValid(v0.References[1]) ? "T" : "F") + (v0.SignatureValid() ? "T" : "F"));
 			var sx = new SignedXml(back);
@@ -422,6 +421,7 @@ namespace Security.Tests
 			var kd = new TElXMLKeyInfoDSAData(true);
 			kd.DSAKeyMaterial.Assign(DsaKey());
 			var s = new Signer { SignatureMethod = 0, KeyData = kd };
+			s.Signature.SignaturePrefix = "";
 			var r = new TElXMLReference { URI = "", URINode = d.DocumentElement };
 			r.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
 			s.References.Add(r);
