@@ -282,6 +282,8 @@ public override void LoadFromXML(TElXMLDOMElement Element)
   // itself. That keeps URI="" distinct from no URI when the reference is saved again.
   if (((FURI == null) ? 0 : FURI.Length) == 0)
     FHasURI = Element.GetAttributeNode("URI") != null;
+  else
+    FHasURI = true;
 
   TElXMLDOMElement SubElement = SBXMLSec.__Global.FindChildElementSig(Element, "Transforms");
   if (SubElement != null)

@@ -842,7 +842,7 @@ namespace SBXMLSig
 			{
 				FHMACOutputLength = SBUtils.__Global.StrToInt(SBUtils.__Global.Trim(SBXMLUtils.__Global.GetStrictTextFromXMLElement(snode)));
 			}
-			emnode = SBXMLUtils.__Global.FindChildElement(snode, "ParametersR3411", "urn:ietf:params:xml:ns:cpxmlsec", "cpxmlsec");
+			emnode = SBXMLUtils.__Global.FindChildElement(Element, "ParametersR3411", "urn:ietf:params:xml:ns:cpxmlsec", "cpxmlsec");
 			if (emnode != null)
 			{
 				if (FParameters == null)

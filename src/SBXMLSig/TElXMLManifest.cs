@@ -45,6 +45,7 @@ namespace SBXMLSig
 			if ((Element.LocalName != "Manifest") || ((Element.NamespaceURI != "http://www.w3.org/2000/09/xmldsig#") && (Element.Prefix != "ds")))
 				throw new EElXMLSecurityError("Invalid XML element.");
 			FXMLElement = Element;
+			FID = Element["Id"];
 
 			node = Element.FirstChild;
 			while (node != null)

@@ -33,6 +33,7 @@ namespace Security.Tests
 		class Verifier : TElXMLVerifier
 		{
 			public Verifier() : base(null) { }
+			public bool Rsa(byte[] B, byte[] Sig, TElRSAKeyMaterial K, short M) { return VerifyRSA(B, Sig, K, M) == TSBPublicKeyVerificationResult.pkvrSuccess; }
 			public byte[] SignedInfoC14N { get { return FSignedInfo; } }
 
 			// ValidateSignature after its licence check
@@ -76,6 +77,8 @@ namespace Security.Tests
 		class Signer : TElXMLSigner
 		{
 			public Signer() : base(null) { }
+			public byte[] Mac(byte[] B, TElHMACKeyMaterial K, short M) { return CalculateHMAC(B, K, M); }
+			public byte[] Rsa(byte[] B, TElRSAKeyMaterial K, short M) { return SignRSA(B, K, M); }
 
 			public TElXMLDOMNode SignInto(TElXMLDOMNode Node, string Algorithm)
 			{
@@ -474,20 +477,113 @@ namespace Security.Tests
 		{
 			XmlDocument d = Net("<r/>");
 			var sx = new SignedXml(d) { SigningKey = Rsa };
-			var obj = new DataObject { Id = "o1", Data = Net("<payload xmlns=\"urn:x\">p</payload>").ChildNodes };
-			sx.AddObject(obj);
+			sx.AddObject(new DataObject { Id = "o1", Data = Net("<payload xmlns=\"urn:x\">p</payload>").ChildNodes });
+			string m = "<Manifest xmlns=\"" + Dsig + "\" Id=\"man\"><Reference URI=\"urn:ext\"><DigestMethod Algorithm=\"" + SignedXml.XmlDsigSHA1Url +
+				"\"/><DigestValue>" + Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes("ext"))) + "</DigestValue></Reference></Manifest>";
+			sx.AddObject(new DataObject { Id = "m1", Data = Net(m).ChildNodes });
 			sx.AddReference(Ref("#o1", SignedXml.XmlDsigSHA1Url));
+			sx.AddReference(new Reference("#m1") { Type = "http://www.w3.org/2000/09/xmldsig#Manifest", DigestMethod = SignedXml.XmlDsigSHA256Url });
 			sx.ComputeSignature();
 			d.DocumentElement.AppendChild(d.ImportNode(sx.GetXml(), true));
 			Verifier v = Load(Out(d));
-			Assert.Equal(1, v.Signature.Objects.Count);
+			Assert.Equal(2, v.Signature.Objects.Count);
 			Assert.Equal("o1", v.Signature.Objects[0].ID);
 			Assert.True(v.ReferencesValid());
+			Assert.False(v.SignatureValid());	// no key info: the key must be given
+			var kd = new TElXMLKeyInfoRSAData(true);
+			kd.RSAKeyMaterial.Assign(RsaKey(false));
+			v.KeyData = kd;
+			Assert.True(v.SignatureValid());
+			var man = Assert.IsType<TElXMLManifest>(v.Signature.Objects[1].DataList[0]);
+			Assert.Equal("man", man.ID);
+			man[0].URIData = Encoding.ASCII.GetBytes("ext");
+			Assert.True(v.ReferenceValid(man[0]));
+
 			TElXMLDOMDocument nd = new TElXMLDOMDocument();
+			v.Signature.SignaturePrefix = "";	// saved as loaded: without a prefix
 			nd.AppendChild(v.Signature.SaveToXML(nd));
 			Verifier v2 = Load(Text(nd));
 			Assert.Equal(v.Signature.SignatureValue.Value, v2.Signature.SignatureValue.Value);
-			Assert.Equal(1, v2.Signature.Objects.Count);
+			Assert.Equal("man", ((TElXMLManifest)v2.Signature.Objects[1].DataList[0]).ID);
+			Assert.Equal(v.SignedInfoC14N, v2.SignedInfoC14N);
+		}
+
+		[Theory]
+		[InlineData(SBXMLSec.__Global.xdmMD5, "MD5")]
+		[InlineData(SBXMLSec.__Global.xdmSHA1, "SHA1")]
+		[InlineData(SBXMLSec.__Global.xdmSHA224, "SHA224")]
+		[InlineData(SBXMLSec.__Global.xdmSHA256, "SHA256")]
+		[InlineData(SBXMLSec.__Global.xdmSHA384, "SHA384")]
+		[InlineData(SBXMLSec.__Global.xdmSHA512, "SHA512")]
+		[InlineData(SBXMLSec.__Global.xdmRIPEMD160, "RIPEMD160")]
+		public void DigestMethodsAgreeWithNet(short Method, string Name)
+		{
+			byte[] data = Encoding.UTF8.GetBytes(Body);
+			byte[] expected;
+			if (Name == "SHA224")
+			{
+				var bc = new Org.BouncyCastle.Crypto.Digests.Sha224Digest();
+				bc.BlockUpdate(data, 0, data.Length);
+				expected = new byte[28];
+				bc.DoFinal(expected, 0);
+			}
+			else
+				expected = HashAlgorithm.Create(Name).ComputeHash(data);
+			var r = new TElXMLReference { DigestMethod = Method, URIData = data, URI = "urn:x" };
+			r.UpdateDigestValue();
+			Assert.Equal(expected, r.DigestValue);
+			// the method survives saving and loading by its URI
+			var d = new TElXMLDOMDocument();
+			var back = new TElXMLReference();
+			back.LoadFromXML(r.SaveToXML(d));
+			Assert.Equal(Method, back.DigestMethod);
+			Assert.Equal(expected, back.DigestValue);
+			Assert.Equal(Method, SBXMLSec.__Global.URIToDigestMethod(SBXMLSec.__Global.DigestMethodToURI(Method)));
+		}
+
+		[Theory]
+		[InlineData((short)0, "HMACMD5")]
+		[InlineData((short)1, "HMACSHA1")]
+		[InlineData((short)3, "HMACSHA256")]
+		[InlineData((short)4, "HMACSHA384")]
+		[InlineData((short)5, "HMACSHA512")]
+		[InlineData((short)6, "HMACRIPEMD160")]
+		public void HmacMethodsAgreeWithNet(short Method, string Name)
+		{
+			byte[] key = Encoding.ASCII.GetBytes("0123456789"), data = Encoding.UTF8.GetBytes(Body);
+			var km = new TElHMACKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null) { Key = key };
+			var net = (KeyedHashAlgorithm)CryptoConfig.CreateFromName(Name);
+			net.Key = key;
+			Assert.Equal(net.ComputeHash(data), new Signer().Mac(data, km, Method));
+		}
+
+		[Theory]
+		[InlineData((short)1, "MD5")]
+		[InlineData((short)2, "SHA1")]
+		[InlineData((short)3, "SHA256")]
+		[InlineData((short)4, "SHA384")]
+		[InlineData((short)5, "SHA512")]
+		[InlineData((short)6, "RIPEMD160")]
+		public void RsaMethodsAgreeWithNet(short Method, string Name)
+		{
+			byte[] data = Encoding.UTF8.GetBytes(Body);
+			byte[] net = Rsa.SignData(data, Name);
+			Assert.Equal(net, new Signer().Rsa(data, RsaKey(true), Method));
+			Assert.True(new Verifier().Rsa(data, net, RsaKey(false), Method));
+			net[3] ^= 1;
+			Assert.False(new Verifier().Rsa(data, net, RsaKey(false), Method));
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => new Signer().Rsa(data, RsaKey(true), 7));
+		}
+
+		[Fact]
+		public void SignatureMethodParametersSurviveLoading()
+		{
+			var sm = new TElXMLSignatureMethodType { Algorithm = "urn:gost", Parameters = new TElXMLGOSTR3411Parameters { DigestParameter = "urn:oid:1.2.643.2.2.30.1" } };
+			var d = new TElXMLDOMDocument();
+			var back = new TElXMLSignatureMethodType();
+			back.LoadFromXML(sm.SaveToXML(d));
+			Assert.Equal("urn:gost", back.Algorithm);
+			Assert.Equal("urn:oid:1.2.643.2.2.30.1", Assert.IsType<TElXMLGOSTR3411Parameters>(back.Parameters).DigestParameter);
 		}
 	}
 
