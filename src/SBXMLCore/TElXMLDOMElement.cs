@@ -811,7 +811,6 @@ public class TElXMLDOMElement : TElXMLDOMNode {
     if (aMethod != 0 && aMethod != 5 && !fExclCanon)
     {
       TElXMLDOMElement copy = (TElXMLDOMElement)(CloneNode(true));
-      copy.UpdatePrefix(true);
       string xml_base = "";
       string xml_lang = "";
       string xml_space = "";
@@ -875,6 +874,8 @@ public class TElXMLDOMElement : TElXMLDOMNode {
         n = n.ParentNode;
       }
 
+      // prefixes are settled once the copy holds the declarations in scope
+      copy.UpdatePrefix(true);
       if (xml_base != null && xml_base.Length > 0)
         AddAttributeIfMissing(copy, false, "xml:base", xml_base);
       if (xml_lang != null && xml_lang.Length > 0)

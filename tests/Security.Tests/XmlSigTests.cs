@@ -195,6 +195,13 @@ namespace Security.Tests
 			return r;
 		}
 
+		static XmlDsigXPathTransform XPath(string Expr)
+		{
+			var t = new XmlDsigXPathTransform();
+			t.LoadInnerXml(Net("<X><XPath xmlns:p=\"urn:p\" xmlns:ds=\"" + Dsig + "\">" + Expr + "</XPath></X>").DocumentElement.ChildNodes);
+			return t;
+		}
+
 		static Verifier Load(string Xml)
 		{
 			var v = new Verifier();
@@ -238,9 +245,10 @@ namespace Security.Tests
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA256Url, new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NTransform()));
 				sx.AddReference(Ref("#i1", SignedXml.XmlDsigSHA1Url));
 				sx.AddReference(Ref("#b64", SignedXml.XmlDsigSHA512Url, new XmlDsigBase64Transform()));
+				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, XPath("not(ancestor-or-self::p:item or ancestor-or-self::ds:Signature)")));
 			});
 			Verifier v = Load(xml);
-			Assert.Equal(3, v.References.Count);
+			Assert.Equal(4, v.References.Count);
 			Assert.Equal((short)3, v.SignatureMethod);
 			Assert.Equal("signer", v.KeyName);
 			Assert.True(v.ReferencesValid());
@@ -357,9 +365,7 @@ namespace Security.Tests
 			Verifier v = Load(signed);
 			Assert.Equal(net, LibOutput(new TElXMLEnvelopedSignatureTransform(), v.Signature.XMLElement.OwnerDocument.DocumentElement));
 
-			XmlDocument xd = Net("<X><XPath xmlns:p=\"urn:p\">not(ancestor-or-self::p:item)</XPath></X>");
-			var xp = new XmlDsigXPathTransform();
-			xp.LoadInnerXml(xd.DocumentElement.ChildNodes);
+			var xp = XPath("not(ancestor-or-self::p:item)");
 			xp.LoadInput(Net(Body));
 			net = NetOutput(new XmlDsigC14NTransform(), xp.GetOutput());
 			var lx = new TElXMLXPathTransform { XPath = "not(ancestor-or-self::p:item)" };
@@ -584,6 +590,72 @@ namespace Security.Tests
 			back.LoadFromXML(sm.SaveToXML(d));
 			Assert.Equal("urn:gost", back.Algorithm);
 			Assert.Equal("urn:oid:1.2.643.2.2.30.1", Assert.IsType<TElXMLGOSTR3411Parameters>(back.Parameters).DigestParameter);
+		}
+
+		[Fact]
+		public void ExclusivePrefixListEqualsNetAndIsSaved()
+		{
+			var c = new TElXMLC14NTransform { CanonicalizationMethod = 3, InclusiveNamespacesPrefixList = "u #default" };
+			var back = new TElXMLC14NTransform();
+			back.LoadFromXML(c.SaveToXML(new TElXMLDOMDocument()));
+			Assert.Equal("u #default", back.InclusiveNamespacesPrefixList);
+			XmlDocument nd = Net(Body);
+			Assert.Equal(NetOutput(new XmlDsigExcC14NTransform("u #default"), nd.SelectNodes("//*[@Id='i1']").Item(0).SelectNodes(Subtree)),
+				LibOutput(back, SBXMLUtils.__Global.FindElementById(Lib(Body).DocumentElement, "i1")));
+		}
+
+		[Fact]
+		public void TransformChainLoadsC14N11AndFilter2()	// a union re-adding a node below a removed one is not rendered
+		{
+			TElXMLDOMDocument d = Lib("<Transforms xmlns=\"" + Dsig + "\"><Transform Algorithm=\"http://www.w3.org/2002/06/xmldsig-filter2\">" +
+				"<XPath xmlns=\"http://www.w3.org/2002/06/xmldsig-filter2\" Filter=\"intersect\">//*[local-name()='r']</XPath>" +
+				"<XPath xmlns=\"http://www.w3.org/2002/06/xmldsig-filter2\" Filter=\"subtract\">//*[local-name()='item']</XPath>" +
+				"</Transform>" +
+				"<Transform Algorithm=\"http://www.w3.org/2006/12/xml-c14n11#WithComments\"/></Transforms>");
+			var chain = new TElXMLTransformChain("");
+			chain.LoadFromXML(d.DocumentElement);
+			Assert.Equal((short)7, ((TElXMLC14NTransform)chain.get_TransformsDefault(1)).CanonicalizationMethod);
+			TElXMLDOMDocument data = Lib("<r><a>1</a><!--c--><item><b/><z/></item><secret>s</secret></r>");
+			Assert.Equal("<r><a>1</a><!--c--><secret>s</secret></r>", Encoding.UTF8.GetString(chain.TransformData(data.DocumentElement)));
+		}
+
+		[Fact]
+		public void EnvelopingSignatureValidatesInNet()
+		{
+			TElXMLDOMDocument d = Lib("<r><data>payload</data></r>");
+			var kd = new TElXMLKeyInfoRSAData(true);
+			kd.RSAKeyMaterial.Assign(RsaKey(true));
+			var s = new Signer { SignatureType = SBXMLSec.__Global.xstEnveloping, EnvelopingObjectID = "obj", SignatureMethod = 2, KeyData = kd };
+			s.References.Add(new TElXMLReference { URI = "#obj" });
+			Assert.Equal("Signature", s.SignInto(d.DocumentElement.FirstChild, SignedXml.XmlDsigRSASHA1Url).LocalName);
+			XmlDocument back = Net(Text(d));
+			var sx = new SignedXml(back);
+			sx.LoadXml((XmlElement)back.GetElementsByTagName("Signature", Dsig)[0]);
+			Assert.True(sx.CheckSignature(Rsa));
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => new Signer { SignatureType = SBXMLSec.__Global.xstEnveloping, KeyData = kd }.SignInto(null, SignedXml.XmlDsigRSASHA1Url));
+		}
+
+		[Fact]
+		public void X509KeyInfoWorksBothWays()
+		{
+			var cert = PkiFixture.El(PkiFixture.Leaf);
+			byte[] p8 = PkiFixture.Pkcs8(PkiFixture.LeafKey.Private);
+			cert.LoadKeyFromBuffer(p8, 0, p8.Length);
+			TElXMLDOMDocument d = Lib(Body);
+			var s = new Signer { SignatureMethod = 3, KeyData = new TElXMLKeyInfoX509Data(true) { Certificate = cert } };
+			var r = new TElXMLReference { URI = "", URINode = d.DocumentElement };
+			r.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
+			s.References.Add(r);
+			s.UpdateReferencesDigest();
+			s.SignInto(d.DocumentElement, SignedXml.XmlDsigRSASHA256Url);
+			XmlDocument back = Net(Text(d));
+			var sx = new SignedXml(back);
+			sx.LoadXml((XmlElement)back.GetElementsByTagName("Signature", Dsig)[0]);
+			Assert.True(sx.CheckSignature(new System.Security.Cryptography.X509Certificates.X509Certificate2(PkiFixture.Leaf.GetEncoded()), true));
+
+			Verifier v = Load(Text(d));
+			Assert.True(v.SignatureValid());
+			Assert.Equal(cert.SerialNumber, v.SignerCertificate.SerialNumber);
 		}
 	}
 
