@@ -248,12 +248,16 @@ namespace Security.Tests
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, XPath("not(ancestor-or-self::p:item or ancestor-or-self::ds:Signature)")));
 			});
 			Verifier v = Load(xml);
+			Assert.Equal(SBXMLSec.__Global.xstEnveloped, v.SignatureType);
 			Assert.Equal(4, v.References.Count);
 			Assert.Equal((short)3, v.SignatureMethod);
 			Assert.Equal("signer", v.KeyName);
 			Assert.True(v.ReferencesValid());
 			Assert.True(v.SignatureValid());
 			Assert.IsType<TElXMLKeyInfoRSAData>(v.SignerKeyData);
+			v.RemoveSignature();
+			Assert.Equal(LibOutput(new TElXMLC14NTransform(), Lib(Body).DocumentElement), LibOutput(new TElXMLC14NTransform(), v.Signature.XMLElement.OwnerDocument.DocumentElement));
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => v.RemoveSignature());
 		}
 
 		[Fact]
@@ -389,13 +393,13 @@ namespace Security.Tests
 		}
 
 		[Theory]
-		[InlineData((short)2, SignedXml.XmlDsigRSASHA1Url)]
-		[InlineData((short)3, SignedXml.XmlDsigRSASHA256Url)]
-		[InlineData((short)5, SignedXml.XmlDsigRSASHA512Url)]
-		public void SignerOutputValidatesInNet(short Method, string Uri)
+		[InlineData((short)2, SignedXml.XmlDsigRSASHA1Url, (short)1)]
+		[InlineData((short)3, SignedXml.XmlDsigRSASHA256Url, (short)3)]
+		[InlineData((short)5, SignedXml.XmlDsigRSASHA512Url, (short)2)]
+		public void SignerOutputValidatesInNet(short Method, string Uri, short C14N)
 		{
 			TElXMLDOMDocument d = Lib(Body);
-			var s = new Signer { SignatureMethod = Method, KeyName = "k1" };
+			var s = new Signer { SignatureMethod = Method, KeyName = "k1", CanonicalizationMethod = C14N };
 			var kd = new TElXMLKeyInfoRSAData(true);
 			kd.RSAKeyMaterial.Assign(RsaKey(true));
 			s.KeyData = kd;
