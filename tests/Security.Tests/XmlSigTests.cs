@@ -246,10 +246,11 @@ namespace Security.Tests
 				sx.AddReference(Ref("#i1", SignedXml.XmlDsigSHA1Url));
 				sx.AddReference(Ref("#b64", SignedXml.XmlDsigSHA512Url, new XmlDsigBase64Transform()));
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, XPath("not(ancestor-or-self::p:item or ancestor-or-self::ds:Signature)")));
+				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform(), XPath("not(ancestor-or-self::p:item)")));
 			});
 			Verifier v = Load(xml);
 			Assert.Equal(SBXMLSec.__Global.xstEnveloped, v.SignatureType);
-			Assert.Equal(4, v.References.Count);
+			Assert.Equal(5, v.References.Count);
 			Assert.Equal((short)3, v.SignatureMethod);
 			Assert.Equal("signer", v.KeyName);
 			Assert.True(v.ReferencesValid());
