@@ -455,11 +455,15 @@ namespace Security.Tests
 			r.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
 			s.References.Add(r);
 			s.UpdateReferencesDigest();
+			s.Signature.SignedInfo.SignatureMethod.HMACOutputLength = 256;
 			s.SignInto(d.DocumentElement, "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256");
 			back = Net(Text(d));
 			sx = new SignedXml(back);
 			sx.LoadXml((XmlElement)back.GetElementsByTagName("Signature", Dsig)[0]);
 			Assert.True(sx.CheckSignature(new HMACSHA256(key)));
+			Verifier v = Load(Text(d));
+			Assert.Equal(256, v.Signature.SignedInfo.SignatureMethod.HMACOutputLength);
+			Assert.True(v.SignatureValid(hk.Key));
 		}
 
 		[Fact]
