@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -151,13 +150,13 @@ namespace Security.Tests
 			}
 			else
 			{
-				byte[] spki = SubjectPublicKeyInfoFactoryHelper(Rsa);
+				byte[] spki = Spki(Rsa);
 				km.LoadPublic(spki, 0, spki.Length);
 			}
 			return km;
 		}
 
-		static byte[] SubjectPublicKeyInfoFactoryHelper(RSA R)
+		static byte[] Spki(RSA R)
 		{
 			return Org.BouncyCastle.X509.SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(DotNetUtilities.GetRsaPublicKey(R)).GetDerEncoded();
 		}
@@ -470,7 +469,6 @@ namespace Security.Tests
 		public void WrongKeyTypeOrMethodIsRejected()
 		{
 			var s = new Signer { SignatureMethod = 0, KeyData = new TElXMLKeyInfoRSAData(true) };
-			s.KeyData.GetType();
 			((TElXMLKeyInfoRSAData)s.KeyData).RSAKeyMaterial.Assign(RsaKey(true));
 			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => s.SignInto(null, SignedXml.XmlDsigDSAUrl));
 			s = new Signer { SignatureMethodType = 1, MACMethod = 9, KeyData = new TElXMLKeyInfoHMACData(true) };
@@ -483,7 +481,8 @@ namespace Security.Tests
 			string xml = NetSigned(Rsa, SignedXml.XmlDsigRSASHA1Url, sx => sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform())));
 			Verifier v = Load(xml.Replace(SignedXml.XmlDsigEnvelopedSignatureTransformUrl, "urn:unknown-transform"));
 			Assert.Throws<SBXMLDefs.EElXMLTransformError>(() => v.ReferenceValid(v.References[0]));
-			Assert.ThrowsAny<Exception>(() => Load(xml.Replace(SignedXml.XmlDsigSHA1Url, "urn:unknown-digest")));
+			Assert.Throws<SBXMLDefs.EElXMLError>(() => Load(xml.Replace(SignedXml.XmlDsigSHA1Url, "urn:unknown-digest")));
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => new TElXMLReference { DigestMethod = 7, URIData = new byte[1] }.UpdateDigestValue());
 			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => Load(xml.Replace(SignedXml.XmlDsigRSASHA1Url, "urn:unknown-signature")));
 		}
 
