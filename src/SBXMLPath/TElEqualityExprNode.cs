@@ -149,10 +149,9 @@ namespace SBXMLPath
         } // TElEqualityExprNode.CreateNode
 
         /// <summary>
-        /// Evaluates a chain of comparisons pairwise, with each right operand becoming the next
-        /// left operand. The result is true only if every link holds, and evaluation stops at the
-        /// first false link. A node set holds when any of its nodes does. The first child is
-        /// always treated as an operand.
+        /// Evaluates a chain of comparisons left to right, each link's result becoming the next
+        /// left operand, so "a = b = c" is "(a = b) = c". A node set holds when any of its nodes
+        /// does. The first child is always treated as an operand.
         /// </summary>
         public TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, ArrayList List) {
 			TElBoolean Result = new TElBoolean();
@@ -174,7 +173,7 @@ namespace SBXMLPath
             TElString lv_string = default(TElString);
 			
 			// i indexes an operator code, and i + 1 is the right operand of that link.
-			while ((i <= (m_listChields.Count - 2)) && (Result.m_bValue)) {
+			while (i <= (m_listChields.Count - 2)) {
 
 				(m_listChields[(i + 1)] as TElXPathNode).GetResult(Context, List, ref lvri, ref lv_list, ref lv_boolean, ref lv_number, ref lv_string);
 
@@ -301,16 +300,9 @@ namespace SBXMLPath
 				if (ne && (lvls_pre != 0) && (lvri != 0))
 					Result.m_bValue = !Result.m_bValue;
 
-				if (!Result.m_bValue)
-					break;
-
-				// The right operand's results carry over as the left side of the next link, so "a
-				// = b = c" tests a = b and then b = c.
-				lvls_pre = lvri;
-				lv_list_pre = lv_list;
-				lv_boolean_pre = lv_boolean;
-				lv_number_pre = lv_number;
-				lv_string_pre = lv_string;
+				// The link's result is the left operand of the next link.
+				lvls_pre = 1;
+				lv_boolean_pre = Result.m_bValue ? true_func() : false_func();
 
 				i += 2;
 			}

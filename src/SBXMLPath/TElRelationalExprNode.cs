@@ -129,8 +129,7 @@ namespace SBXMLPath
 		}
 		
 		/// <summary>
-		/// Evaluates a chain such as "a &lt; b &lt; c" pair by pair, and stops at the first false
-		/// pair. Node sets are compared member by member through number conversion, and hold when
+		/// Evaluates a chain such as "a &lt; b &lt; c" left to right as "(a &lt; b) &lt; c". Node sets are compared member by member through number conversion, and hold when
 		/// any member (pair) does. Any NaN operand gives false.
 		/// </summary>
 		public TElBoolean GetResBoolean(TElXMLDOMNode Context, ArrayList List)
@@ -314,9 +313,8 @@ namespace SBXMLPath
 						if (EvaluatedNumber.IsNaN() || EvaluatedNumber2.IsNaN()) 
 						{
 							result.m_bValue = false;
-							break;
 						}
-						if ((short) (m_listChields[i]) == (short) (EExprOperator.eoBigger)) 
+						else if ((short) (m_listChields[i]) == (short) (EExprOperator.eoBigger)) 
 						{
 							result.m_bValue = EvaluatedNumber.GetReal() > EvaluatedNumber2.GetReal();
 						}
@@ -345,16 +343,9 @@ namespace SBXMLPath
 					
 				}
 				
-				if (!result.m_bValue) 
-					break;
-				
-				// The right operand becomes the left one for the next operator, so "1 < 2 < 3"
-				// compares 1 with 2 and then 2 with 3.
-				eval_type = eval_type2;
-				EvaluatedList = EvaluatedList2;
-				EvaluatedBoolean = EvaluatedBoolean2;
-				EvaluatedNumber = EvaluatedNumber2;
-				EvaluatedString = EvaluatedString2;
+				// The result is the left operand for the next operator, so "3 > 2 > 1" is "true() > 1".
+				eval_type = 1;
+				EvaluatedBoolean = result.m_bValue ? true_func() : false_func();
 				i = i + 2;
 			}
 			object tmpList = EvaluatedList;  SBUtils.__Global.FreeAndNil(ref tmpList);  EvaluatedList = tmpList as System.Collections.ArrayList;

@@ -67,6 +67,12 @@ namespace Security.Tests
 		[InlineData("//book[3-1][4 - 2.5-0.5]", "b2")]
 		[InlineData("//book[@year-1]", "")]                    // "year-1" is a name
 		[InlineData("/lib[25.5 mod 3 = 1.5]", "lib")]
+		[InlineData("/lib[1 = 2 = false()][3 > 2 > 1 = false()]", "lib")] // left to right
+		[InlineData("/lib[3 > 2 > 1]", "")]
+		[InlineData("/lib[number('x') < 1 < 2][1 != 1 = 0]", "lib")]
+		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN']", "lib")]
+		[InlineData("/lib[2 * -1 = -2][4 div -2 = -2][5 mod -3 = 2][1 - -1 = 2]", "lib")]
+		[InlineData("/lib/book[2 * -1 < count(@*)][@* = 'b2']", "b2")]
 		// a node set compares true when any of its nodes does
 		[InlineData("/lib[book/price = 25.5][book/price > 20]", "lib")]
 		[InlineData("/lib[book/@id = //@id][book/price != //book/price]", "lib")]
