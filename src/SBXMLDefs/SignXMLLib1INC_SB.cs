@@ -576,6 +576,8 @@ namespace SBXMLPath
 			int stop;
 			int i;
 			result = 0.0;
+			if (m_sInt == "Infinity")
+				return m_bIsNegatif ? double.NegativeInfinity : double.PositiveInfinity;
 			if (__Global.ElLength(m_sFraction) > 0)
 			{
 				// The fraction digits are read as an integer and divided by 10 once per digit,
@@ -606,13 +608,15 @@ namespace SBXMLPath
 		public void SetReal (double Value)
 		{
 			long Pt;
+			m_bIsNaN = double.IsNaN(Value);
 			m_bIsNegatif = Value < 0.0;
 			if (m_bIsNegatif)
 				Value = - Value;
 			// Convert.ToString follows the current culture, so the separator may be '.' or ',';
 			// both are tried. For -3.25 the sign is set, the integer part is "3" and the fraction
 			// is "25". A value with no separator gets an empty fraction and counts as an integer.
-			m_sInt = Convert.ToString(Value);
+			// An infinity keeps the word "Infinity" as its integer part; NaN sets the flag.
+			m_sInt = double.IsInfinity(Value) ? "Infinity" : Convert.ToString(Value);
 			Pt = __Global.ElPos(".", m_sInt);
 			if (Pt == 0)
 				Pt = __Global.ElPos(",", m_sInt);

@@ -132,8 +132,8 @@ namespace SBXMLPath
 		
 		
 		/// <summary>
-		/// Multiplies or divides left to right. A divisor of zero gives NaN rather than infinity.
-		/// For example, "7 div 0" is NaN.
+		/// Multiplies or divides left to right. A divisor of zero gives an infinity, or NaN for
+		/// "0 div 0"; "7 mod 0" is NaN.
 		/// </summary>
 		public TElNumber GetResNumber(TElXMLDOMNode Context, ArrayList List)
 		{
@@ -180,10 +180,7 @@ namespace SBXMLPath
 					{
 						if ((short) (m_listChields[i]) == (short) (SBXMLPath.EExprOperator.eoDiv)) 
 						{
-							if (EvaluatedNumber.GetReal() == 0) 
-								result.m_bIsNaN = true;
-							else 
-								result.SetReal(result.GetReal() / EvaluatedNumber.GetReal());
+							result.SetReal(result.GetReal() / EvaluatedNumber.GetReal());
 						}
 						else 
 						{

@@ -998,9 +998,10 @@ namespace SBXMLPath
 		{
 			TElString Result;
 			Result = new TElString();
-			Result.m_bIsNaN = Value.IsNaN();
-			if (Result.m_bIsNaN)
+			Result.m_bIsNaN = false;
+			if (Value.IsNaN())
 			{
+				Result.m_sValue = "NaN";
 				return Result;
 			}
 			// Zero is always written as "0", with no sign.

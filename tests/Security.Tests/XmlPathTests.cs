@@ -70,7 +70,7 @@ namespace Security.Tests
 		[InlineData("/lib[1 = 2 = false()][3 > 2 > 1 = false()]", "lib")] // left to right
 		[InlineData("/lib[3 > 2 > 1]", "")]
 		[InlineData("/lib[number('x') < 1 < 2][1 != 1 = 0]", "lib")]
-		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN']", "lib")]
+		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN'][string(1 div 0 * 0)='NaN']", "lib")]
 		[InlineData("/lib[2 * -1 = -2][4 div -2 = -2][5 mod -3 = 2][1 - -1 = 2]", "lib")]
 		[InlineData("/lib/book[2 * -1 < count(@*)][@* = 'b2']", "b2")]
 		// a node set compares true when any of its nodes does
