@@ -72,9 +72,9 @@ namespace SBXMLPath
 									continue;
 								}
 								string str = (TElXPathNode.CutSpaceHead(TElXPathNode.CutSpaceTail(sQuery.Substring(iStart - 1, i - iStart))));
-								// A '-' with nothing before it is a unary minus, so it stays in
-								// the next piece for the unary parser.
-								if (((i <= sQuery.Length ? sQuery[i - 1] : ' ')== '-') && str.Length == 0) 
+								// A '-' with nothing or an operator before it is a unary minus,
+								// so it stays in the next piece for the unary parser.
+								if (((i <= sQuery.Length ? sQuery[i - 1] : ' ')== '-') && EndsWithOperator(str)) 
 								{
 									i = i + 1;
 									continue;
@@ -118,6 +118,22 @@ namespace SBXMLPath
 				return lpNode;
 			}
 			return lpNode;
+		}
+
+		// True when Text is empty or ends with an operator. As in XPath 1.0 section 3.7, a '*',
+		// "div" or "mod" is an operator only after a token that is not an operator, '@', '::',
+		// '(', '[' or ','; otherwise it is a name test, as in "@*" or "child::div".
+		static bool EndsWithOperator(string Text)
+		{
+			string s = TElXPathNode.CutSpaceTail(Text);
+			int n = s.Length;
+			if (n == 0 || "+-=<>|/@(,[:".IndexOf(s[n - 1]) >= 0)
+				return true;
+			if (s[n - 1] == '*')
+				return !EndsWithOperator(s.Substring(0, n - 1));
+			if (n >= 3 && (s.EndsWith("div") || s.EndsWith("mod")) && (n == 3 || !(char.IsLetterOrDigit(s[n - 4]) || ".-_".IndexOf(s[n - 4]) >= 0)))
+				return !EndsWithOperator(s.Substring(0, n - 3));
+			return false;
 		}
 		
 		

@@ -72,7 +72,7 @@ namespace Security.Tests
 		[InlineData("/lib[number('x') < 1 < 2][1 != 1 = 0]", "lib")]
 		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN'][string(1 div 0 * 0)='NaN']", "lib")]
 		[InlineData("/lib[2 * -1 = -2][4 div -2 = -2][5 mod -3 = 2][1 - -1 = 2]", "lib")]
-		[InlineData("/lib/book[2 * -1 < count(@*)][@* = 'b2']", "b2")]
+		[InlineData("/lib/book/price[self::* - 1 = 9][. * -1 = -10][2*-1 = -2][1 div -0 < 0]", "price")]
 		// a node set compares true when any of its nodes does
 		[InlineData("/lib[book/price = 25.5][book/price > 20]", "lib")]
 		[InlineData("/lib[book/@id = //@id][book/price != //book/price]", "lib")]
