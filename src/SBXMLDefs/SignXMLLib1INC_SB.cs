@@ -557,49 +557,20 @@ namespace SBXMLPath
 
 		public int GetInteger ()
 		{
-			// The fraction is ignored, so for -12.7 the result is -12.
-			int result;
-			if (__Global.ElLength(m_sInt) > 0)
-			{
-				result = SBUtils.__Global.StrToInt(m_sInt);
-				if (m_bIsNegatif)
-					result = - result;
-			}
-			else
-				result = 0;
-			return result;
+			// The fraction is ignored, so for -12.7 the result is -12; beyond the int range (or
+			// an infinity) the nearest int bound is given.
+			return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Math.Truncate(GetReal())));
 		}
 
 		public double GetReal ()
 		{
 			double result;
-			int stop;
-			int i;
-			result = 0.0;
 			if (m_sInt == "Infinity")
 				return m_bIsNegatif ? double.NegativeInfinity : double.PositiveInfinity;
-			if (__Global.ElLength(m_sFraction) > 0)
-			{
-				// The fraction digits are read as an integer and divided by 10 once per digit,
-				// which keeps leading zeros: int "12" and fraction "05" give 5 / 10 / 10 + 12 =
-				// 12.05.
-				result = SBUtils.__Global.StrToInt(m_sFraction);
-				stop = __Global.ElLength(m_sFraction) - 1;
-				i = 0;
-				if (i <= stop)
-				{
-					stop ++;
-					while (true)
-					{
-						result = result / 10;
-						i = i + 1;
-						if (i == stop)
-							break;
-					}
-				}
-			}
-			if (__Global.ElLength(m_sInt) > 0)
-				result = result + SBUtils.__Global.StrToInt(m_sInt);
+			// Both parts are read as one decimal double: int "12" and fraction "05" give 12.05;
+			// empty parts count as 0, and digits beyond the double range give Infinity.
+			if (!double.TryParse("0" + m_sInt + "." + m_sFraction, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
+				result = double.PositiveInfinity;
 			if (m_bIsNegatif)
 				result = - result;
 			return result;
@@ -608,15 +579,26 @@ namespace SBXMLPath
 		public void SetReal (double Value)
 		{
 			long Pt;
+			int Exp;
 			m_bIsNaN = double.IsNaN(Value);
 			m_bIsNegatif = Value < 0.0;
 			if (m_bIsNegatif)
 				Value = - Value;
-			// Convert.ToString follows the current culture, so the separator may be '.' or ',';
-			// both are tried. For -3.25 the sign is set, the integer part is "3" and the fraction
+			// The fewest digits (G1 to G17) that read back as the same double, as XPath's string()
+			// asks, with an exponent written out: "1E+20" gives "1" and 20 zeros, "1E-07" gives
+			// "0.0000001". For -3.25 the sign is set, the integer part is "3" and the fraction
 			// is "25". A value with no separator gets an empty fraction and counts as an integer.
 			// An infinity keeps the word "Infinity" as its integer part; NaN sets the flag.
-			m_sInt = double.IsInfinity(Value) ? "Infinity" : Convert.ToString(Value);
+			m_sInt = double.IsInfinity(Value) ? "Infinity" : "";
+			for (Pt = 1; (m_sInt == "" || double.Parse(m_sInt, System.Globalization.CultureInfo.InvariantCulture) != Value) && !m_bIsNaN && (Pt <= 17); Pt++)
+				m_sInt = Value.ToString("G" + Pt, System.Globalization.CultureInfo.InvariantCulture);
+			Pt = __Global.ElPos("E", m_sInt);
+			if (Pt != 0)
+			{
+				Exp = int.Parse(m_sInt.Substring((int)Pt)) + 1;
+				m_sInt = m_sInt.Substring(0, (int)Pt - 1).Replace(".", "");
+				m_sInt = Exp <= 0 ? "0." + new string('0', - Exp) + m_sInt : Exp >= m_sInt.Length ? m_sInt + new string('0', Exp - m_sInt.Length) : m_sInt.Insert(Exp, ".");
+			}
 			Pt = __Global.ElPos(".", m_sInt);
 			if (Pt == 0)
 				Pt = __Global.ElPos(",", m_sInt);

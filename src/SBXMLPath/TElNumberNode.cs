@@ -68,6 +68,9 @@ namespace SBXMLPath
 		    (retVal as TElNumberNode).Number.m_sInt = sInt;
 		    (retVal as TElNumberNode).Number.m_sFraction = sFraction;
 		    (retVal as TElNumberNode).Number.m_bIsNaN = false;
+		    // Written again from its value, so "2.0" and "007" read as 2 and 7 in string() and
+		    // positions.
+		    (retVal as TElNumberNode).Number.SetReal((retVal as TElNumberNode).Number.GetReal());
 
             return retVal;
         }

@@ -1493,8 +1493,8 @@ namespace SBXMLPath
 			{
 				return Result;
 			}
-			// Integers pass through unchanged. Otherwise a negative value steps one below
-			// GetInteger. For example, if GetInteger gives -2 for -2.3, the floor is -3.
+			// Integers pass through unchanged. Otherwise a negative value steps one below its
+			// truncation. For example, -2.3 truncates to -2, so the floor is -3.
 			if (nValue.IsInteger())
 			{
 				Result.SetReal(nValue.GetReal());
@@ -1503,11 +1503,11 @@ namespace SBXMLPath
 			{
 				if (nValue.m_bIsNegatif)
 				{
-					Result.SetReal(nValue.GetInteger() - 1);
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()) - 1);
 				}
 				else
 				{
-					Result.SetReal(nValue.GetInteger());
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()));
 				}
 			}
 			return Result;
@@ -1528,15 +1528,15 @@ namespace SBXMLPath
 			}
 			else
 			{
-				// For a negative non-integer, GetInteger is already the ceiling. A positive one
-				// moves up by one, so if GetInteger gives 2 for 2.3, the result is 3.
+				// For a negative non-integer, the truncation is already the ceiling. A positive one
+				// moves up by one, so 2.3 truncates to 2 and the result is 3.
 				if (nValue.m_bIsNegatif)
 				{
-					Result.SetReal(nValue.GetInteger());
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()));
 				}
 				else
 				{
-					Result.SetReal(nValue.GetInteger() + 1);
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()) + 1);
 				}
 			}
 			return Result;
@@ -1553,27 +1553,28 @@ namespace SBXMLPath
 			}
 			if (nValue.m_bIsNegatif)
 			{
-				// Halves round toward positive infinity. For example, if GetInteger gives 2 for
-				// 2.5, then 2.5 >= 2.5 and the result is 3. On the negative side, for -2.5 with
-				// GetInteger giving -2, -2.5 >= -2.5 holds and the result is -2.
-				if (nValue.GetReal() >= (nValue.GetInteger() - 0.50))
+				// Halves round toward positive infinity: the part cut off by truncation is compared
+				// with one half. For 2.5, 2.5 - 2 >= 0.5 and the result is 3. On the negative side,
+				// for -2.5, -2.5 - -2 >= -0.5 holds and the result is -2. For an infinity the
+				// difference is NaN, so the value itself is kept.
+				if (nValue.GetReal() - System.Math.Truncate(nValue.GetReal()) >= - 0.50)
 				{
-					Result.SetReal(nValue.GetInteger());
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()));
 				}
 				else
 				{
-					Result.SetReal(nValue.GetInteger() - 1);
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()) - 1);
 				}
 			}
 			else
 			{
-				if (nValue.GetReal() >= (nValue.GetInteger() + 0.50))
+				if (nValue.GetReal() - System.Math.Truncate(nValue.GetReal()) >= 0.50)
 				{
-					Result.SetReal(nValue.GetInteger() + 1);
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()) + 1);
 				}
 				else
 				{
-					Result.SetReal(nValue.GetInteger());
+					Result.SetReal(System.Math.Truncate(nValue.GetReal()));
 				}
 			}
 			return Result;

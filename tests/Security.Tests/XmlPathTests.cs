@@ -72,6 +72,14 @@ namespace Security.Tests
 		[InlineData("/lib[number('x') < 1 < 2][1 != 1 = 0]", "lib")]
 		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN'][string(1 div 0 * 0)='NaN']", "lib")]
 		[InlineData("/lib[2 * -1 = -2][4 div -2 = -2][5 mod -3 = 2][1 - -1 = 2]", "lib")]
+		// numbers are IEEE doubles; string() gives the shortest digits that read back the same
+		[InlineData("/lib[1 div 3 > 0][3000000000 + 1 = 3000000001][string(3000000000 * 2)='6000000000']", "lib")]
+		[InlineData("/lib[string(1 div 3)='0.3333333333333333'][string(-2 div 3)='-0.6666666666666666']", "lib")]
+		[InlineData("/lib[string(100000000000 * 1000000000)='100000000000000000000'][string(1 div 10000000)='0.0000001']", "lib")]
+		[InlineData("/lib[floor(2.5)=2][round(2.5)=3][round(-2.5)=-2][floor(-2.5)=-3][ceiling(-2.5)=-2]", "lib")]
+		[InlineData("/lib[round(1 div 0)=1 div 0][round(-1 div 0)=-1 div 0][floor(3000000000.5)=3000000000][round(3000000000.5)=3000000001]", "lib")]
+		[InlineData("//book[3000000000]", "")]
+		[InlineData("//book[2.0][string(007)='7'][string(number(' -12.50 '))='-12.5'][number(concat(1,'000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000')) = 1 div 0]", "b2")]
 		[InlineData("/lib/book/price[self::* - 1 = 9][. * -1 = -10][2*-1 = -2][1 div -0 < 0]", "price")]
 		// a node set compares true when any of its nodes does
 		[InlineData("/lib[book/price = 25.5][book/price > 20]", "lib")]
