@@ -4,10 +4,12 @@ using System.Text;
 using SBPGPKeys;
 using SBPGPStreams;
 using SBXMLCore;
+using SBXMLSig;
 
 /// <summary>
 /// Library example: loads an XML file, evaluates an XPath expression over it, writes its canonical
-/// form (C14N 1.0), encrypts the file to an OpenPGP public key and decrypts it with the secret key.
+/// form (C14N 1.0), encrypts the file to an OpenPGP public key, decrypts it with the secret key and
+/// asks the XML signer for a signature.
 /// </summary>
 static class Program
 {
@@ -56,7 +58,26 @@ static class Program
 		TElPGPUnenvelopingStream lit = new TElPGPUnenvelopingStream();
 		byte[] plain = Run(lit, Run(dec, encrypted));
 		Console.WriteLine("Decrypted " + plain.Length + " bytes, file name " + lit.Filename + ", same as input: " + Equal(plain, data));
+
+		Console.WriteLine("XML signer: " + Sign(doc));
 		return 0;
+	}
+
+	/// <summary>Builds an enveloped signature of the document; the signer checks the licence first.</summary>
+	static string Sign(TElXMLDOMDocument doc)
+	{
+		TElXMLSigner signer = new TElXMLSigner(null);
+		try
+		{
+			signer.GenerateSignature();
+			TElXMLDOMNode root = doc.DocumentElement;
+			signer.Save(ref root);
+			return "signed";
+		}
+		catch (Exception e)
+		{
+			return e.GetType().FullName;
+		}
 	}
 
 	/// <summary>Literal data packet (tag 11): binary format, file name, date, content.</summary>

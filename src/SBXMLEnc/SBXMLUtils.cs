@@ -1,32 +1,8 @@
 using System;
-using ElString = System.String;
-using SBRDN;
-using TSBRDN = SBRDN.__Global;
 using SBUtils;
-using TSBUtils = SBUtils.__Global;
-using SBTypes;
-using SBStrUtils;
-using SBX509;
-using TSBX509 = SBX509.__Global;
-using SBPKCS12;
 
-using SBPEM;
-using TSBPEM = SBPEM.__Global;
-using SBPublicKeyCrypto;
-using TSBPublicKeyCrypto = SBPublicKeyCrypto.__Global;
-using SBRSA;
-using SBDSA;
 using SBHMAC;
-using SBConstants;
-using TSBRSA = SBRSA.__Global;
-using TSBDSA = SBDSA.__Global;
-using SBASN1Tree;
-using SBHashFunction;
-using SBWinCertStorage;
-using TSBWinCertStorage = SBWinCertStorage.__Global;
 using SBASN1;
-using SBCryptoProv;
-using TSBCryptoProv = SBCryptoProv.__Global;
 
 namespace SBXMLEnc
 {

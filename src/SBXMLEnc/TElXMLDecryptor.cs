@@ -7,80 +7,17 @@ using System.Security.Cryptography;
 
 using System.Threading;
 
-using SBBase64;
 
 using SBUtils;
 using SBASN1;
-using SBASN1Tree;	
-using SBCRL;
-using SBCustomCertStorage;
-using SBPKCS7;
-using SBPKCS12;
-using SBLDAPUtils;
-using SBLDAPCertStorage;
-using SBPKCS10;
-using SBCertRequest;
-using SBPublicKeyCertMgr;
-using SBConstants;
-using SBRDN;
-using SBOIDUtils;
 using SBPublicKeyCrypto;
-using SBMerkleTree;
-using SBSHA;
 using SBSymmetricCrypto;
-using SBDSAUtils;
-using SBX509Ext;
-using SBPublicKeyCryptoEncodings;
-using SBSHA2;
-using SBRC2;
-using SBPKIUtils;
-using SBCustomCryptoProvider;
-using SBRSABase;
-using SBGOSTCommon;
-using SBDSTU4145;
-using SBECDSA;
 using SBHMAC;
-using SBDiffieHellman;
-using SBDSAAlgorithms;
-using SBDSAConsts;
-using SBECDSAAlgorithms;
-using SBMath;
-using SBX509;
-using SBRSA;
-using SBSessionPool;
-using SBTypes;
-using SBDSA;
-using SBCRLStorage;
-using SBSimpleSock;
-using SBUniSockServer;
-using SBSSLCommon;
-using SBUniSockClient;
-using SBSSLServer;
-using SBSSLClient;
-using SBCAPI;
-using SBSKC;
-using SBTTSStamp;
-using SBTTSCommon;
-using SBCryptoProv;
-using SBTTSServer;
-using SBX509CRLCache;
-using SBTTSUtils;
-using SBTTSMessage;
-using SBTTSClient;
-using SBX509Store;
-using SBCertValidation;
-using SBOCSPClient;
-using SBOCSPServer;
-using SBOCSPUtils;
-using SBOCSPMessage;
-using SBProvKeyStore;
-using SBAlgKeyStore;
 
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLEnc;
-using SBXMLC14N;
 using SBXMLSec;
 
 namespace SBXMLEnc
@@ -895,7 +832,7 @@ namespace SBXMLEnc
         }
 
         // Creates an instance of the class
-        public TElXMLDecryptor()
+        public TElXMLDecryptor() : base(null)
         {
         }
 		

@@ -8,13 +8,9 @@ using System.Runtime.InteropServices;
 using SBUtils;
 
 using SBASN1;
-using SBASN1Tree;
-using SBCRL;
-using SBConstants;
 using SBCryptoProv;
 using SBHashFunction;
 using SBSymmetricCrypto;
-using SBX509;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLSec;
@@ -381,7 +377,7 @@ public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCus
   Node = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "DigestValue");
   if (Formatter != null)
     Formatter.AppendElementWithText(Result, Node, SBXMLUtils.__Global.ConvertToBase64String(FDigestValue), 
-      TElXMLCustomFormatter.TextType.dataText);
+      1);
   else
   {
     SBXMLUtils.__Global.AddTextToXMLElement(SBXMLUtils.__Global.ConvertToBase64String(FDigestValue), Node);

@@ -1,11 +1,6 @@
 using System;
 using SBUtils;
-using TSBUtils = SBUtils.__Global;
 using SBCryptoProv;
-using SBX509;
-using SBConstants;
-using SBTypes;
-using TSBXMLSec = SBXMLSec.__Global;
 
 namespace SBXMLSec 
 {

@@ -2,73 +2,15 @@ namespace SBXMLSec {
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using SBX509;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLUtils;
-using SBASN1Tree;
 using SBUtils;
-using SBBinaryTreeUtils;
-using SBCSP;
 using SBCryptoProv;
-using SBRDN;
 using SBASN1;
-using SBCT;
 using System.ComponentModel;
-using SBStrUtils;
 using SBHMAC;
-using SBPKCS7;
-using SBDigSign;
-using SBCustomCertStorage;
-using SBTrustedCertificateManager;
-using SBMerkleTree;
 using Microsoft.Win32;
-using SBCRLCommon;
-using SBHashTable;
-using SBNumberUtils;
-using SBSMIMECommon;
-using SBPEM;
-using SBHex;
-using SBPublicKeyCrypto;
-using SBRBTree;
-using SBDataInspectionProvider;
-using SBDigSignCommon;
-using SBOIDUtils;
-using SBProvInfo;
-using SBBer;
-using SBCAPI;
-using SBCAPICAdES;
-using SBHTTP;
-using SBSASLTypes;
-using SBGuardedUtils;
-using SBPadding;
-using SBSMS3;
-using SBASN1Objects;
-using SBEncryptedData;
-using SBUser;
-using SBPKCS12;
-using SBPDFCore;
-using SBPDF;
-using SBTSPCommon;
-using SBEncryptionOptions;
-using SBTimestampRequestBuilder;
-using SBTimestampedData;
-using SBSignedData;
-using SBAlertCore;
-using SBCAdES;
-using SBPKCS7Common;
-using SBOCSPClient;
-using SBOCSPCommon;
-using SBCMS;
-using SBSCVPAPI;
-using SBSMIME;
-using SBDigestStream;
-using SBStringAlgVector;
-using SBDigitalSignatureAsymmetricProvider;
-using SBReadOnlyFileBufferAdapter;
-using SBReadWriteFileBufferAdapter;
-using SBRMCKeyStorage;
-using SBADO;
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 [ComVisible(true)]
@@ -115,7 +57,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
     /// </summary>
     protected internal override void LoadFromXML(SBXMLCore.TElXMLDOMNode Element) { 
 
-        SBXMLUtils.TElXMLIssuerSerial IssuerSerial = null;
+        SBXMLSec.TElXMLIssuerSerial IssuerSerial = null;
         SBRDN.TElRelativeDistinguishedName SubjectRDN = null;
         byte[] TempBuffer;
         SBX509.TElX509Certificate Certificate = null;
@@ -280,7 +222,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 // formatting. The other values are base64 and are trimmed.
                 TempStr = __Global.FormatRDN(FSubjectRDNs[I] as SBRDN.TElRelativeDistinguishedName);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SubjectRDN, TempStr, SBXMLCore.TElXMLFormatter.SpacePreserve);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SubjectRDN, TempStr, 0);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, SubjectRDN);
                     Result.AppendChild(SubjectRDN);
@@ -295,7 +237,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 SKI = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "X509SKI");
                 TempStr = SBXMLUtils.__Global.ConvertToBase64String(FSKIs[I] as byte[]);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SKI, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, SKI, TempStr, 1);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, SKI);
                     Result.AppendChild(SKI);
@@ -316,7 +258,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                     SBUtils.__Global.Move(FCertStorage[I].CertificateBinary, 0, TempBuffer, 0, (int)FCertStorage[I].CertificateSize);
                     TempStr = SBXMLUtils.__Global.ConvertToBase64String(TempBuffer);
                     if (Formatter != null) { 
-                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, 1);
                     } else { 
                         SBXMLUtils.__Global.AddTextToXMLElement(TempStr, Certificate);
                         Result.AppendChild(Certificate);
@@ -329,7 +271,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                     SBUtils.__Global.Move(__self.Certificate.CertificateBinary, 0, TempBuffer, 0, (int)__self.Certificate.CertificateSize);
                     TempStr = SBXMLUtils.__Global.ConvertToBase64String(TempBuffer);
                     if (Formatter != null) { 
-                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                        Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, Certificate, TempStr, 1);
                     } else { 
                         SBXMLUtils.__Global.AddTextToXMLElement(TempStr, Certificate);
                         Result.AppendChild(Certificate);
@@ -346,7 +288,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 CRL = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "X509CRL");
                 TempStr = SBXMLUtils.__Global.ConvertToBase64String(FCRLData);
                 if (Formatter != null) { 
-                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, CRL, TempStr, SBXMLCore.TElXMLFormatter.TrimContents);
+                    Formatter.AppendElementWithText(Result as SBXMLCore.TElXMLDOMElement, CRL, TempStr, 1);
                 } else { 
                     SBXMLUtils.__Global.AddTextToXMLElement(TempStr, CRL);
                     Result.AppendChild(CRL);
@@ -517,7 +459,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 } 
 
                 for (int I = 0; I <= FCertStorage.Count - 1; ++I) { 
-                    SBXMLUtils.TElXMLIssuerSerial IssuerSerial = new SBXMLUtils.TElXMLIssuerSerial();
+                    SBXMLSec.TElXMLIssuerSerial IssuerSerial = new SBXMLSec.TElXMLIssuerSerial();
                     IssuerSerial.IssuerRDN.Assign(FCertStorage[I].IssuerRDN);
                     IssuerSerial.SerialNumber = SBUtils.__Global.CloneBuffer(FCertStorage[I].SerialNumber);
                     FIssuerSerials.Add(IssuerSerial);
@@ -535,7 +477,7 @@ public class TElXMLKeyInfoX509Data : TElXMLKeyInfoAsymmetricData
                 } 
             } else { 
                 if (FCertificate != null) { 
-                    SBXMLUtils.TElXMLIssuerSerial IssuerSerial = new SBXMLUtils.TElXMLIssuerSerial();
+                    SBXMLSec.TElXMLIssuerSerial IssuerSerial = new SBXMLSec.TElXMLIssuerSerial();
                     IssuerSerial.IssuerRDN.Assign(__self.Certificate.IssuerRDN);
                     IssuerSerial.SerialNumber = SBUtils.__Global.CloneBuffer(__self.Certificate.SerialNumber);
                     FIssuerSerials.Add(IssuerSerial);

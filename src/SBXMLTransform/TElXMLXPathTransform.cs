@@ -2,18 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 
 using SBXMLDefs;
-using SBXML;
 using SBXMLCore;
 using SBXMLUtils;
 using SBXMLSec;
-using SBCustomCertStorage;
-using SBCryptoProv;
-using SBCryptoProvInterface;
-using SBASN1Tree;
-using SBStrUtils;
-using SBCryptoProvBase;
-using SBPrivateCryptoProv;
-using SBHashFunction;
 using SBUtils;
 
 
@@ -120,7 +111,7 @@ public class TElXMLXPathTransform : TElXMLTransform
 		: base ()
 	{
 		FTransformProperties = (new SBUtils.TElSet((object)(new short[]{	
-														(short)(TransformPropertyEnum.tpSupportsBinaryData)})));
+														__Global.tpSupportsBinaryData})));
 		FNamespaceMap = new TElXMLNamespaceMap();
 		FFullNamespaceMap = new TElXMLNamespaceMap();
 	}
