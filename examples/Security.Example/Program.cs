@@ -20,6 +20,20 @@ static class Program
 			Console.WriteLine("usage: Security.Example.exe FILE.xml XPATH PUBLIC-KEY SECRET-KEY KEY-PASSPHRASE");
 			return 1;
 		}
+		try
+		{
+			Example(args);
+			return 0;
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine(e.GetType().FullName + ": " + e.Message);
+			return 2;
+		}
+	}
+
+	static void Example(string[] args)
+	{
 		TElXMLDOMDocument doc = new TElXMLDOMDocument();
 		using (FileStream f = File.OpenRead(args[0]))
 			doc.LoadFromStream(f);
@@ -54,13 +68,20 @@ static class Program
 
 		TElPGPDecryptingStream dec = new TElPGPDecryptingStream();
 		dec.Keyring = sec;
-		dec.OnKeyPassphrase += (object sender, TElPGPCustomSecretKey key, ref string pass, ref bool cancel) => pass = args[4];
+		int asked = 0;
+		// the stream asks again after a wrong passphrase: give it once, then cancel
+		dec.OnKeyPassphrase += (object sender, TElPGPCustomSecretKey key, ref string pass, ref bool cancel) =>
+		{
+			if (asked++ == 0)
+				pass = args[4];
+			else
+				cancel = true;
+		};
 		TElPGPUnenvelopingStream lit = new TElPGPUnenvelopingStream();
 		byte[] plain = Run(lit, Run(dec, encrypted));
 		Console.WriteLine("Decrypted " + plain.Length + " bytes, file name " + lit.Filename + ", same as input: " + Equal(plain, data));
 
 		Console.WriteLine("XML signer: " + Sign(doc));
-		return 0;
 	}
 
 	/// <summary>Builds an enveloped signature of the document; the signer checks the licence first.</summary>
