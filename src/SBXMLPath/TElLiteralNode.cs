@@ -23,10 +23,11 @@ namespace SBXMLPath
 			// Surrounding spaces are trimmed so only the quoted text itself has to match.
 			sQuery = CutSpaceHead(CutSpaceTail(sQuery));
 
+			String  sText = sQuery;
 			String  s = GetLiteral(sQuery, ref sQuery);
-			// An empty literal is rejected, and so is any text left after the closing quote, such
-			// as "'a' b".
-			if ((s.Length == 0)||(sQuery.Length != 0))
+			// Text without a quoted literal is rejected, and so is any text left after the closing
+			// quote, such as "'a' b". '' is the empty literal.
+			if ((sText.Length < 2)||(sQuery.Length != 0))
 				return retVal;
 
 			retVal = new TElLiteralNode(XPath);

@@ -1179,14 +1179,17 @@ namespace SBXMLPath
 			{
 				Length = round_func(nValue2);
 			}
-			// Without a usable length, the copy runs from Pos to the end of the string.
-			if ((Length == null) || ((Length != null) && (Length.IsNaN())))
+			// Without a length, the copy runs from Pos to the end of the string; a NaN length copies
+			// nothing. Positions before the first character count but yield none.
+			if ((Length != null) && (nValue2.IsNaN()))
 			{
-				Result.m_sValue = __Global.ElCopy(sValue.m_sValue, Pos.GetInteger(), __Global.ElLength(sValue.m_sValue) - (Pos.GetInteger() - 1));
+				return Result;
 			}
-			else
+			double First = System.Math.Max(Pos.GetReal(), 1);
+			double Count = System.Math.Min(Length == null ? double.PositiveInfinity : Pos.GetReal() + Length.GetReal(), __Global.ElLength(sValue.m_sValue) + 1) - First;
+			if (Count > 0)
 			{
-				Result.m_sValue = __Global.ElCopy(sValue.m_sValue, Pos.GetInteger(), Length.GetInteger());
+				Result.m_sValue = __Global.ElCopy(sValue.m_sValue, (int)First, (int)Count);
 			}
 			return Result;
 		}

@@ -71,6 +71,7 @@ namespace Security.Tests
 		[InlineData("/lib[3 > 2 > 1]", "")]
 		[InlineData("/lib[number('x') < 1 < 2][1 != 1 = 0]", "lib")]
 		[InlineData("/lib[string(1 div 0)='Infinity'][string(-1 div 0)='-Infinity'][string(0 div 0)='NaN'][string(1 div 0 * 0)='NaN']", "lib")]
+		[InlineData("/lib[substring('12345', 0, 3)='12'][substring('12345', 1.5, 2.6)='234'][substring('12345', -42, 1 div 0)='12345'][substring('12345', 1, 0 div 0)='']", "lib")]
 		[InlineData("/lib[2 * -1 = -2][4 div -2 = -2][5 mod -3 = 2][1 - -1 = 2]", "lib")]
 		// numbers are IEEE doubles; string() gives the shortest digits that read back the same
 		[InlineData("/lib[1 div 3 > 0][3000000000 + 1 = 3000000001][string(3000000000 * 2)='6000000000']", "lib")]
