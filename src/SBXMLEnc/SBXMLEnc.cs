@@ -35,7 +35,7 @@ namespace SBXMLEnc
 		    {
             
 			    NSMap.AddNamespace("xenc", "http://www.w3.org/2001/04/xmlenc#");
-			    Result = Node.SelectNodes("//xenc:EncryptedData");
+			    Result = Node.SelectNodes("//xenc:EncryptedData", NSMap);
 			    if (Result == null)
 				    return Result;
 			    int excepts_to = FExcepts.Count - 1;
@@ -344,7 +344,7 @@ namespace SBXMLEnc
                 // Only EncryptedData elements named by an Except are still present here, because
                 // all the others were replaced above. Removing them leaves excepted encrypted
                 // parts out of the result.
-                CopyNodeSet = NodeCopy.SelectNodes("//xenc:EncryptedData");
+                CopyNodeSet = NodeCopy.SelectNodes("//xenc:EncryptedData", NSMap);
 
                 to_ = CopyNodeSet.Count - 1;
                 for (int i = 0; i <= to_; i++)
@@ -532,7 +532,7 @@ namespace SBXMLEnc
 	    public override short TransformData(byte[] Data)
 	    {
 		    ClearData();
-		    throw new SBXMLDefs.EElXMLTransformError(string.Format("Cann't apply {0} transform to binary data. ({1})", "Decryption"));
+		    throw new SBXMLDefs.EElXMLTransformError(string.Format("Cann't apply {0} transform to binary data. ({1})", "Decryption", FTransformAlgorithmURI));
 	    }
 
 	    /// <summary>
@@ -760,7 +760,7 @@ namespace SBXMLEnc
 	    public override short TransformData(byte[] Data)
 	    {
 		    ClearData();
-		    throw new SBXMLDefs.EElXMLTransformError(string.Format("Cann't apply {0} transform to binary data. ({1})", "Binary Decryption"));
+		    throw new SBXMLDefs.EElXMLTransformError(string.Format("Cann't apply {0} transform to binary data. ({1})", "Binary Decryption", FTransformAlgorithmURI));
 	    }
 
 	    public override short TransformData(TElXMLDOMNode Node, TElXMLDOMNode Reference)

@@ -554,6 +554,9 @@ namespace SBXMLEnc
 					// or returned element.
 					if (Formatter != null)
 					{
+						// the formatter's InsertBefore gives no element back
+						if (KeyInfoElement == null)
+							KeyInfoElement = TSBXMLSec.FindChildElementSig(EncryptedDataElement,"KeyInfo");
 						Formatter.Push(EncryptedDataElement);
 						Formatter.AppendElement(KeyInfoElement, FEncryptedKey, Document);
 						Formatter.Pop();

@@ -588,7 +588,9 @@ namespace SBXMLEnc
 				lTripleDES.Decrypt(EncryptedWrappedKey, 0, ResSize, ref IntermK, 0, ref ResSize);
 
 				ResLen = IntermK?.Length ?? 0;
-				for (I = 0; I <= (ResLen >> 1) - 1; ++I)
+				// the bound is fixed before the loop, as ResLen shrinks inside it
+				int Half = ResLen >> 1;
+				for (I = 0; I <= Half - 1; ++I)
 				{
 					--ResLen;
 					Temp = IntermK[I];
