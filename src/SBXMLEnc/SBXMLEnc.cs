@@ -396,7 +396,7 @@ namespace SBXMLEnc
                         for (int k = 0; k <= to1_; k++)
                         {
                             TElXMLDOMNodeList NestedNodes = DecryptXML(NestedSet[k] as TElXMLDOMElement);
-                            if (NestedSet[k] == CopyNodeSet[j])
+                            if (NestedSet[k] == DecryptedNodes[j])
                             {
                                 if (DecryptedNodes.Length == 0)
                                 {

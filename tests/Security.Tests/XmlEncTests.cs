@@ -71,9 +71,9 @@ namespace Security.Tests
 			return k;
 		}
 
-		static RSA NetRsa()
+		static RSA NetRsa(AsymmetricCipherKeyPair Pair = null)
 		{
-			var p = (RsaPrivateCrtKeyParameters)Rsa.Private;
+			var p = (RsaPrivateCrtKeyParameters)(Pair ?? Rsa).Private;
 			RSA r = new RSACryptoServiceProvider();
 			r.ImportParameters(DotNetUtilities.ToRSAParameters(p));
 			return r;
@@ -393,6 +393,81 @@ namespace Security.Tests
 			d.EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod = "urn:no-such-digest";
 			d.KeyEncryptionKeyData = RsaData();
 			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_UNSUPPORTED_HASH_ALGORITHM, d.Run(null));
+			d.KeyEncryptionKeyData = null;
+			d.KeyData = e.KeyData;
+			Assert.Equal(0, d.Run(null));
+			Assert.Equal(Plain, d.DecryptedData);
+		}
+
+		[Fact]
+		public void OaepDigestAndLabelTravelInTheEncryptionMethod()
+		{
+			var e = NewEnc(1, Rnd(32));
+			e.EncryptKey = true;
+			e.KeyTransportMethod = 1;
+			var kek = RsaData();
+			kek.RSAKeyMaterial.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			kek.RSAKeyMaterial.StrLabel = "label";
+			e.KeyEncryptionKeyData = kek;
+			e.Run(Plain);
+			Assert.Equal("http://www.w3.org/2001/04/xmlenc#sha256", e.EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod);
+			var d = new Dec { KeyEncryptionKeyData = RsaData() };
+			d.Load(e.SaveToDocument());
+			Assert.Equal(0, d.Run(null));
+			Assert.Equal(Plain, d.DecryptedData);
+			kek.RSAKeyMaterial.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160;
+			Assert.Throws<EElXMLEncryptionError>(() => e.Run(Plain));
+		}
+
+		[Fact]
+		public void CertificateCarriesTheKeyEncryptionKey()
+		{
+			var e = NewEnc(1, Rnd(16));
+			e.EncryptKey = true;
+			e.KeyEncryptionKeyData = new TElXMLKeyInfoX509Data(true) { Certificate = PkiFixture.El(PkiFixture.Leaf) };
+			e.Run(Plain);
+			EncryptedData ed = NetData(e, out XmlDocument x);
+			var ek = new EncryptedKey();
+			ek.LoadXml((XmlElement)x.GetElementsByTagName("EncryptedKey", EncryptedXml.XmlEncNamespaceUrl)[0]);
+			KeyInfoX509Data xd = null;
+			foreach (object c in ek.KeyInfo)
+				xd = c as KeyInfoX509Data ?? xd;
+			Assert.Equal(PkiFixture.Leaf.GetEncoded(), ((System.Security.Cryptography.X509Certificates.X509Certificate)xd.Certificates[0]).GetRawCertData());
+			byte[] key = EncryptedXml.DecryptKey(ek.CipherData.CipherValue, NetRsa(PkiFixture.LeafKey), false);
+			Assert.Equal(Plain, new EncryptedXml().DecryptData(ed, NetAlg(1, key)));
+
+			var d = new Dec { KeyEncryptionKeyData = e.KeyEncryptionKeyData };
+			d.Load(LibDoc(x.OuterXml));
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_KEK_INVALID_KEY_DATA, d.Run(null));
+			var cert = PkiFixture.El(PkiFixture.Leaf);
+			byte[] sk = PkiFixture.Pkcs8(PkiFixture.LeafKey.Private);
+			cert.LoadKeyFromBuffer(sk, 0, sk.Length);
+			d.KeyEncryptionKeyData = new TElXMLKeyInfoX509Data(true) { Certificate = cert };
+			Assert.Equal(0, d.Run(null));
+			Assert.Equal(Plain, d.DecryptedData);
+		}
+
+		[Fact]
+		public void CipherReferenceValueIsDecrypted()
+		{
+			byte[] key = Rnd(16);
+			var ed = new EncryptedData
+			{
+				EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncAES128Url),
+				CipherData = new CipherData(new CipherReference("http://example.org/cipher"))
+			};
+			ed.CipherData.CipherReference.AddTransform(new XmlDsigBase64Transform());
+			var d = new Dec { KeyData = Sym(key) };
+			d.Load(LibDoc(ed.GetXml().OuterXml));
+			Assert.Equal(1, d.EncryptedData.CipherData.CipherReference.TransformChain.Count);
+			var x = new XmlDocument();
+			x.LoadXml(d.EncryptedData.SaveToXML(new TElXMLDOMDocument()).OuterXML);
+			var back = new EncryptedData();
+			back.LoadXml(x.DocumentElement);
+			Assert.IsType<XmlDsigBase64Transform>(back.CipherData.CipherReference.TransformChain[0]);
+			d.EncryptedData.CipherData.CipherReference.CipherValue = new EncryptedXml().EncryptData(Plain, NetAlg(1, key));
+			Assert.Equal(0, d.Run(null));
+			Assert.Equal(Plain, d.DecryptedData);
 		}
 
 		[Theory]
