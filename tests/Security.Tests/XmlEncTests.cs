@@ -140,9 +140,11 @@ namespace Security.Tests
 		{
 			byte[] key = Rnd(KeyLen);
 			var e = NewEnc(Method, key);
+			e.MimeType = "text/plain";
 			e.Run(Plain);
 			EncryptedData ed = NetData(e, out _);
 			Assert.Equal(Uri, ed.EncryptionMethod.KeyAlgorithm);
+			Assert.Equal("text/plain", ed.MimeType);
 			Assert.Equal(Plain, new EncryptedXml().DecryptData(ed, NetAlg(Method, key)));
 		}
 
@@ -292,6 +294,11 @@ namespace Security.Tests
 			byte[] key = Rnd(KeyLen);
 			var e = NewEnc(Method, key);
 			e.Run(Plain);
+			byte[] cv = e.EncryptedData.CipherData.CipherValue;
+			IBufferedCipher bc = CipherUtilities.GetCipher(Method == 4 ? "RC4" : "CAMELLIA/CBC/PKCS7PADDING");
+			int iv = Method == 4 ? 0 : 16;
+			bc.Init(false, Method == 4 ? (ICipherParameters)new KeyParameter(key) : new ParametersWithIV(new KeyParameter(key), cv, 0, 16));
+			Assert.Equal(Plain, bc.DoFinal(cv, iv, cv.Length - iv));
 			if (Method == 4)
 				Assert.Equal(KeyLen, e.EncryptedData.EncryptionMethod.KeySize);
 			var d = new Dec { KeyData = Sym(key) };
@@ -443,6 +450,25 @@ namespace Security.Tests
 			byte[] sk = PkiFixture.Pkcs8(PkiFixture.LeafKey.Private);
 			cert.LoadKeyFromBuffer(sk, 0, sk.Length);
 			d.KeyEncryptionKeyData = new TElXMLKeyInfoX509Data(true) { Certificate = cert };
+			Assert.Equal(0, d.Run(null));
+			Assert.Equal(Plain, d.DecryptedData);
+		}
+
+		[Fact]
+		public void StorageGivesTheFirstCertificateWithAPrivateKey()
+		{
+			var e = NewEnc(1, Rnd(16));
+			e.EncryptKey = true;
+			e.KeyEncryptionKeyData = new TElXMLKeyInfoX509Data(true) { Certificate = PkiFixture.El(PkiFixture.Ca) };
+			e.Run(Plain);
+			var ca = PkiFixture.El(PkiFixture.Ca);
+			byte[] sk = PkiFixture.Pkcs8(PkiFixture.CaKey.Private);
+			ca.LoadKeyFromBuffer(sk, 0, sk.Length);
+			var storage = new SBCustomCertStorage.TElMemoryCertStorage(null);
+			storage.Add(PkiFixture.El(PkiFixture.Leaf), false);
+			storage.Add(ca, true);
+			var d = new Dec { KeyEncryptionKeyData = new TElXMLKeyInfoX509Data(true) { CertStorage = storage } };
+			d.Load(e.SaveToDocument());
 			Assert.Equal(0, d.Run(null));
 			Assert.Equal(Plain, d.DecryptedData);
 		}
