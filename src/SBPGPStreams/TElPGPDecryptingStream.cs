@@ -802,6 +802,11 @@ protected override void Initialize()
                             // asking until some packet's key verifies.
                             FOnPassphrase(this, ref PassPhrase, ref BadPassphrase);
                         }
+                        else
+                        {
+                            // With nobody to ask, the empty passphrase is tried once.
+                            BadPassphrase = true;
+                        }
                         for (int LoopVar4 = 0, LoopVar5 = FSKESKEntities.Count - 1; LoopVar4 <= LoopVar5; LoopVar4++)
                         {
                             SymETEntity = (TElPGPSymmetricKeyEncryptedSessionKeyEntity) FSKESKEntities[LoopVar4];

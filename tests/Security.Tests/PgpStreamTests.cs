@@ -158,6 +158,8 @@ public class PgpStreamTests
 		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Decrypt(byPass, null, "wrong", null, out name)).Message);
 		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Decrypt(byKey, Keyring(OtherRing, true), null, KeyPass, out name)).Message);
 		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Decrypt(byKey, Keyring(Ring, true), null, "wrong", out name)).Message);
+		// with no passphrase handler the empty passphrase is tried once, and the call ends
+		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Run(new TElPGPDecryptingStream(), byPass)).Message);
 	}
 
 	[Fact]
