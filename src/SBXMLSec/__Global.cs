@@ -768,6 +768,24 @@ namespace SBXMLSec
 
 				Item = "";
 			}
+			// FormatRDN writes the attributes of no known order last-first; they go back in RDN order.
+			if (RDNDescriptorMap.ReverseOrder)
+			{
+				var Src = new SBRDN.TElRelativeDistinguishedName();
+				Src.Assign(RDN);
+				RDN.Clear();
+				j = Src.Count;
+				for (i = 0; i < Src.Count; i++)
+				{
+					var k = i;
+					if (RDNDescriptorMap.GetOrder(Src.get_OIDs(i)) == -1)
+					{
+						do j--; while (RDNDescriptorMap.GetOrder(Src.get_OIDs(j)) != -1);
+						k = j;
+					}
+					RDN.Add(Src.get_OIDs(k), Src.get_Values(k), Src.get_Tags(k));
+				}
+			}
 		}
 		/// <summary>
 		/// Lowercases and trims, then strips "urn:" and then "oid:" or "oid.", so "urn:oid:1.2.3"

@@ -75,19 +75,19 @@ namespace Security.Tests
 			return v;
 		}
 
-		const string Skeleton = "<root><data Id=\"d\">payload</data><ds:Signature xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" Id=\"S\">" +
+		const string Skeleton = "<root><ds:Signature xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" Id=\"S\">" +
 			"<ds:SignedInfo><ds:CanonicalizationMethod Algorithm=\"http://www.w3.org/2001/10/xml-exc-c14n#\"/>" +
 			"<ds:SignatureMethod Algorithm=\"http://www.w3.org/2000/09/xmldsig#rsa-sha1\"/>" +
 			"<ds:Reference URI=\"#d\" Id=\"r1\"><ds:DigestMethod Algorithm=\"http://www.w3.org/2000/09/xmldsig#sha1\"/>" +
 			"<ds:DigestValue>AAAA</ds:DigestValue></ds:Reference></ds:SignedInfo>" +
-			"<ds:SignatureValue Id=\"SV\">c2lnbmF0dXJl</ds:SignatureValue><ds:Object/></ds:Signature></root>";
+			"<ds:SignatureValue Id=\"SV\">c2lnbmF0dXJl</ds:SignatureValue><ds:Object Id=\"d\">payload</ds:Object><ds:Object/></ds:Signature></root>";
 
-		/// <summary>A signature document holding the signer's generated QualifyingProperties in its Object.</summary>
+		/// <summary>An enveloping signature document holding the signer's generated QualifyingProperties in its Object.</summary>
 		public static TElXMLDOMDocument Document(TElXAdESSigner S)
 		{
 			TElXMLDOMDocument doc = Parse(Encoding.UTF8.GetBytes(Skeleton));
 			S.QualifyingProperties.Target = "#S";
-			TElXMLDOMElement obj = (TElXMLDOMElement)doc.DocumentElement.LastChild.LastChild;
+			TElXMLDOMElement obj = (TElXMLDOMElement)doc.DocumentElement.FirstChild.LastChild;
 			obj.AppendChild(S.QualifyingProperties.SaveToXML(doc));
 			return doc;
 		}
