@@ -997,7 +997,8 @@ namespace SBXMLAdESIntf
 				TSPInfo = (SBTSPClient.TElClientTSPInfo) TSPInfos[i];
 				// Timestamps dated after the validation moment are skipped completely. They add no
 				// reason bits and do not affect the times.
-				if (TSPInfo.Time > FValidationMoment)
+				// The zero date means no moment is set (now), as in ValidateCertificate.
+				if (FValidationMoment != DateTime.FromOADate(0.0) && TSPInfo.Time > FValidationMoment)
 				{
 					continue;
 				}

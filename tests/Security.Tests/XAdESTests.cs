@@ -121,5 +121,131 @@ namespace Security.Tests
 			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
 			Assert.Equal(0, reasons);
 		}
+
+		static byte[] Edit(byte[] Xml, string From, string To)
+		{
+			string s = Encoding.UTF8.GetString(Xml);
+			Assert.Contains(From, s);
+			return Encoding.UTF8.GetBytes(s.Replace(From, To));
+		}
+
+		static string Between(byte[] Xml, string Open, string Close)
+		{
+			string s = Encoding.UTF8.GetString(Xml);
+			int i = s.IndexOf(Open) + Open.Length;
+			return s.Substring(i, s.IndexOf(Close, i) - i);
+		}
+
+		[Fact]
+		public void SigningCertificateReference()
+		{
+			byte[] xml;
+			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_BES), out xml);
+			foreach (bool other in new[] { false, true })
+			{
+				TElXAdESVerifier x = new TElXAdESVerifier(null);
+				x.CertStorage = other ? F.Store(F.TsaCert) : F.Store(F.TsaCert, PkiFixture.Leaf);
+				TElXMLVerifier v = new TElXMLVerifier(null);
+				v.XAdESProcessor = x;
+				v.Load(F.Parse(xml).DocumentElement);
+				Assert.Equal(other ? 0 : 1, x.SigningCertificates.Count);
+				x.CertificateValidator = F.Validator(false);
+				int reasons = 0;
+				Assert.Equal(other ? TSBXAdESValidity.xsvInvalid : TSBXAdESValidity.xsvValid, x.Validate(ref reasons));
+				Assert.Equal(other ? 4 : 0, reasons);
+			}
+			// a changed certificate digest no longer names the certificate
+			string digest = Between(xml, "<CertDigest>", "</CertDigest>");
+			TElXAdESVerifier y = new TElXAdESVerifier(null);
+			y.CertStorage = F.Store(PkiFixture.Leaf);
+			TElXMLVerifier w = new TElXMLVerifier(null);
+			w.XAdESProcessor = y;
+			w.Load(F.Parse(Edit(xml, digest, digest.Replace("<ds:DigestValue>", "<ds:DigestValue>AAAA"))).DocumentElement);
+			Assert.Equal(0, y.SigningCertificates.Count);
+		}
+
+		[Fact]
+		public void ChangedOrBrokenTimestamp()
+		{
+			byte[] xml;
+			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_T, new F.Client()), out xml);
+			int reasons;
+			// the signature time stamp covers the signature value
+			TElXAdESVerifier x = Reload(Edit(xml, "c2lnbmF0dXJl", "b3RoZXIgdmFsdWU="));
+			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(x, out reasons));
+			Assert.Equal(1048576, reasons);
+			// a token whose signature no longer holds
+			string token = Between(xml, "DER\">", "</");
+			byte[] der = Convert.FromBase64String(token);
+			der[der.Length - 10] ^= 1;
+			x = Reload(Edit(xml, token, Convert.ToBase64String(der)));
+			Assert.Equal(1, x.SignatureTimestampCount);
+			Assert.NotEqual(0, x.get_SignatureTimestamps(0).LastValidationResult);
+			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(x, out reasons));
+			Assert.Equal(1048576, reasons);
+		}
+
+		[Fact]
+		public void MissingTimestamp()
+		{
+			F.Client tsp = new F.Client();
+			tsp.Unreachable = true;
+			F.Signer s = Signer(G.XAdES_v1_3_2, G.XAdES_T, tsp);
+			TElXAdESVerifier x;
+			Assert.Equal(SBTSPClient.TElCustomTSPClient.SB_TSP_ERROR_TRANSPORT, s.AddUnsigned(F.Load(F.Document(s), out x)));
+			tsp.Unreachable = false;
+			tsp.Tsa.Reject = true;
+			s = Signer(G.XAdES_v1_3_2, G.XAdES_T, tsp);
+			Assert.Equal(SBTSPClient.TElCustomTSPClient.SB_TSP_ERROR_REJECTED, s.AddUnsigned(F.Load(F.Document(s), out x)));
+			s = Signer(G.XAdES_v1_3_2, G.XAdES_T, tsp);
+			s.IgnoreTimestampFailure = true;
+			byte[] xml;
+			x = Sign(s, out xml);
+			Assert.Equal(0, x.SignatureTimestampCount);
+		}
+
+		[Fact]
+		public void RevokedCertificate()
+		{
+			byte[] xml;
+			TElXAdESVerifier x = Sign(Signer(G.XAdES_v1_3_2, G.XAdES_BES), out xml);
+			int reasons;
+			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(x, out reasons, true));
+			Assert.Equal(32, reasons);
+			// the signer will not collect the references of a revoked chain
+			F.Signer s = Signer(G.XAdES_v1_3_2, G.XAdES_C, new F.Client());
+			s.CertificateValidator = F.Validator(true);
+			Assert.Throws<SBXMLDefs.EElXMLAdESError>(() => s.AddUnsigned(F.Load(F.Document(s), out x)));
+		}
+
+		[Fact]
+		public void EmbeddedValuesCompleteTheSignerChain()
+		{
+			byte[] xml;
+			foreach (short form in new[] { G.XAdES_T, G.XAdES_X_L })
+			{
+				TElXAdESVerifier x = Sign(Signer(G.XAdES_v1_3_2, form, new F.Client()), out xml);
+				SBCertValidator.TElX509CertificateValidator v = new SBCertValidator.TElX509CertificateValidator();
+				v.AddTrustedCertificates(F.Store(PkiFixture.Ca));
+				x.CertificateValidator = v;
+				int reasons = 0;
+				Assert.Equal(TSBXAdESValidity.xsvIncomplete, x.Validate(PkiFixture.El(PkiFixture.Leaf), ref reasons));
+				// the signer's chain is complete from the values; the TSA's is not (1.3.2 keeps no TSA values)
+				Assert.Equal(form == G.XAdES_X_L ? 0 : 16, reasons & 16);
+				Assert.Equal(2097152, reasons & 2097152);
+			}
+		}
+
+		[Fact]
+		public void CounterSignatureStopsAtLicence()
+		{
+			F.Signer s = Signer(G.XAdES_v1_3_2, G.XAdES_BES);
+			TElXMLDOMDocument doc = F.Document(s);
+			TElXAdESVerifier x;
+			F.Load(doc, out x);
+			Assert.Throws<SBUtils.EElLicenseError>(() => x.AddCounterSignature(new TElXMLSigner(null)));
+			Assert.Equal(0, x.QualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.CounterSignatures.Count);
+			Assert.DoesNotContain("CounterSignature", Encoding.UTF8.GetString(F.Save(doc)));
+		}
 	}
 }
