@@ -50,6 +50,12 @@ namespace Security.Tests
 				TElXMLSignature s = V.Signature;
 				return AddUnsignedObjects(s.SignedInfo.XMLElement, s.SignatureValue.XMLElement, s.KeyInfo, V.References, s.Objects, null);
 			}
+
+			/// <summary>The data-object time stamps, which TElXMLSigner takes before the signature value.</summary>
+			public int StampData(TElXMLVerifier V)
+			{
+				return TimestampDataObjects(V.References, null);
+			}
 		}
 
 		public static TElMemoryCertStorage Store(params BcCert[] Certs)

@@ -100,6 +100,8 @@ namespace Security.Tests
 		[InlineData(G.XAdES_v1_3_2, G.XAdES_BES)]
 		[InlineData(G.XAdES_v1_1_1, G.XAdES_T)]
 		[InlineData(G.XAdES_v1_2_2, G.XAdES_T)]
+		[InlineData(G.XAdES_v1_1_1, G.XAdES_A)]
+		[InlineData(G.XAdES_v1_2_2, G.XAdES_A)]
 		[InlineData(G.XAdES_v1_3_2, G.XAdES_T)]
 		[InlineData(G.XAdES_v1_3_2, G.XAdES_C)]
 		[InlineData(G.XAdES_v1_3_2, G.XAdES_X)]
@@ -174,6 +176,11 @@ namespace Security.Tests
 			TElXAdESVerifier x = Reload(Edit(xml, "c2lnbmF0dXJl", "b3RoZXIgdmFsdWU="));
 			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(x, out reasons));
 			Assert.Equal(1048576, reasons);
+			// the archive time stamp covers the signed data
+			Sign(Signer(G.XAdES_v1_4_1, G.XAdES_A, new F.Client()), out xml);
+			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(Reload(Edit(xml, "payload", "changed")), out reasons));
+			Assert.Equal(67108864, reasons);
+			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_T, new F.Client()), out xml);
 			// a token whose signature no longer holds
 			string token = Between(xml, "DER\">", "</");
 			byte[] der = Convert.FromBase64String(token);
@@ -246,6 +253,50 @@ namespace Security.Tests
 			Assert.Throws<SBUtils.EElLicenseError>(() => x.AddCounterSignature(new TElXMLSigner(null)));
 			Assert.Equal(0, x.QualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.CounterSignatures.Count);
 			Assert.DoesNotContain("CounterSignature", Encoding.UTF8.GetString(F.Save(doc)));
+		}
+
+		[Theory]
+		[InlineData(G.XAdES_v1_1_1)]
+		[InlineData(G.XAdES_v1_2_2)]
+		[InlineData(G.XAdES_v1_3_2)]
+		public void AllDataObjectsTimestamp(short Version)
+		{
+			F.Signer s = new F.Signer();
+			s.XAdESVersion = Version;
+			s.SigningCertificates = F.Store(PkiFixture.Leaf);
+			s.AddAllDataObjectsTimestamp(new F.Client());
+			s.Generate(Version == G.XAdES_v1_1_1 ? G.XAdES : G.XAdES_BES);
+			TElXMLDOMDocument doc = F.Document(s);
+			TElXAdESVerifier x;
+			Assert.Equal(0, s.StampData(F.Load(doc, out x)));
+			Assert.Throws<SBXMLDefs.EElXMLAdESError>(() => s.AddAllDataObjectsTimestamp(new F.Client()));
+			byte[] xml = F.Save(doc);
+			x = Reload(xml);
+			Assert.Equal(1, x.AllDataObjectsTimestampCount);
+			int reasons;
+			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
+			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(Reload(Edit(xml, "payload", "changed")), out reasons));
+			Assert.Equal(262144, reasons);
+		}
+
+		[Fact]
+		public void VerifierAddsArchiveTimestamp()
+		{
+			byte[] xml;
+			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_T, new F.Client()), out xml);
+			TElXMLDOMDocument doc = F.Parse(xml);
+			TElXAdESVerifier x;
+			F.Load(doc, out x);
+			x.CertificateValidator = F.Validator(false);
+			Assert.Equal(TSBXAdESValidity.xsvValid, x.AddTimestampValidationData());
+			Assert.Equal(0, x.AddArchiveTimestampV141(new F.Client(), null));
+			x = Reload(F.Save(doc));
+			Assert.Equal(G.XAdES_v1_4_1, x.XAdESVersion);
+			Assert.Equal(1, x.ArchiveTimestampCount);
+			Assert.Equal(1, x.TimeStampValidationDataList.Count);
+			int reasons;
+			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
+			Assert.NotEqual(DateTime.FromOADate(0), x.LastArchivalTime);
 		}
 	}
 }
