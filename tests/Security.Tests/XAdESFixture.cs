@@ -89,9 +89,11 @@ namespace Security.Tests
 			"<ds:SignatureValue Id=\"SV\">c2lnbmF0dXJl</ds:SignatureValue><ds:Object Id=\"d\">payload</ds:Object><ds:Object/></ds:Signature></root>";
 
 		/// <summary>An enveloping signature document holding the signer's generated QualifyingProperties in its Object.</summary>
-		public static TElXMLDOMDocument Document(TElXAdESSigner S)
+		public static TElXMLDOMDocument Document(TElXAdESSigner S, BcCert KeyInfo = null)
 		{
-			TElXMLDOMDocument doc = Parse(Encoding.UTF8.GetBytes(Skeleton));
+			string xml = KeyInfo == null ? Skeleton : Skeleton.Replace("</ds:SignatureValue>", "</ds:SignatureValue><ds:KeyInfo><ds:X509Data><ds:X509Certificate>" +
+				System.Convert.ToBase64String(KeyInfo.GetEncoded()) + "</ds:X509Certificate></ds:X509Data></ds:KeyInfo>");
+			TElXMLDOMDocument doc = Parse(Encoding.UTF8.GetBytes(xml));
 			S.QualifyingProperties.Target = "#S";
 			TElXMLDOMElement obj = (TElXMLDOMElement)doc.DocumentElement.FirstChild.LastChild;
 			obj.AppendChild(S.QualifyingProperties.SaveToXML(doc));

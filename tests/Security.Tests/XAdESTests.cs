@@ -90,10 +90,7 @@ namespace Security.Tests
 			Assert.True(lp.CommitmentTypeIndications[0].AllSignedDataObjects);
 			Assert.Equal("text/xml", lp.DataObjectFormats[0].MimeType);
 			Assert.Equal(0, x.GetCertID(0).IssuerSerial.SerialNumber.Length == 0 ? 1 : 0);
-			TElXMLDOMDocument again = F.Parse(xml);
-			TElXMLDOMElement obj = (TElXMLDOMElement)again.DocumentElement.FirstChild.LastChild;
-			obj.ReplaceChild(x.QualifyingProperties.SaveToXML(again), obj.FirstChild);
-			Assert.Equal(Encoding.UTF8.GetString(xml), Encoding.UTF8.GetString(F.Save(again)));
+			SavesBack(x, xml);
 		}
 
 		[Theory]
@@ -119,9 +116,21 @@ namespace Security.Tests
 			SBXMLAdES.TElXMLUnsignedSignatureProperties u = x.QualifyingProperties.UnsignedProperties.UnsignedSignatureProperties;
 			Assert.Equal(Form >= G.XAdES_C, !u.CompleteRevocationRefs.IsEmpty());
 			Assert.Equal(Form >= G.XAdES_X_L, !u.RevocationValues.IsEmpty());
+			// (saving writes SigAndRefsTimeStamp before RefsOnlyTimeStamp, the generator the other way)
+			if (Form < G.XAdES_X)
+				SavesBack(x, xml);
 			int reasons;
 			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
 			Assert.Equal(0, reasons);
+		}
+
+		/// <summary>The loaded properties, saved again in place of the read ones, give the same document.</summary>
+		static void SavesBack(TElXAdESVerifier X, byte[] Xml)
+		{
+			TElXMLDOMDocument again = F.Parse(Xml);
+			TElXMLDOMElement obj = (TElXMLDOMElement)again.DocumentElement.FirstChild.LastChild;
+			obj.ReplaceChild(X.QualifyingProperties.SaveToXML(again), obj.FirstChild);
+			Assert.Equal(Encoding.UTF8.GetString(Xml), Encoding.UTF8.GetString(F.Save(again)));
 		}
 
 		static byte[] Edit(byte[] Xml, string From, string To)
@@ -156,6 +165,12 @@ namespace Security.Tests
 				Assert.Equal(other ? TSBXAdESValidity.xsvInvalid : TSBXAdESValidity.xsvValid, x.Validate(ref reasons));
 				Assert.Equal(other ? 4 : 0, reasons);
 			}
+			// without CertStorage the certificate in KeyInfo is found through the reference
+			TElXAdESVerifier k = Reload(F.Save(F.Document(Signer(G.XAdES_v1_3_2, G.XAdES_BES), PkiFixture.Leaf)));
+			k.CertificateValidator = F.Validator(false);
+			int r = 0;
+			Assert.Equal(TSBXAdESValidity.xsvValid, k.Validate(ref r));
+			Assert.Equal(PkiFixture.Leaf.GetEncoded(), k.GetSignerCertificate().CertificateBinary);
 			// a changed certificate digest no longer names the certificate
 			string digest = Between(xml, "<CertDigest>", "</CertDigest>");
 			TElXAdESVerifier y = new TElXAdESVerifier(null);
