@@ -191,6 +191,10 @@ namespace Security.Tests
 			TElXAdESVerifier x = Reload(Edit(xml, "c2lnbmF0dXJl", "b3RoZXIgdmFsdWU="));
 			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(x, out reasons));
 			Assert.Equal(1048576, reasons);
+			// time stamps made after the validation moment are not looked at
+			x = Reload(Edit(xml, "c2lnbmF0dXJl", "b3RoZXIgdmFsdWU="));
+			x.ValidationMoment = x.get_SignatureTimestamps(0).Time.AddSeconds(-1);
+			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
 			// the archive time stamp covers the signed data
 			Sign(Signer(G.XAdES_v1_4_1, G.XAdES_A, new F.Client()), out xml);
 			Assert.Equal(TSBXAdESValidity.xsvInvalid, Validate(Reload(Edit(xml, "payload", "changed")), out reasons));
@@ -295,14 +299,16 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void VerifierAddsArchiveTimestamp()
+		public void VerifierAddsTimestamps()
 		{
 			byte[] xml;
-			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_T, new F.Client()), out xml);
+			Sign(Signer(G.XAdES_v1_3_2, G.XAdES_BES), out xml);
 			TElXMLDOMDocument doc = F.Parse(xml);
 			TElXAdESVerifier x;
 			F.Load(doc, out x);
 			x.CertificateValidator = F.Validator(false);
+			Assert.Equal(0, x.AddSignatureTimestamp(new F.Client()));
+			Assert.Equal(1, x.SignatureTimestampCount);
 			Assert.Equal(TSBXAdESValidity.xsvValid, x.AddTimestampValidationData());
 			Assert.Equal(0, x.AddArchiveTimestampV141(new F.Client(), null));
 			x = Reload(F.Save(doc));
@@ -311,7 +317,7 @@ namespace Security.Tests
 			Assert.Equal(1, x.TimeStampValidationDataList.Count);
 			int reasons;
 			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
-			Assert.NotEqual(DateTime.FromOADate(0), x.LastArchivalTime);
+			Assert.InRange(x.CertifiedSigningTime, DateTime.UtcNow.AddMinutes(-5), x.LastArchivalTime);
 		}
 	}
 }
