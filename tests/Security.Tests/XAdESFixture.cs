@@ -66,14 +66,16 @@ namespace Security.Tests
 			return st;
 		}
 
-		/// <summary>Trusts the test CA and knows a CRL (revoking the signer when asked) and an OCSP answer for the signer.</summary>
-		public static TElX509CertificateValidator Validator(bool Revoked)
+		/// <summary>Trusts the test CA and knows a CRL (revoking the signer when asked) and, unless told not to, an OCSP answer for the signer.</summary>
+		public static TElX509CertificateValidator Validator(bool Revoked, bool Ocsp = true)
 		{
 			TElX509CertificateValidator v = new TElX509CertificateValidator();
 			v.AddTrustedCertificates(Store(PkiFixture.Ca));
 			TElMemoryCRLStorage crls = new TElMemoryCRLStorage();
 			crls.Add(Revoked ? PkiFixture.Crl(PkiFixture.Leaf.SerialNumber) : PkiFixture.Crl());
 			v.AddKnownCRLs(crls);
+			if (!Ocsp)
+				return v;
 			byte[] ocsp = PkiFixture.Ocsp(Revoked ? new RevokedStatus(PkiFixture.Now.AddHours(-2), CrlReason.KeyCompromise) : CertificateStatus.Good);
 			TElOCSPResponse r = new TElOCSPResponse();
 			r.Load(ocsp, 0, ocsp.Length);

@@ -89,7 +89,7 @@ namespace Security.Tests
 			TElXMLSignedDataObjectProperties lp = x.QualifyingProperties.SignedProperties.SignedDataObjectProperties;
 			Assert.True(lp.CommitmentTypeIndications[0].AllSignedDataObjects);
 			Assert.Equal("text/xml", lp.DataObjectFormats[0].MimeType);
-			Assert.Equal(0, x.GetCertID(0).IssuerSerial.SerialNumber.Length == 0 ? 1 : 0);
+			Assert.Equal(new byte[] { 0x12, 0x34 }, x.GetCertID(0).IssuerSerial.SerialNumber);
 			SavesBack(x, xml);
 		}
 
@@ -244,22 +244,27 @@ namespace Security.Tests
 			Assert.Throws<SBXMLDefs.EElXMLAdESError>(() => s.AddUnsigned(F.Load(F.Document(s), out x)));
 		}
 
-		[Fact]
-		public void EmbeddedValuesCompleteTheSignerChain()
+		/// <summary>Validation with only the CA trusted: the revocation values of X-L complete the chains they cover.</summary>
+		[Theory]
+		[InlineData(G.XAdES_T, false, 16 | 2097152)]
+		[InlineData(G.XAdES_X_L, false, 0)]
+		[InlineData(G.XAdES_X_L, true, 2097152 | 8388608 | 33554432)]
+		public void EmbeddedValuesCompleteTheChains(short Form, bool Ocsp, int Reasons)
 		{
 			byte[] xml;
-			foreach (short form in new[] { G.XAdES_T, G.XAdES_X_L })
-			{
-				TElXAdESVerifier x = Sign(Signer(G.XAdES_v1_3_2, form, new F.Client()), out xml);
-				SBCertValidator.TElX509CertificateValidator v = new SBCertValidator.TElX509CertificateValidator();
-				v.AddTrustedCertificates(F.Store(PkiFixture.Ca));
-				x.CertificateValidator = v;
-				int reasons = 0;
-				Assert.Equal(TSBXAdESValidity.xsvIncomplete, x.Validate(PkiFixture.El(PkiFixture.Leaf), ref reasons));
-				// the signer's chain is complete from the values; the TSA's is not (1.3.2 keeps no TSA values)
-				Assert.Equal(form == G.XAdES_X_L ? 0 : 16, reasons & 16);
-				Assert.Equal(2097152, reasons & 2097152);
-			}
+			F.Signer s = Signer(G.XAdES_v1_3_2, Form, new F.Client());
+			s.CertificateValidator = F.Validator(false, Ocsp);
+			TElXAdESVerifier x = Sign(s, out xml);
+			SBXMLAdES.TElXMLRevocationValues rv = x.QualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.RevocationValues;
+			Assert.Equal(Form == G.XAdES_X_L && !Ocsp ? 1 : 0, rv.CRLValues.Count);
+			Assert.Equal(Form == G.XAdES_X_L && Ocsp ? 1 : 0, rv.OCSPValues.Count);
+			SBCertValidator.TElX509CertificateValidator v = new SBCertValidator.TElX509CertificateValidator();
+			v.AddTrustedCertificates(F.Store(PkiFixture.Ca));
+			x.CertificateValidator = v;
+			int reasons = 0;
+			// the CA's CRL covers the TSA too, the OCSP answer only the signer
+			Assert.Equal(Reasons == 0 ? TSBXAdESValidity.xsvValid : TSBXAdESValidity.xsvIncomplete, x.Validate(PkiFixture.El(PkiFixture.Leaf), ref reasons));
+			Assert.Equal(Reasons, reasons);
 		}
 
 		[Fact]
