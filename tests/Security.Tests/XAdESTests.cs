@@ -312,7 +312,9 @@ namespace Security.Tests
 			TElXAdESVerifier x;
 			F.Load(doc, out x);
 			x.CertificateValidator = F.Validator(false);
-			Assert.Equal(0, x.AddSignatureTimestamp(new F.Client()));
+			F.Client sha256 = new F.Client();
+			sha256.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			Assert.Equal(0, x.AddSignatureTimestamp(sha256));
 			Assert.Equal(1, x.SignatureTimestampCount);
 			Assert.Equal(TSBXAdESValidity.xsvValid, x.AddTimestampValidationData());
 			Assert.Equal(0, x.AddArchiveTimestampV141(new F.Client(), null));
