@@ -383,23 +383,21 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 			if (Keep)
 				Nodes.Add(All[i]);
 		}
-		{
-			DerefNodes = new TElXMLDOMNode[Nodes.Count];
-			tmp1 = Nodes.Count - 1;
-			i = 0;
-			if (i <= tmp1) {
-				i_3 = tmp1 + 1;
-				do {
-					if ((object)(Nodes[i]) == (object)(Node) && Reference != null)
-						DerefNodes[i] = Reference;
-					else 
-						DerefNodes[i] = Nodes[i].ParentNode;
-					i++;
-				} while (i != i_3);
-			}
-			__Global.ConvertNodesToList(Nodes, DerefNodes, ref FTransformedNodes
-				, ref FReferenceNodes);
+		DerefNodes = new TElXMLDOMNode[Nodes.Count];
+		tmp1 = Nodes.Count - 1;
+		i = 0;
+		if (i <= tmp1) {
+			i_3 = tmp1 + 1;
+			do {
+				if ((object)(Nodes[i]) == (object)(Node) && Reference != null)
+					DerefNodes[i] = Reference;
+				else 
+					DerefNodes[i] = Nodes[i].ParentNode;
+				i++;
+			} while (i != i_3);
 		}
+		__Global.ConvertNodesToList(Nodes, DerefNodes, ref FTransformedNodes
+			, ref FReferenceNodes);
 		return result;
 	}
 	
@@ -427,82 +425,71 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 		{
 			return result;
 		}
+		// As for a single node: the input is every node below the given ones, and each item's
+		// XPath, evaluated from each given node, selects the subtrees it combines with.
+		TElXMLNodeSet All = new TElXMLNodeSet(false);
+		for (j = 0; j < Nodes.Length; j++)
+			AddSubtree(Nodes[j], All);
+		TElXMLNodeSet[] Subtrees = new TElXMLNodeSet[FItems.Count];
 		tmp0 = FItems.Count - 1;
 		for (int n = 0; n <= tmp0; n++) {
 			Item = (TElXMLXPathFilterItem)(FItems[n]);
-			if (!string.IsNullOrEmpty(Item.XPath))
-			{
-				Expr = string.Concat("(//. | //@* | //namespace::*)[", Item.XPath, "]");
-			}
-			else
-			{
-				Expr = "(//. | //@* | //namespace::*)";
-			}
-			tmp00 = Nodes.Length - 1;
-			j = 0;
-			if (j <= tmp00) {
-				int tmp01 = tmp00 + 1;
-				do {
-					// This path uses the item's own map only and has no handler for here().
-					NewNodeList = (TElXMLNodeSet)Nodes[j].SelectNodes(Expr, Item.NamespaceMap);
-					if (NewNodeList != null)
-					{
-						i_2 = 0;
-						i = NewNodeList.Count-1;
-						if (i >= i_2) {
-							i_2--;
-							do {
-								if ((NewNodeList[i] is TElXMLDOMDocument) || (NewNodeList[i] is TElXMLDOMDocumentType) || ((NewNodeList[i] is TElXMLDOMElement) && (NewNodeList[i].NodeName == " ")))
-								{
-									NewNodeList.Delete(i);
-								}
-								i--;
-							} while (i != i_2);
-						}
-						DerefNodes = new TElXMLDOMNode[NewNodeList.Count];
-						int tmp03 = NewNodeList.Count - 1;
-						i = 0;
-						if (i <= tmp03) {
-							tmp1 = tmp03 + 1;
-							do {
-								f = false;
-								Node = NewNodeList[i];
-								i_3 = -1;
-								i_4 = Nodes.Length - 1;
-								// tmp00 is reused as the search index; the outer loop bound is
-								// held in tmp01.
-								tmp00 = 0;
-								if (tmp00 <= i_4) {
-									int tmp02 = i_4 + 1;
-									do {
-										if ((object)(Node) == (object)(Nodes[tmp00]))
-										{
-											i_3 = tmp00;
-											f = true;
-											break;
-										}
-										tmp00++;
-									} while (tmp00 != tmp02);
-								}
-								// Reference is indexed by the matching input position and must
-								// cover every entry of Nodes.
-								if (f && Reference != null)
-									DerefNodes[i] = Reference[i_3];
-								else 
-									DerefNodes[i] = Node.ParentNode;
-								i++;
-							} while (i != tmp1);
-						}
-						__Global.ConvertNodesToList(NewNodeList, DerefNodes, ref FTransformedNodes
-							, ref FReferenceNodes);
-						object TMP0 = NewNodeList;
-						SBUtils.__Global.FreeAndNil(ref TMP0);
-						NewNodeList = (TElXMLNodeSet)TMP0;
-					}
-					j++;
-				} while (j != tmp01);
+			Subtrees[n] = new TElXMLNodeSet(false);
+			if (string.IsNullOrEmpty(Item.XPath))
+				continue;
+			for (j = 0; j < Nodes.Length; j++) {
+				NewNodeList = (TElXMLNodeSet)Nodes[j].SelectNodes(Item.XPath, Item.NamespaceMap);
+				for (i = 0; NewNodeList != null && i < NewNodeList.Count; i++)
+					if (!Subtrees[n].HasNode(NewNodeList[i]))
+						AddSubtree(NewNodeList[i], Subtrees[n]);
 			}
 		}
+		NewNodeList = new TElXMLNodeSet(false);
+		for (i = 0; i < All.Count; i++) {
+			bool Keep = true;
+			for (int n = 0; n <= tmp0; n++) {
+				f = Subtrees[n].HasNode(All[i]);
+				short Op = ((TElXMLXPathFilterItem)(FItems[n])).Filter;
+				Keep = Op == __Global.xfIntersect ? Keep && f : (Op == __Global.xfSubtract ? Keep && !f : Keep || f);
+			}
+			if (Keep)
+				NewNodeList.Add(All[i]);
+		}
+		DerefNodes = new TElXMLDOMNode[NewNodeList.Count];
+		int tmp03 = NewNodeList.Count - 1;
+		i = 0;
+		if (i <= tmp03) {
+			tmp1 = tmp03 + 1;
+			do {
+				f = false;
+				Node = NewNodeList[i];
+				i_3 = -1;
+				i_4 = Nodes.Length - 1;
+				// the input position of the node, when it is one of the given nodes
+				tmp00 = 0;
+				if (tmp00 <= i_4) {
+					int tmp02 = i_4 + 1;
+					do {
+						if ((object)(Node) == (object)(Nodes[tmp00]))
+						{
+							i_3 = tmp00;
+							f = true;
+							break;
+						}
+						tmp00++;
+					} while (tmp00 != tmp02);
+				}
+				// Reference is indexed by the matching input position and must
+				// cover every entry of Nodes.
+				if (f && Reference != null)
+					DerefNodes[i] = Reference[i_3];
+				else 
+					DerefNodes[i] = Node.ParentNode;
+				i++;
+			} while (i != tmp1);
+		}
+		__Global.ConvertNodesToList(NewNodeList, DerefNodes, ref FTransformedNodes
+			, ref FReferenceNodes);
 		return result;
 	}
 	

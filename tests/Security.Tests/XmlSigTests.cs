@@ -390,6 +390,12 @@ namespace Security.Tests
 			f.Add(new TElXMLXPathFilterItem { Filter = SBXMLTransform.__Global.xfSubtract, XPath = "//*[local-name()='secret']" });
 			TElXMLDOMDocument d = Lib("<r><a>1</a><item><b/></item><secret>s</secret><c/></r>");
 			Assert.Equal("<r><a>1</a><c></c></r>", Encoding.UTF8.GetString(LibOutput(f, d.DocumentElement)));
+			// after the enveloped signature transform, on the nodes it hands on
+			var chain = new TElXMLTransformChain("");
+			chain.Add(new TElXMLEnvelopedSignatureTransform());
+			chain.Add(f);
+			d = Lib("<r><a>1</a><item><b/></item><secret>s</secret><Signature xmlns=\"" + Dsig + "\"/></r>");
+			Assert.Equal("<r><a>1</a></r>", Encoding.UTF8.GetString(chain.TransformData(d.DocumentElement)));
 		}
 
 		[Theory]
