@@ -8,21 +8,17 @@ namespace SBCryptoProv
 	[ComVisible(true)]
 	public class EElCryptoProviderError : ESecureBlackboxError
 	{
-		public int ErrorCode;
-
 		public EElCryptoProviderError(string Message) : base(Message)
 		{
 		}
 
-		public EElCryptoProviderError(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake) : base(Message)
+		public EElCryptoProviderError(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake) : base(Message, Code, Fake)
 		{
-			ErrorCode = Code;
 		}
 
 		public EElCryptoProviderError(string Message, int Code, bool InsertCodeToErrorMessage, [Optional, DefaultParameterValue(0)] int Fake)
-			: base(InsertCodeToErrorMessage ? Message + " (error code 0x" + Code.ToString("X") + ")" : Message)
+			: base(Message, Code, InsertCodeToErrorMessage, Fake)
 		{
-			ErrorCode = Code;
 		}
 	}
 

@@ -273,11 +273,8 @@ namespace SBPGPSFX
 	[ComVisible(true)]
 	public class EElPGPSFXMakerError : SBUtils.ESecureBlackboxError
 	{
-		public readonly int ErrorCode;
-
-		public EElPGPSFXMakerError(string Message, int Code, int Dummy) : base(Message)
+		public EElPGPSFXMakerError(string Message, int Code, int Dummy) : base(Message, Code, Dummy)
 		{
-			ErrorCode = Code;
 		}
 	}
 }
