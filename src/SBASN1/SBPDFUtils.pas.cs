@@ -4,6 +4,13 @@ using System.Net.Sockets;
 namespace SBASN1
 {
 	using SBUtils;
+	using SBSHA;
+	using SBHMAC;
+	using SBCustomCertStorage;
+	using SBSymmetricCrypto;
+	using SBRSA;
+	using SBPKCS12;
+	using SBPGPConstants;
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	internal class TTypeEqu

@@ -18,7 +18,6 @@ namespace SBCertValidator
 		cvOk,
 		cvSelfSigned,
 		cvInvalid,
-		cvStorageError,
 		cvChainUnvalidated
 	}
 
@@ -27,11 +26,9 @@ namespace SBCertValidator
 	[Flags]
 	public enum TSBCertificateValidityReason
 	{
-		vrBadData = 1,
 		vrRevoked = 2,
 		vrNotYetValid = 4,
 		vrExpired = 8,
-		vrInvalidSignature = 0x10,
 		vrUnknownCA = 0x20,
 		vrCAUnauthorized = 0x40,
 		vrCRLNotVerified = 0x80,

@@ -13,8 +13,6 @@ namespace SBChSConvBase
 		void Restart();
 		bool CheckString(Stream Stream, byte[] Str, int Shift = 0);
 		byte GetByte(Stream Stream, ref bool Exists);
-		ushort GetWide(Stream Stream, ref bool Exists);
-		uint GetLong(Stream Stream, ref bool Exists);
 		void ReturnByte();
 		void ReturnByte(byte Value);
 		void ReturnBytes(int Count);
@@ -38,9 +36,6 @@ namespace SBChSConvBase
 		uint WriteLineEnd();
 		void Reset();
 		string GetName();
-		string GetCategory();
-		string GetDescription();
-		string GetAliases();
 	}
 
 	public delegate IPlCharset TCharsetCreateProc(TPlCharset.MetaClass Handle);
@@ -205,7 +200,6 @@ namespace SBChSConvBase
 		uint IPlCharset.WriteLineBegin() { return WriteLineBegin(); }
 		uint IPlCharset.WriteLineEnd() { return WriteLineEnd(); }
 		void IPlCharset.Reset() { Reset(); }
-		string IPlCharset.GetAliases() { return GetAliases(); }
 
 		[ComVisible(true)]
 		public class MetaClass
@@ -213,8 +207,6 @@ namespace SBChSConvBase
 			protected internal MetaClass()
 			{
 			}
-
-			public static MetaClass Instance { get { return instance; } }
 
 			internal static readonly MetaClass instance = new MetaClass();
 

@@ -121,7 +121,6 @@ namespace SBChSConvBase
 		public new class MetaClass : TPlCharset.MetaClass
 		{
 			protected internal MetaClass() { }
-			public static new MetaClass Instance { get { return instance; } }
 			internal static new readonly MetaClass instance = new MetaClass();
 			public override Type ActualType { get { return typeof(TPlTableCharset); } }
 			public override object @new() { return new TPlTableCharset(); }

@@ -37,11 +37,6 @@ namespace SBCryptoProv
 			FFlags.Add(Flags);
 		}
 
-		public int Count
-		{
-			get { return FNames.Count; }
-		}
-
 		/// <summary>The value of the first parameter called Name, or null.</summary>
 		public byte[] GetValue(byte[] Name)
 		{
@@ -75,12 +70,6 @@ namespace SBCryptoProv
 	public class TElCustomCryptoProviderManager : IDisposable
 	{
 		private readonly List<TElCustomCryptoProvider> FProviders = new List<TElCustomCryptoProvider>();
-
-		public void RegisterCryptoProvider(TElCustomCryptoProvider Prov)
-		{
-			if (Prov != null && !FProviders.Contains(Prov))
-				FProviders.Add(Prov);
-		}
 
 		public TElCustomCryptoProvider GetSuitableProvider(int Algorithm)
 		{

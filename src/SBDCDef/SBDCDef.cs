@@ -36,20 +36,12 @@ namespace SBDCDef
 		public int HashAlgorithm;
 		/// <summary>True when Hash is already wrapped in a DigestInfo structure.</summary>
 		public bool DigestInfoEncoded;
-
-		public new class MetaClass : TElDCMessage.MetaClass
-		{
-			internal static readonly MetaClass instance = new MetaClass();
-			public static MetaClass Instance { get { return instance; } }
-			public override Type ActualType { get { return typeof(TElDCOperationRequestMessage); } }
-		}
 	}
 
 	/// <summary>The result of a requested operation (for a signing request: the signature value).</summary>
 	[ComVisible(true)]
 	public class TElDCOperationResponseMessage : TElDCMessage
 	{
-		public string OperationID;
 		public byte[] OperationResult;
 
 		public new class MetaClass : TElDCMessage.MetaClass

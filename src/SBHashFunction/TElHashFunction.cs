@@ -186,14 +186,6 @@ namespace SBHashFunction
 			return Result;
 		}
 
-		public void Reset()
-		{
-			if (FMac != null)
-				FMac.Reset();
-			else
-				FDigest.Reset();
-		}
-
 		/// <summary>A copy holding the same state, for digests (MACs cannot be copied).</summary>
 		public TElHashFunction Clone()
 		{

@@ -1,5 +1,26 @@
 namespace SBPGPKeys {
+    using System.Security;
+    using System.Security.Cryptography;
+    using System.Security.Cryptography.X509Certificates;
     using System.Runtime.InteropServices;
+    using SBSHA2;
+    using SBUtils;
+    using SBRSA;
+    using SBConstants;
+    using SBCryptoProv;
+    using SBPGPEntities;
+    using SBPGPKeys;
+    using SBSharedResource;
+    using SBASN1;
+    using SBCustomCertStorage;
+    using SBHashFunction;
+    using SBMath;
+    using SBASN1Tree;
+    using SBPKCS12;
+    using SBX509;
+    using SBEncoding;
+    using SBPublicKeyCrypto;
+    using SBPGPExceptions;
     using System.Runtime.CompilerServices;
     [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto), ComVisible(true)]
     public class TElPGPSecretSubkey : TElPGPCustomSecretKey {

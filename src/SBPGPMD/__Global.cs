@@ -51,30 +51,10 @@ namespace SBPGPMD
 	{
 		private readonly Dictionary<int, TElHashFunction> FHashes = new Dictionary<int, TElHashFunction>();
 
-		public void Add(int Alg)
-		{
-			if (!FHashes.ContainsKey(Alg))
-			{
-				TElHashFunction H = null;
-				__Global.MDInitialize(ref H, Alg);
-				FHashes[Alg] = H;
-			}
-		}
-
 		public void Update(byte[] Buffer, int Index, int Size)
 		{
 			foreach (TElHashFunction H in FHashes.Values)
 				H.Update(Buffer, Index, Size);
-		}
-
-		/// <summary>The digest of the data so far for Alg (the running hash goes on); null if Alg was not added.</summary>
-		public byte[] GetDigest(int Alg)
-		{
-			TElHashFunction H;
-			if (!FHashes.TryGetValue(Alg, out H))
-				return null;
-			H = H.Clone();
-			return __Global.MDFinalize(ref H);
 		}
 
 		public void Dispose()

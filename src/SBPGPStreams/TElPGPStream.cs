@@ -27,7 +27,7 @@ namespace SBPGPStreams
 	/// <summary>
 	/// One step of OpenPGP processing. It pulls input through InputFunc and pushes its result
 	/// through OutputFunc: Init starts it, then each DataAvailable call handles one block, until
-	/// OnFinish fires. PassTo names a next step to wake when this one finishes.
+	/// OnFinish fires. FPassTo names a next step to wake when this one finishes.
 	/// </summary>
 	[ComVisible(true)]
 	public abstract class TElPGPStream
@@ -37,11 +37,6 @@ namespace SBPGPStreams
 		{
 			protected internal MetaClass()
 			{
-			}
-
-			public static MetaClass Instance
-			{
-				get { return instance; }
 			}
 
 			internal static readonly MetaClass instance = new MetaClass();
@@ -123,12 +118,6 @@ namespace SBPGPStreams
 		{
 			get { return FOutputFunc; }
 			set { FOutputFunc = value; }
-		}
-
-		public TElPGPStream PassTo
-		{
-			get { return FPassTo; }
-			set { FPassTo = value; }
 		}
 
 		/// <summary>Write packets in the old format, with lengths known in advance.</summary>

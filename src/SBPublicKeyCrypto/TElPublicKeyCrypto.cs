@@ -22,8 +22,7 @@ namespace SBPublicKeyCrypto
 	{
 		pkvrSuccess,
 		pkvrInvalidSignature,
-		pkvrKeyNotFound,
-		pkvrFailure
+		pkvrKeyNotFound
 	}
 
 	[ComVisible(true)]

@@ -393,10 +393,6 @@ namespace SBPublicKeyCrypto
 	[ComVisible(true)]
 	public class TElGOST94KeyMaterial : TElPublicKeyMaterial
 	{
-		public TElGOST94KeyMaterial() : this(null, null)
-		{
-		}
-
 		public TElGOST94KeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
 		{
 		}

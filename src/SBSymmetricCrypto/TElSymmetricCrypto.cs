@@ -17,8 +17,6 @@ namespace SBSymmetricCrypto
 		cmDefault,
 		cmECB,
 		cmCBC,
-		/// <summary>CFB with 8-bit segments.</summary>
-		cmCFB8,
 		/// <summary>CFB with block-size segments, any length (OpenPGP CFB).</summary>
 		cmCFB
 	}
@@ -156,11 +154,6 @@ namespace SBSymmetricCrypto
 			set { FPadding = value; }
 		}
 
-		public TSBSymmetricCryptoMode Mode
-		{
-			get { return FMode; }
-		}
-
 		/// <summary>Block size in bytes (1 for a stream cipher).</summary>
 		public int BlockSize
 		{
@@ -233,7 +226,7 @@ namespace SBSymmetricCrypto
 			}
 			FTail = new byte[FBlockSize];
 			// CFB runs the block function forwards in both directions
-			bool forward = Encrypt || FMode == TSBSymmetricCryptoMode.cmCFB || FMode == TSBSymmetricCryptoMode.cmCFB8;
+			bool forward = Encrypt || FMode == TSBSymmetricCryptoMode.cmCFB;
 			SymmetricAlgorithm net = null;
 			switch (FAlgorithm)
 			{
@@ -276,19 +269,6 @@ namespace SBSymmetricCrypto
 			if (FStream != null)
 			{
 				FStream.ProcessBytes(Input, InOff, Count, Output, OutOff);
-				return Count;
-			}
-			if (FMode == TSBSymmetricCryptoMode.cmCFB8)
-			{
-				for (int i = 0; i < Count; i++)
-				{
-					Block(FReg, 0, FKS, 0);
-					byte c = Input[InOff + i];
-					byte o = (byte)(c ^ FKS[0]);
-					Output[OutOff + i] = o;
-					Buffer.BlockCopy(FReg, 1, FReg, 0, FBlockSize - 1);
-					FReg[FBlockSize - 1] = FEncrypt ? o : c;
-				}
 				return Count;
 			}
 			if (FMode == TSBSymmetricCryptoMode.cmCFB)
@@ -452,8 +432,6 @@ namespace SBSymmetricCrypto
 		public TElAESSymmetricCrypto(int AlgID, TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
 			: base(AlgID, Mode, Manager, Prov)
 		{
-			if (AlgID != C.SB_ALGORITHM_CNT_AES128 && AlgID != C.SB_ALGORITHM_CNT_AES192 && AlgID != C.SB_ALGORITHM_CNT_AES256)
-				throw new EElSymmetricCryptoError("Not an AES algorithm");
 		}
 	}
 
@@ -463,8 +441,6 @@ namespace SBSymmetricCrypto
 		public TEl3DESSymmetricCrypto(int AlgID, TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
 			: base(AlgID, Mode, Manager, Prov)
 		{
-			if (AlgID != C.SB_ALGORITHM_CNT_3DES)
-				throw new EElSymmetricCryptoError("Not a 3DES algorithm");
 		}
 	}
 

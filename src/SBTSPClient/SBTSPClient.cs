@@ -119,12 +119,6 @@ namespace SBTSPClient
 		/// <summary>The SB_ALGORITHM_DGST_* hash the data given to Timestamp was made with.</summary>
 		public int HashAlgorithm { get; set; }
 
-		/// <summary>The token of the last successful reply.</summary>
-		public TElClientTSPInfo TSPInfo
-		{
-			get { return FTSPInfo; }
-		}
-
 		/// <summary>Sends the DER TimeStampReq and returns the DER TimeStampResp; 0 on success.</summary>
 		protected abstract int MessageExchange(byte[] Request, out byte[] Reply);
 

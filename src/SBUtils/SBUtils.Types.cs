@@ -90,10 +90,6 @@ namespace SBUtils
 		public TSBControlBase()
 		{
 		}
-
-		public TSBControlBase(TSBComponentBase Owner) : base(Owner)
-		{
-		}
 	}
 
 	[ComVisible(true)]

@@ -63,9 +63,7 @@ namespace SBUtils
 				Buffer[Index + i] = Value;
 		}
 
-		public static int Min(int A, int B) { return A < B ? A : B; }
 		public static long Min(long A, long B) { return A < B ? A : B; }
-		public static int Max(int A, int B) { return A > B ? A : B; }
 		public static long Max(long A, long B) { return A > B ? A : B; }
 
 		public static byte[] CloneBuffer(byte[] Buffer)
@@ -113,22 +111,9 @@ namespace SBUtils
 			return S == null ? "" : S.ToLowerInvariant();
 		}
 
-		public static string UpperCase(string S)
-		{
-			return S == null ? "" : S.ToUpperInvariant();
-		}
-
 		public static bool SameText(string A, string B)
 		{
 			return string.Equals(A ?? "", B ?? "", StringComparison.OrdinalIgnoreCase);
-		}
-
-		/// <summary>One-based position of Sub in S, 0 when absent.</summary>
-		public static int Pos(string Sub, string S)
-		{
-			if (string.IsNullOrEmpty(Sub) || S == null)
-				return 0;
-			return S.IndexOf(Sub, StringComparison.Ordinal) + 1;
 		}
 
 		public static string IntToStr(long Value)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
+using SBConstants;
 
 namespace SBXMLAdES
 {
@@ -254,7 +255,7 @@ namespace SBXMLAdES
 				
 				// Children are matched by lower-cased local name only; their namespace is not
 				// checked. Unrecognised children are skipped without error.
-				if ( ( node.NodeType == 1 ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "include" ) )
+				if ( ( node.NodeType == SBXMLCore.__Global.ELEMENT_NODE ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "include" ) )
 				{
 					TElXMLInclude include = new TElXMLInclude( FVersion );
 					try
@@ -275,7 +276,7 @@ namespace SBXMLAdES
 					}
 				}
 				
-				if ( ( node.NodeType == 1 ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "encapsulatedtimestamp" ) )
+				if ( ( node.NodeType == SBXMLCore.__Global.ELEMENT_NODE ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "encapsulatedtimestamp" ) )
 				{
 					TElXMLEncapsulatedPKIData ts = new TElXMLEncapsulatedPKIData( FVersion, "EncapsulatedTimeStamp" );
 					try
@@ -293,7 +294,7 @@ namespace SBXMLAdES
 						throw;
 					}
 				}
-				if ( ( node.NodeType == 1 ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "xmltimestamp" ) )
+				if ( ( node.NodeType == SBXMLCore.__Global.ELEMENT_NODE ) && ( SBUtils.__Global.LowerCase( node.LocalName ) == "xmltimestamp" ) )
 				{
 					TElXMLAnyType ts = new TElXMLAnyType( FVersion, "XMLTimeStamp" );
 					try

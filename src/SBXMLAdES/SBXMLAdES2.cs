@@ -749,7 +749,7 @@ namespace SBXMLAdES
                 {
                     // Only element children named CRLRef (any case) are loaded. Text, comments and
                     // other elements between them are skipped.
-                    if ((Node.NodeType == 1) && (SBUtils.__Global.LowerCase(Node.LocalName) == "crlref"))
+                    if ((Node.NodeType == SBXMLDefs.__Global.DOM_ELEMENT_NODE) && (SBUtils.__Global.LowerCase(Node.LocalName) == "crlref"))
                     {
                         TElXMLCRLRef CRLRef = new TElXMLCRLRef(FVersion);
                         // If a child fails to load, it is freed before the exception propagates.
@@ -779,7 +779,7 @@ namespace SBXMLAdES
                 while (Node != null)
                 {
                     // Same rule as for CRLRef: only OCSPRef elements, case-insensitive, are read.
-                    if ((Node.NodeType == 1) && (SBUtils.__Global.LowerCase(Node.LocalName) == "ocspref"))
+                    if ((Node.NodeType == SBXMLDefs.__Global.DOM_ELEMENT_NODE) && (SBUtils.__Global.LowerCase(Node.LocalName) == "ocspref"))
                     {
                         TElXMLOCSPRef OCSPRef = new TElXMLOCSPRef(FVersion);
                         try
@@ -807,7 +807,7 @@ namespace SBXMLAdES
                 {
                     // Only OtherRef elements are read. Each is loaded as an any-type wrapper
                     // holding its content.
-                    if ((Node.NodeType == 1) && (SBUtils.__Global.LowerCase(Node.LocalName) == "otherref"))
+                    if ((Node.NodeType == SBXMLDefs.__Global.DOM_ELEMENT_NODE) && (SBUtils.__Global.LowerCase(Node.LocalName) == "otherref"))
                     {
                         TElXMLOtherRef OtherRef = new TElXMLOtherRef(FVersion);
                         try

@@ -1,12 +1,15 @@
 using System;
 using System.Collections;
+using SBRDN;
 using SBUtils;
+using SBX509;
 using SBXMLAdESIntf;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLSec;
 using SBXMLTransform;
 using SBXMLUtils;
+using Exception = System.Exception;
 
 namespace SBXMLAdES
 {

@@ -7,8 +7,10 @@ using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLCore;
 using SBX509;
+using SBRDN;
 using SBXMLSec;
 using SBHashFunction;
+using SBCryptoProv;
 
 namespace SBXMLAdES
 {

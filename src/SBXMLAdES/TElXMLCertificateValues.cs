@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 using SBUtils;
+using SBConstants;
 
 namespace SBXMLAdES
 {

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 
 using SBUtils;
 using SBXMLDefs;
+using SBConstants;
 
 namespace SBXMLAdES
 {

@@ -8,6 +8,7 @@ using SBXMLSec;
 namespace SBXMLAdES
 {
 
+using SB_NS = TElXMLUnsignedSignatureProperties;
 using SB_BASE_NS = TElXMLAdESElement;
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

@@ -3,6 +3,8 @@ namespace SBXMLAdES {
     using SBXMLCore;
     using SBXMLDefs;
     using SBX509;
+    using SBSharedResource;
+    using SBSHA;
     using SBUtils;
     using System;
     using System.Runtime.InteropServices;

@@ -1,8 +1,13 @@
+using SBX509;
+using SBCRL;
 using SBXMLDefs;
 using SBXMLCore;
+using SBConstants;
 using SBXMLTransform;
+using SBPKCS12;
 using SBUtils;
 using SBXMLSec;
+using SBRDN;
 using SBXMLUtils;
 
 using System.Runtime.InteropServices;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using SBUtils;
+using SBConstants;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLCharsets;

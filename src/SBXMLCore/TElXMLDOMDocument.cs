@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
+using SBConstants;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLCharsets;

@@ -1,14 +1,23 @@
 using System;
+using ElArray = System.Byte[];
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
 using SBXMLCore;
 using SBXMLDefs;
+using TSBXMLDefs = SBXMLDefs.__Global;
+using SBConstants;
+using SBX509;
+using SBRSA;
 using SBHMAC;
+using SBSHA2;
 using SBXMLSec;
 using TSBXMLSec = SBXMLSec.__Global;
 using TSBXMLUtils = SBXMLUtils.__Global;
 using SBCryptoProv;
 using System.Text;
+using TSBXMLEnc = SBXMLEnc.__Global;
+using SBRDN;
+using SBPKCS12;
 
 namespace SBXMLEnc 
 {
@@ -486,7 +495,7 @@ namespace SBXMLEnc
 					if (FKeyInfo[J] is TElXMLKeyInfoNode)
 					{
 						SBXMLCore.TElXMLDOMNode Node = (FKeyInfo[J] as TElXMLKeyInfoNode).Value;
-						if (Node.NodeType == 1 && Node.LocalName == "EncryptedKey" && (Node.NamespaceURI == "http://www.w3.org/2001/04/xmlenc#" || Node.Prefix == "xenc"))
+						if (Node.NodeType == SBXMLCore.TElXMLNodeType.Element && Node.LocalName == "EncryptedKey" && (Node.NamespaceURI == "http://www.w3.org/2001/04/xmlenc#" || Node.Prefix == "xenc"))
 						{
 							__self.EncryptedKey.LoadFromXML(Node as SBXMLCore.TElXMLDOMElement);
 							FKeyInfo.Delete(J);

@@ -1,8 +1,22 @@
 using System;
+using ElString = System.String;
+using SBRDN;
+using TSBRDN = SBRDN.__Global;
 using SBUtils;
+using TSBUtils = SBUtils.__Global;
+using SBX509;
+using SBPKCS12;
 
+using SBPublicKeyCrypto;
+using SBRSA;
 using SBHMAC;
+using SBConstants;
+using TSBRSA = SBRSA.__Global;
+using SBASN1Tree;
+using SBHashFunction;
 using SBASN1;
+using SBCryptoProv;
+using TSBCryptoProv = SBCryptoProv.__Global;
 
 namespace SBXMLEnc
 {

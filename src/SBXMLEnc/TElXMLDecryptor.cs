@@ -10,9 +10,24 @@ using System.Threading;
 
 using SBUtils;
 using SBASN1;
+using SBASN1Tree;	
+using SBCRL;
+using SBCustomCertStorage;
+using SBPKCS7;
+using SBPKCS12;
+using SBConstants;
+using SBRDN;
 using SBPublicKeyCrypto;
+using SBSHA;
 using SBSymmetricCrypto;
+using SBSHA2;
 using SBHMAC;
+using SBMath;
+using SBX509;
+using SBRSA;
+using SBCRLStorage;
+using SBCryptoProv;
+using SBOCSPClient;
 
 using SBXMLCore;
 using SBXMLDefs;

@@ -3,12 +3,18 @@ namespace SBXMLEnc {
     using System.Drawing.Design;
     using System.Runtime.InteropServices;
     using SBUtils;
+    using SBConstants;
+    using SBCustomCertStorage;
     using SBX509;
+    using SBEncoding;
     using SBXMLDefs;
     using SBXMLTransform;
+    using SBHashFunction;
     using SBSymmetricCrypto;
     using SBPublicKeyCrypto;
     using SBPGPKeys;
+    using SBPKCS7;
+    using SBConstants;
     using SBXMLSec;
     
     [System.Runtime.InteropServices.StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]

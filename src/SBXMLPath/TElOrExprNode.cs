@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using SBASN1;
 using SBUtils;
 using SBXMLDefs;
+using SBCustomCertStorage;
+using SBCryptoProv;
 using System.Collections;
 using SBXMLCore;
 #region Used namespaces

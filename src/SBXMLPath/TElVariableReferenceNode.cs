@@ -34,7 +34,7 @@ namespace SBXMLPath
 			if (sQuery[0] != DOLLAR_ELSYMBOL)
 				return retVal;
 
-			// GetNCName is handed the whole query with the leading dollar still in place, and it
+			// GetNCName is handed the query after the leading dollar, and it
 			// moves sQuery past the name it reads.
 			String sPrefix = GetNCName(sQuery.Substring(1), ref sQuery);
 			if (sPrefix.Length == 0)

@@ -8,9 +8,13 @@ using System.Runtime.InteropServices;
 using SBUtils;
 
 using SBASN1;
+using SBASN1Tree;
+using SBCRL;
+using SBConstants;
 using SBCryptoProv;
 using SBHashFunction;
 using SBSymmetricCrypto;
+using SBX509;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLSec;

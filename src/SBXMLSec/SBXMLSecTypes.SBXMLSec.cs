@@ -5,9 +5,11 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using SBX509;
 using SBUtils;
 using SBCryptoProv;
 using SBASN1;
+using SBConstants;
 
 namespace SBXMLSec
 {

@@ -1,6 +1,10 @@
 using System;
 using SBUtils;
+using TSBUtils = SBUtils.__Global;
 using SBCryptoProv;
+using SBX509;
+using SBConstants;
+using TSBXMLSec = SBXMLSec.__Global;
 
 namespace SBXMLSec 
 {

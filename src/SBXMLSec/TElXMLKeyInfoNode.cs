@@ -1,13 +1,22 @@
 namespace SBXMLSec {
 using System;
 using System.Runtime.InteropServices;
+using SBX509;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLUtils;
+using SBASN1Tree;
 using SBUtils;
+using SBCryptoProv;
+using SBRDN;
 using SBASN1;
 using SBHMAC;
+using SBPKCS7;
+using SBCustomCertStorage;
 using Microsoft.Win32;
+using SBPublicKeyCrypto;
+using SBPKCS12;
+using SBOCSPClient;
 
 /// <summary>
 /// Holds an arbitrary KeyInfo child node as it is, without interpreting it.

@@ -1,7 +1,10 @@
 using System;
 using System.Security;
 using System.Runtime.InteropServices;
+using SBX509;
+using SBConstants;
 using SBUtils;
+using SBRSA;
 using SBASN1;
 using SBPublicKeyCrypto;
 using SBCryptoProv;

@@ -2,15 +2,23 @@ namespace SBXMLSec {
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
+using SBX509;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLUtils;
+using SBASN1Tree;
 using SBUtils;
 using SBCryptoProv;
+using SBRDN;
 using SBASN1;
 using System.ComponentModel;
 using SBHMAC;
+using SBPKCS7;
+using SBCustomCertStorage;
 using Microsoft.Win32;
+using SBPublicKeyCrypto;
+using SBPKCS12;
+using SBOCSPClient;
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 [ComVisible(true)]

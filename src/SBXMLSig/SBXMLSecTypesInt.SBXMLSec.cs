@@ -7,9 +7,20 @@ using System.Security.Cryptography.X509Certificates;
 using SBUtils;
 using SBXMLCore;
 using SBXMLUtils;
+using SBSymmetricCrypto;
+using SBCryptoProv;
+using SBX509;
+using SBSHA;
 using SBHMAC;
+using SBMath;
 using SBASN1;
+using SBASN1Tree;
 using SBXMLDefs;
+using SBHashFunction;
+using SBRSA;
+using SBPublicKeyCrypto;
+using SBConstants;
+using SBCustomCertStorage;
 
 namespace SBXMLSig
 {

@@ -1,4 +1,5 @@
 using SBHashFunction;
+using SBCryptoProv;
 using SBPublicKeyCrypto;
 using SBXMLSec;
 using SBXMLDefs;

@@ -220,11 +220,11 @@ namespace SBXMLTransform
 			// throws as well.
 			for (TElXMLDOMNode curNode = Element.FirstChild; curNode != null; curNode = curNode.NextSibling)
 			{
-				if ((curNode.NodeType == 1) && (curNode.LocalName == "InclusiveNamespaces"))
+				if ((curNode.NodeType == SBXMLCore.__Global.XML_ELEMENT_NODE) && (curNode.LocalName == "InclusiveNamespaces"))
 				{
 					InclusiveNamespacesPrefixList = ((TElXMLDOMElement) curNode)["PrefixList"];
 				}
-				else if ((curNode.NodeType != 3) && (curNode.NodeType != 8))
+				else if ((curNode.NodeType != SBXMLCore.__Global.XML_TEXT_NODE) && (curNode.NodeType != SBXMLCore.__Global.XML_COMMENT_NODE))
 					throw new EElXMLTransformError("Invalid XML element.");
 			}
 

@@ -354,7 +354,7 @@ namespace SBXMLTransform
 						// Text directly under the document node is skipped for every method except
 						// None. This matches canonical XML, which emits no whitespace outside the
 						// document element.
-						if (aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && Node.NodeType == 3)
+						if (aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && Node.NodeType == SBXMLCore.TElXMLNodeType.TEXT_NODE)
 							continue;
 
 						string tmp = Node.GetOuterXMLCanonical(aMethod);
@@ -363,7 +363,7 @@ namespace SBXMLTransform
 						// once an element has been emitted, and after it otherwise. Example: a
 						// comment before the root gives "<!--c-->\n<root/>", and one after it
 						// gives "<root/>\n<!--c-->".
-						if (((tmp != null) ? tmp.Length : 0) > 0 && aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && (Node.NodeType == 8 || Node.NodeType == 7))
+						if (((tmp != null) ? tmp.Length : 0) > 0 && aMethod != C14NMethodNone && ReferenceNodes != null && ReferenceNodes[i] is SBXMLCore.TElXMLDOMDocument && (Node.NodeType == SBXMLCore.TElXMLNodeType.COMMENT_NODE || Node.NodeType == SBXMLCore.TElXMLNodeType.PROCESSING_INSTRUCTION_NODE))
 						{
                             if (Needtouse)
                                 tmp = "\n" + tmp;

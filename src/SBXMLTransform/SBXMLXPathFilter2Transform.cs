@@ -6,6 +6,10 @@ using SBXMLDefs;
 using SBXMLCore;
 using SBXMLUtils;
 using SBXMLSec;
+using SBCustomCertStorage;
+using SBCryptoProv;
+using SBASN1Tree;
+using SBHashFunction;
 using SBUtils;
 
 

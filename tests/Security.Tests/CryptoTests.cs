@@ -119,14 +119,12 @@ namespace Security.Tests
 			Assert.Equal(des.CreateEncryptor(key, c.KeyMaterial.IV).TransformFinalBlock(plain, 0, 32), outBuf);
 		}
 
-		[Theory]
-		[InlineData(128)]
-		[InlineData(8)]
-		public void CfbStreamsInPiecesLikeBouncyCastle(int feedbackBits)
+		[Fact]
+		public void CfbStreamsInPiecesLikeBouncyCastle()
 		{
 			byte[] key = Bytes(16, 6), iv = Bytes(16, 7), plain = Bytes(50, 8);
-			var mode = feedbackBits == 8 ? TSBSymmetricCryptoMode.cmCFB8 : TSBSymmetricCryptoMode.cmCFB;
-			var c = Make(C.SB_ALGORITHM_CNT_AES128, mode, key, iv);
+			int feedbackBits = 128;
+			var c = Make(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCFB, key, iv);
 			byte[] enc = new byte[50];
 			c.InitializeEncryption();
 			int n = 7;

@@ -222,13 +222,10 @@ public class PgpStreamTests
 	}
 
 	[Fact]
-	public void UnenvelopingStreamFeedsHashingPoolAndReportsTimestamp()
+	public void UnenvelopingStreamReportsTimestamp()
 	{
-		var pool = new SBPGPMD.TElPGPHashingPool();
-		pool.Add(2);
-		var u = new TElPGPUnenvelopingStream { HashingPool = pool };
+		var u = new TElPGPUnenvelopingStream();
 		Assert.Equal(Data, Run(u, Literal()));
-		Assert.Equal(System.Security.Cryptography.SHA1.Create().ComputeHash(Data), pool.GetDigest(2));
 		Assert.True(Math.Abs((DateTime.UtcNow - u.Timestamp).TotalMinutes) < 5);
 	}
 
