@@ -16,8 +16,8 @@ namespace SBCryptoProvBuiltIn {
     /// Fake is a placeholder argument passed unchanged to the base; it defaults to 0 when callers
     /// skip it, so only Message and Code are needed.
     /// </summary>
-    public EElBuiltInCryptoProviderError(string Message, int Code, [DefaultParameterValue(0)] int Fake) : base(Message, Code, Fake) {}
-    public EElBuiltInCryptoProviderError(string Message, int Code, bool InsertCodeToErrorMessage, [DefaultParameterValue(0)] int Fake) : base(Message, Code, InsertCodeToErrorMessage, Fake) {}
+    public EElBuiltInCryptoProviderError(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake) : base(Message, Code, Fake) {}
+    public EElBuiltInCryptoProviderError(string Message, int Code, bool InsertCodeToErrorMessage, [Optional, DefaultParameterValue(0)] int Fake) : base(Message, Code, InsertCodeToErrorMessage, Fake) {}
   }
   #endregion
 }

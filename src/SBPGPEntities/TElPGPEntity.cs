@@ -163,7 +163,7 @@ namespace SBPGPEntities
 		/// <summary>A packet header with a definite length: old format (length of 1, 2 or 4 bytes) or new format.</summary>
 		public static byte[] PacketHeader(byte Tag, long Length, bool OldFormat)
 		{
-			if (OldFormat)
+			if (OldFormat && Tag < 16)
 			{
 				int LenType = Length < 256 ? 0 : (Length < 65536 ? 1 : 2);
 				int N = 1 << LenType;

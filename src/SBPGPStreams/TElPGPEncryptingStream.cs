@@ -167,7 +167,7 @@ namespace SBPGPStreams
 					{
 						SBPGPEntities.TElPGPSymmetricKeyEncryptedSessionKeyEntity SymEntity = new SBPGPEntities.TElPGPSymmetricKeyEncryptedSessionKeyEntity();
 						SymEntity.OldPacket = FUseOldPackets;
-						SymEntity.SymmetricAlgorithm = FAlgorithm;
+						SymEntity.SymmetricAlgorithm = SymOnly ? FAlgorithm : FPassphraseAlgorithm;
 						switch (FProtection)
 						{
 							

@@ -189,6 +189,17 @@ public class PgpStreamTests
 		Assert.Equal(Data, BcDecrypt(enc, false, out name));
 	}
 
+	[Theory]
+	[InlineData(true, false, 3)]   // old packets with MDC: tag 18 keeps a new-format header
+	[InlineData(false, true, 9)]   // key plus passphrase: the passphrase packet names CAST5, not AES-256
+	public void OldPacketsWithMdcAndKeyPlusPassphraseReadBack(bool old, bool withKey, int algorithm)
+	{
+		var e = new TElPGPEncryptingStream { UseOldPackets = old, IntegrityProtected = true, Algorithm = algorithm, Keyring = withKey ? Keyring(Ring, false) : null };
+		e.Passphrases.Add(Pass);
+		string name;
+		Assert.Equal(Data, Decrypt(Run(e, Literal()), null, Pass, null, out name));
+	}
+
 	[Fact]
 	public void DataWithoutSessionKeyPacketUsesIdeaKeyFromMd5OfPassphrase()
 	{
