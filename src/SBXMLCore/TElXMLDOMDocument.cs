@@ -126,7 +126,7 @@ namespace SBXMLCore
       // The declaration is written only when a version is known, and never in canonical modes. clo
       // clears the version when the input had no declaration, so such a document is saved without
       // one.
-      if (FXMLVersion != null && FXMLVersion.Length > 0 && aMethod != 6 && aMethod != 7)
+      if (FXMLVersion != null && FXMLVersion.Length > 0 && (aMethod == 0 || aMethod == 5))
       {
         self.Parser().Write("<?xml version=\"" + FXMLVersion + "\"");
         if (s != null && s.Length > 0)

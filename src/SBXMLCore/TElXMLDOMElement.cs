@@ -763,6 +763,14 @@ public class TElXMLDOMElement : TElXMLDOMNode {
     // Works on a deep clone, so removing and adding declarations never touches the live tree. The
     // clone is freed in the finally block even if writing fails.
     TElXMLDOMNode p = ((TElXMLDOMNode)(CloneNode(true)));
+    // A listed prefix declared on an ancestor is in scope at the apex and is rendered there, as in
+    // inclusive C14N (the nearest declaration wins). Prefix updating stays off while they are added;
+    // PrepareExclusiveNSDeclarations switches it back on.
+    (p as TElXMLDOMElement).fDisablePrefixUpdate = true;
+    for (TElXMLDOMElement e = ParentNode as TElXMLDOMElement; e != null; e = e.ParentNode as TElXMLDOMElement)
+      for (int aa = 0; aa < e.fAttributes.Count; aa++)
+        if (e.fAttributes[aa].Prefix == "xmlns" && Array.IndexOf(prefixes, e.fAttributes[aa].LocalName) >= 0 && (p as TElXMLDOMElement).GetAttributeNode(e.fAttributes[aa].GetFQNodeName()) == null)
+          (p as TElXMLDOMElement).SetAttributeNS("", e.fAttributes[aa].GetFQNodeName(), e.fAttributes[aa].NodeValue);
     RemoveExcludedNSDeclarations(p as TElXMLDOMElement, prefixes);
     PrepareExclusiveNSDeclarations(p as TElXMLDOMElement, prefixes);
     
@@ -773,6 +781,14 @@ public class TElXMLDOMElement : TElXMLDOMNode {
         result = p.GetOuterXMLCanonical(1);
       else
         result = p.GetOuterXMLCanonical(2);
+      // The document element comes with the comments and processing instructions before and after
+      // it, as in the inclusive form.
+      for (TElXMLDOMNode n = (ParentNode != null && ParentNode.NodeType == 9) ? PreviousSibling : null; n != null; n = n.PreviousSibling)
+        if (n.NodeType == 7 || n.NodeType == 8)
+          result = n.GetOuterXMLCanonical(aMethod) + result;
+      for (TElXMLDOMNode n = (ParentNode != null && ParentNode.NodeType == 9) ? NextSibling : null; n != null; n = n.NextSibling)
+        if (n.NodeType == 7 || n.NodeType == 8)
+          result = result + n.GetOuterXMLCanonical(aMethod);
     
       return result;
     }

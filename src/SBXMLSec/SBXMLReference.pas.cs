@@ -408,7 +408,22 @@ public void ProcessData(TElHashFunction HashFunc)
   if(URIData != null && URIData.Length > 0)
     Data = TransformChain.TransformData(URIData);
   else if(URINode != null)
-    Data = TransformChain.TransformData(URINode);
+  {
+    // URI="" leaves the comments out of the node set, so its canonicalizations run without
+    // comments, also where #WithComments is named.
+    TElXMLTransformChain Chain = TransformChain;
+    if (((FURI == null) ? 0 : FURI.Length) == 0 && FHasURI)
+    {
+      Chain = TransformChain.CloneTransforms("");
+      for(int I = 0; I <= Chain.Count - 1; I ++)
+      {
+        TElXMLC14NTransform C14N = Chain[I] as TElXMLC14NTransform;
+        if (C14N != null && (C14N.FCanonicalizationMethod == 2 || C14N.FCanonicalizationMethod == 4 || C14N.FCanonicalizationMethod == 7))
+          C14N.FCanonicalizationMethod--;
+      }
+    }
+    Data = Chain.TransformData(URINode);
+  }
   else if(URINodes != null)
   {
     // Each node in the set is transformed on its own and fed into the same hash, so the digest

@@ -358,6 +358,24 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void WholeDocumentsAndPrefixListsCanonicalizeCorrectly()
+		{
+			const string xml = "<?pi-target some data?><!--c-->\n<inv:invoice xmlns=\"urn:example:default\" xmlns:inv=\"urn:example:invoice\" xmlns:x=\"urn:x\">" +
+				"<!--in--><Seller Id=\"seller\" x:a=\"1\"><inv:Name>n</inv:Name></Seller></inv:invoice><!--after-->";
+			// URI="" leaves comments out, also before a #WithComments canonicalization
+			Verifier v = Load(NetSigned(Rsa, SignedXml.XmlDsigRSASHA256Url, sx => sx.AddReference(Ref("", SignedXml.XmlDsigSHA256Url, new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NWithCommentsTransform()))));
+			Assert.True(v.ReferencesValid());
+			// exclusive C14N of the document element writes the comments and PIs around it
+			Assert.Equal(NetOutput(new XmlDsigExcC14NWithCommentsTransform(), Net(xml)), LibOutput(new TElXMLC14NTransform { CanonicalizationMethod = 4 }, Lib(xml).DocumentElement));
+			// listed prefixes declared on an ancestor are rendered at the apex (worked by hand, libxml2 agrees: Mono drops them too)
+			var c = new TElXMLC14NTransform { CanonicalizationMethod = 3, InclusiveNamespacesPrefixList = "#default inv" };
+			Assert.Equal("<Seller xmlns=\"urn:example:default\" xmlns:inv=\"urn:example:invoice\" xmlns:x=\"urn:x\" Id=\"seller\" x:a=\"1\"><inv:Name>n</inv:Name></Seller>",
+				Encoding.UTF8.GetString(LibOutput(c, SBXMLUtils.__Global.FindElementById(Lib(xml).DocumentElement, "seller"))));
+			// a document node is canonicalized without the XML declaration
+			Assert.Equal(NetOutput(new XmlDsigC14NTransform(), Net("<?xml version=\"1.0\"?>" + xml)), LibOutput(new TElXMLC14NTransform(), Lib("<?xml version=\"1.0\"?>" + xml)));
+		}
+
+		[Fact]
 		public void EnvelopedXPathAndBase64OutputsEqualNet()
 		{
 			string signed = NetSigned(Rsa, SignedXml.XmlDsigRSASHA1Url, sx => sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform())));
@@ -607,15 +625,12 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void ExclusivePrefixListEqualsNetAndIsSaved()
+		public void ExclusivePrefixListIsSaved()	// its canonical form: WholeDocumentsAndPrefixListsCanonicalizeCorrectly
 		{
 			var c = new TElXMLC14NTransform { CanonicalizationMethod = 3, InclusiveNamespacesPrefixList = "u #default" };
 			var back = new TElXMLC14NTransform();
 			back.LoadFromXML(c.SaveToXML(new TElXMLDOMDocument()));
 			Assert.Equal("u #default", back.InclusiveNamespacesPrefixList);
-			XmlDocument nd = Net(Body);
-			Assert.Equal(NetOutput(new XmlDsigExcC14NTransform("u #default"), nd.SelectNodes("//*[@Id='i1']").Item(0).SelectNodes(Subtree)),
-				LibOutput(back, SBXMLUtils.__Global.FindElementById(Lib(Body).DocumentElement, "i1")));
 		}
 
 		[Fact]
