@@ -401,7 +401,7 @@ namespace SBXMLPath
 					{
 						if (Apos2 != -1)
 						{
-							if (__Global.ElGetChar(XPathQuery, i) == '\'')
+							if (__Global.ElGetChar(XPathQuery, i) == '"')
 								Apos2 = -1;
 						}
 						else

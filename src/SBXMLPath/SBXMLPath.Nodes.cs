@@ -209,18 +209,7 @@ namespace SBXMLPath
 					{
 						// For "//", the copy keeps the second '/', so the relative path starts
 						// with '/'.
-						if (__Global.ElGetChar(RelativeLocationPath, 2) == '/')
-							RelativeLocationPath = __Global.ElCopy(RelativeLocationPath, 2, __Global.ElLength(RelativeLocationPath)-1);
-						else
-						if (FilterExprNode.m_iNodeType != 20)
-						{
-							// For "f//x", when the filter's node type is not 20, the remaining
-							// "/x" gets the prefix "descendant-or-self::node()", giving
-							// "descendant-or-self::node()/x".
-							RelativeLocationPath = @"descendant-or-self::node()" + __Global.ElCopy(RelativeLocationPath, 2, __Global.ElLength(RelativeLocationPath)-1);
-						}
-						else
-							RelativeLocationPath = __Global.ElCopy(RelativeLocationPath, 2, __Global.ElLength(RelativeLocationPath)-1);
+						RelativeLocationPath = __Global.ElCopy(RelativeLocationPath, 2, __Global.ElLength(RelativeLocationPath)-1);
 						
 
 						LocationPathNode = new TElPathExprNode(XPath);
@@ -940,7 +929,17 @@ namespace SBXMLPath
 							self.ProcessType(8, AxesList);
 							break;
 						case 3:
-							self.ProcessType(3, AxesList);
+							// CDATA sections (4) and entity references (5) are text too. Pieces
+							// next to each other make one text node, found at its first piece;
+							// the self axis finds it at any piece.
+							for (int i1 = 0; i1 < AxesList.Count; )
+							{
+								TElXMLDOMNode Prev = (AxesList[i1] as TElXMLDOMNode).PreviousSibling;
+								if (((AxesList[i1] as TElXMLDOMNode).NodeType < 3) || ((AxesList[i1] as TElXMLDOMNode).NodeType > 5) || ((m_nAxis != 13) && (Prev != null) && (Prev.NodeType >= 3) && (Prev.NodeType <= 5)))
+									AxesList.RemoveAt(i1);
+								else
+									i1++;
+							}
 							break;
 						case 5:
 							break;
@@ -990,6 +989,13 @@ namespace SBXMLPath
 				SBUtils.__Global.FreeAndNil(ref TempObject);
 				AxesList = TempObject as System.Collections.ArrayList;
 			}
+			// A node reached from several context nodes is kept once, and the set is put in
+			// document order (reverse axes give their nodes nearest first).
+			if ((List.Count > 1) || (m_nAxis == 1) || (m_nAxis == 2) || (m_nAxis == 11) || (m_nAxis == 12))
+				Result.Sort(new TNodesSortFunc());
+			for (int j = Result.Count - 1; j > 0; j--)
+				if (Result[j] == Result[j - 1])
+					Result.RemoveAt(j);
 			return Result;
 		}
 

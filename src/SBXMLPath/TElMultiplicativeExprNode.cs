@@ -71,11 +71,11 @@ namespace SBXMLPath
 									string str = (TElXPathNode.CutSpaceHead(TElXPathNode.CutSpaceTail(sQuery.Substring(iStart - 1, i - iStart))));
 									if ((i <= sQuery.Length ? sQuery[i - 1] : ' ')== '*') 
 									{
-										// A '*' after '@', '(', '[', '::' or at the start of a
+										// A '*' after '@', '(', '[', '::', '/' or at the start of a
 										// piece is a name wildcard, not multiplication, so
 										// scanning goes on without splitting. For example, "@*" or
 										// "child::*".
-										if (str.Length == 0 || str[str.Length-1] == '@' || str[str.Length-1] == '(' || str[str.Length-1] == '[' || (str.Length > 1 && str[str.Length-1] == ':' && str[str.Length-2] == ':')) 
+										if (str.Length == 0 || str[str.Length-1] == '@' || str[str.Length-1] == '(' || str[str.Length-1] == '[' || str[str.Length-1] == '/' || (str.Length > 1 && str[str.Length-1] == ':' && str[str.Length-2] == ':')) 
 										{
 											i = i + 1;
 											continue;

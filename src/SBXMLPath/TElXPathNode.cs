@@ -732,6 +732,9 @@ namespace SBXMLPath
 					axis_descendant_or_self(((AncestorList[i]) as TElXMLDOMNode).ChildNodes[j], List);
 				}
 			}
+			// Preceding is a reverse axis: as in axis_preceding_sibling the nodes go nearest first,
+			// so positions count back from Node.
+			List.Reverse();
 			TempObject = AncestorList;
 			SBUtils.__Global.FreeAndNil(ref TempObject);
 			AncestorList = TempObject as System.Collections.ArrayList;
@@ -1050,6 +1053,17 @@ namespace SBXMLPath
 			TElString Result;
 			Result = new TElString();
 			Result.m_sValue = (Value is TElXMLDOMElement) ? (Value as TElXMLDOMElement).TextContent : Value.NodeValue;
+			// Text, CDATA and entity references next to each other are one text node; its value is
+			// the whole run, each reference read as its character (as InnerText reads it).
+			if ((Value.NodeType >= 3) && (Value.NodeType <= 5))
+			{
+				while ((Value.PreviousSibling != null) && (Value.PreviousSibling.NodeType >= 3) && (Value.PreviousSibling.NodeType <= 5))
+					Value = Value.PreviousSibling;
+				for (Result.m_sValue = ""; (Value != null) && (Value.NodeType >= 3) && (Value.NodeType <= 5); Value = Value.NextSibling)
+					Result.m_sValue += (Value.NodeType != 5) ? Value.NodeValue : (Value.NodeValue == "amp") ? "&" : (Value.NodeValue == "lt") ? "<"
+						: (Value.NodeValue == "gt") ? ">" : (Value.NodeValue == "quot") ? "\"" : (Value.NodeValue == "apos") ? "'"
+						: (SBUtils.__Global.StrToIntDef(Value.NodeValue, -1) >= 0) ? new string((char) SBUtils.__Global.StrToInt(Value.NodeValue), 1) : "&" + Value.NodeValue + ";";
+			}
 			Result.m_bIsNaN = false;
 			return Result;
 		}
@@ -1639,6 +1653,7 @@ namespace SBXMLPath
 					break;
 				
 				case (short) TNodeType.ntFunctionCallNode: 
+				case (short) TNodeType.ntVariableReferenceNode: 
 					TElString sString;
 					TElBoolean Bool;
 					TElNumber Num;
@@ -1648,7 +1663,7 @@ namespace SBXMLPath
 					sString = null;
 					Bool = null;
 					Num = null;
-					(this as TElFunctionCallNode).GetResult((List[0] as TElXMLDOMNode), List, ref iType, ref Result, ref Bool, ref Num, ref sString);
+					GetResult((List[0] as TElXMLDOMNode), List, ref iType, ref Result, ref Bool, ref Num, ref sString);
 					TempObject = Bool;
 					SBUtils.__Global.FreeAndNil(ref TempObject);
 					Bool = TempObject as TElBoolean;
@@ -2019,6 +2034,7 @@ namespace SBXMLPath
 			switch (m_iNodeType)
 			{
 				case (short) TNodeType.ntUnionExprNode: 
+				case (short) TNodeType.ntPathExprNode: 
 				case (short) TNodeType.ntAbsoluteLocationPathNode: 
 				case (short) TNodeType.ntRelativeLocationPathNode: 
 				case (short) TNodeType.ntFilterExprNode: 

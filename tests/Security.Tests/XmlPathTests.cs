@@ -14,8 +14,13 @@ namespace Security.Tests
 			"<book id=\"b2\" year=\"1999\"><title>Beta</title><price>25.5</price></book>" +
 			"<p:book id=\"b3\"><title>Gamma</title><price>7</price></p:book><!--note--></lib>"));
 
+		static readonly TElXMLDOMDocument Shelves = XmlDocumentTests.Load(Encoding.UTF8.GetBytes(
+			"<lib><shelf id=\"A\"><book id=\"b1\"><title>Alpha &amp; Omega</title><author>Kowalski</author><price>10</price></book>" +
+			"<book id=\"b2\"><title>Beta</title><author>Jones</author><price>25</price></book></shelf>" +
+			"<shelf id=\"B\"><book id=\"b3\"><title><![CDATA[Gamma]]></title><author>Nowak</author><price>7</price></book></shelf></lib>"));
+
 		// Each node found, as its id attribute, its name or its text.
-		static string Eval(string Expr)
+		static string Eval(string Expr, TElXMLDOMDocument D = null)
 		{
 			TElXMLNodeSet set = new TElXMLNodeSet(false);
 			TElXMLNamespaceMap ns = new TElXMLNamespaceMap();
@@ -24,7 +29,8 @@ namespace Security.Tests
 			vars.AddNumber("y", 2001);
 			vars.AddString("s", "b2");
 			vars.AddBoolean("t", true);
-			new TElXPath().ProcessQuery(Expr, set, Doc, ns, vars);
+			vars.AddNodeList("cheap", (D ?? Doc).SelectNodes("//book[price < 20]"));
+			new TElXPath().ProcessQuery(Expr, set, D ?? Doc, ns, vars);
 			List<string> r = new List<string>();
 			for (int i = 0; i < set.Count; i++)
 			{
@@ -117,6 +123,23 @@ namespace Security.Tests
 		public void EvaluatesExpressions(string Expr, string Expected)
 		{
 			Assert.Equal(Expected, Eval(Expr));
+		}
+
+		// each as .NET's XPathNavigator selects it
+		[Theory]
+		[InlineData("//book[@id = \"b2\"]\n| //book[@id = 'b3']", "b2,b3")]
+		[InlineData("//title[text()='Alpha & Omega']/..", "b1")]      // text, entity references and CDATA are one text node
+		[InlineData("//book[count(title/text()) = 1]", "b1,b2,b3")]
+		[InlineData("//title/node()[not(self::text())]", "")]
+		[InlineData("//price/ancestor::*", "lib,A,b1,b2,B,b3")]       // each node once, in document order
+		[InlineData("//book[@id='b3']/preceding::book[1]", "b2")]     // a reverse axis counts from the context node
+		[InlineData("(//book[@id='b1'] | //book[@id='b2'])/title", "title,title")]
+		[InlineData("(//*[starts-with(name(), 'a')])[1]", "author")]
+		[InlineData("$cheap", "b1,b3")]                               // a variable holding a node set
+		[InlineData("//title[../@id = $cheap/@id]/..", "b1,b3")]
+		public void SelectsAsNetOnBooksOnShelves(string Expr, string Expected)
+		{
+			Assert.Equal(Expected, Eval(Expr, Shelves));
 		}
 
 		[Fact]
