@@ -23,6 +23,7 @@ using SBChSConvBase;
 		protected System.IO.Stream fStream;
 		protected bool fMyStream;
 		protected bool FWriteBOM;
+		protected char fHighSurrogate;
 
 		protected virtual string GetCharsetName()
 		{
@@ -160,9 +161,15 @@ using SBChSConvBase;
 			}
 			else
 			{
+				// An escape or shift sequence gives U+FFFF and no character, so reading goes on to
+				// the next one unless the stream has ended.
+				while (((l = fCharset.ConvertToUCS(fStream, out ucs)) > 0) && (ucs == 65535) && !sEOF)
+				{
+					fConvBuffer.Clear();
+				}
 				// A zero-length read that yields U+FFFD is treated as failure: at or past the end
 				// it is reported as end of file, otherwise as an undecodable byte sequence.
-				if ((fCharset.ConvertToUCS(fStream, out ucs) == 0) && (ucs == 65533))
+				if ((l == 0) && (ucs == 65533))
 				{
 					if (sPos >= sSize)
 					{
@@ -175,7 +182,8 @@ using SBChSConvBase;
 				}
 				else
 				{
-					// U+FFFF converts to nothing, leaving Result as '\0'.
+					// U+FFFF is left only at the end of the stream; it converts to nothing, leaving
+					// Result as '\0'.
 					if (ucs == 65535)
 					{
 						l = 0;
@@ -196,15 +204,13 @@ using SBChSConvBase;
 					fWideConvBuffer.Flush(fWideStream);
 					decstr = fWideStream.Data;
 					fWideStream.Clear();
-					// Only the first UTF-16 unit is returned, so a code point above U+FFFF loses
-					// its second surrogate.
 					if ((decstr != null ? decstr.Length : 0) > 0)
 					{
 						Result = decstr[0];
 					}
-					// The current offset falls in the window, so its character and end position
-					// are cached for later rewinds.
-					if ((pOldOffset >= fBufferOffset) && (pOldOffset < (fBufferOffset + 4096)))
+					// The current offset (and the next one, for a high surrogate) falls in the window,
+					// so its character and end position are cached for later rewinds.
+					if ((pOldOffset >= fBufferOffset) && (pOldOffset + (char.IsHighSurrogate(Result) ? 1 : 0) < (fBufferOffset + 4096)))
 					{
 						Offset = (int)(pOldOffset - fBufferOffset);
 						clm[Offset] = Result;
@@ -239,6 +245,17 @@ using SBChSConvBase;
 							fBufferPositions[K] = -1;
 						}
 					}
+					// A code point above U+FFFF gives two UTF-16 units: the second is cached at the next
+					// offset with the real end, and the stream is left there so the next call returns it.
+					if ((decstr != null ? decstr.Length : 0) > 1)
+					{
+						Offset = (int)(pOldOffset - fBufferOffset);
+						clm[Offset] = Result;
+						clm[Offset + 1] = decstr[1];
+						fBufferPositions[(int)(Offset + 1)] = fStream.Position;
+						fStream.Position = pOldOffset + 1;
+						fBufferPositions[(int)(Offset)] = fStream.Position;
+					}
 				}
 			}
 			return Result;
@@ -254,11 +271,23 @@ using SBChSConvBase;
 			int l;
 			string data;
 			data = new string(c, 1);
+			// A high surrogate is held for the low one after it, so the pair is turned into one
+			// code point.
+			if (char.IsHighSurrogate(c))
+			{
+				fHighSurrogate = c;
+				return;
+			}
+			if (char.IsLowSurrogate(c) && (fHighSurrogate != '\0'))
+			{
+				data = fHighSurrogate + data;
+			}
+			fHighSurrogate = '\0';
 			fWideStream.Data = data;
 			int tmp2;
 			// The character is first turned into a code point through the UTF-16 charset; a result
-			// other than 2 consumed bytes counts as a conversion failure.
-			if ((fWideCharset.ConvertToUCS(fWideStream, out ucs) != 2))
+			// under 2 consumed bytes counts as a conversion failure.
+			if ((fWideCharset.ConvertToUCS(fWideStream, out ucs) < 2))
 			{
 				tmp2 = (int)(-1);
 			}

@@ -305,7 +305,7 @@ namespace SBXMLCore
 				node.Parser().Write("\n");
 			}
 
-			node.Parser().Write("<?" + fNodeValue + "?>");
+			node.Parser().Write("<?" + (fNodeName != " " ? fNodeName + " " : "") + fNodeValue + "?>");
 
 			if ((aMethod != 0) && (root != null) && (root.RelativeIndex > node.RelativeIndex))
 			{

@@ -113,6 +113,30 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void KeepsEscapeSequencesSurrogatePairsAndCreatedPIs()
+		{
+			// ISO-2022-JP escape sequences give no character.
+			TElXMLDOMDocument d = Load(Encoding.ASCII.GetBytes("<?xml version=\"1.0\" encoding=\"ISO-2022-JP\"?><p a=\"\x1b$BF|K\\\x1b(B\">\x1b$B8l\x1b(B</p>"));
+			Assert.Equal("\u65e5\u672c", d.DocumentElement.GetAttribute("a"));
+			Assert.Equal("\u8a9e", d.DocumentElement.TextContent);
+			Assert.Equal(d.DocumentElement.OuterXML, Load(Save(d, "iso-2022-jp")).DocumentElement.OuterXML);
+
+			// Both units of a character above U+FFFF are read and written, also at the cache window's last offset.
+			foreach (string x in new[] { "", new string('x', 4092) })
+			{
+				string text = x + "\U0001F600 Gr\u00fc\u00dfe \U0001D11E";
+				d = Load(Encoding.UTF8.GetBytes("<r>" + text + "</r>"));
+				Assert.Equal(text, d.DocumentElement.TextContent);
+				Assert.Equal("<r>" + text + "</r>", Encoding.UTF8.GetString(Save(d, "utf-8")).Substring(1));
+			}
+
+			// A created PI is saved with its target; a read one as it was read.
+			d = Load(Encoding.UTF8.GetBytes("<r><?a b?></r>"));
+			d.DocumentElement.AppendChild(d.CreateProcessingInstruction("render", "mode=fast"));
+			Assert.Equal("<r><?a b?><?render mode=fast?></r>", Encoding.UTF8.GetString(Save(d, "utf-8")).Substring(1));
+		}
+
+		[Fact]
 		public void SavesToFile()
 		{
 			string f = Path.GetTempFileName();
