@@ -106,13 +106,13 @@ cts = new SBChSConvBase.TPlCharset.MetaClass[]{SBChSConvBase.TPlASCII.MetaClass.
 			return "Chinese Simplified (HZ-GB2312)";
 		}
 		/// <summary>
-		/// Emits a switch escape only when the active set cannot take Char. With two sets, the
-		/// other one is assumed to take it, and the return value counts the escape bytes too.
+		/// Emits a switch escape only when the active set cannot take Char and the other one can;
+		/// the return value counts the escape bytes too.
 		/// </summary>
 		public override int ConvertFromUCS(uint Char)
 		{
 			int result = 0;
-			if (!FActive.CanConvert(Char))
+			if (!FActive.CanConvert(Char) && CanConvert(Char))
 			{
 				if (FActive == FCharsets[0])
 				{

@@ -45,12 +45,12 @@ public partial class TPlMixedCharset : TPlCharset {
 
     /// <summary>
     /// Uses the first sub-charset that can encode the character, so table order sets priority.
-    /// Returns 0 when none can.
+    /// Returns -1 when none can.
     /// </summary>
     public override int ConvertFromUCS (uint Char) 
     {
     var I = 0;
-    var X = 0;
+    var X = -1;
     while (I < FCount)
       {
       if (FCharsets[I].CanConvert(Char))

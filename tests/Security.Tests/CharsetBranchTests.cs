@@ -113,6 +113,21 @@ namespace Security.Tests
 				Assert.False(cs.CanConvert(Char));
 		}
 
+		// A code point no table has is refused as the other charsets do, with nothing written.
+		[Theory]
+		[InlineData("gbk", 0x017Cu)]                       // no sub-charset takes it
+		[InlineData("hz-gb-2312", 0x20ACu)]                // no "~{" is left behind
+		public void MixedCharsetsRefuseCodePointNoTableHas(string Name, uint Char)
+		{
+			IPlCharset cs = CharsetTestUtil.Create(Name);
+			TPlConvBuffer buf = new TPlConvBuffer();
+			cs.SetBuffer(buf);
+			Assert.Equal(-1, cs.ConvertFromUCS(Char));
+			MemoryStream ms = new MemoryStream();
+			buf.Flush(ms);
+			Assert.Equal("", Hex(ms.ToArray()));
+		}
+
 		[Fact]
 		public void WritesDefaultChar()
 		{
