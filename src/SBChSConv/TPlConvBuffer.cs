@@ -35,6 +35,16 @@ namespace SBChSConv
 		    Clear();
 		}
 		
+		/// <summary>
+		/// Moves the stream back over the bytes read ahead and not used, then empties the buffer.
+		/// </summary>
+		public void ReturnUnread(Stream Stream)
+		{
+			Stream.Position -= fSize - fPosition;
+			fSize = 0;
+			fPosition = 0;
+		}
+		
 		protected void Restart()
 		{
 			fPosition = 0;

@@ -165,7 +165,7 @@ using SBChSConvBase;
 				// the next one unless the stream has ended.
 				while (((l = fCharset.ConvertToUCS(fStream, out ucs)) > 0) && (ucs == 65535) && !sEOF)
 				{
-					fConvBuffer.Clear();
+					((SBChSConv.TPlConvBuffer)fConvBuffer).ReturnUnread(fStream);
 				}
 				// A zero-length read that yields U+FFFD is treated as failure: at or past the end
 				// it is reported as end of file, otherwise as an undecodable byte sequence.
@@ -200,7 +200,7 @@ using SBChSConvBase;
 					}
 					// Both conversion buffers must be emptied and the wide stream cleared before
 					// the next call, or leftover output would be prepended to the next character.
-					fConvBuffer.Clear();
+					((SBChSConv.TPlConvBuffer)fConvBuffer).ReturnUnread(fStream);
 					fWideConvBuffer.Flush(fWideStream);
 					decstr = fWideStream.Data;
 					fWideStream.Clear();

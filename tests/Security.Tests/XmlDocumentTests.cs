@@ -120,6 +120,12 @@ namespace Security.Tests
 			Assert.Equal("\u65e5\u672c", d.DocumentElement.GetAttribute("a"));
 			Assert.Equal("\u8a9e", d.DocumentElement.TextContent);
 			Assert.Equal(d.DocumentElement.OuterXML, Load(Save(d, "iso-2022-jp")).DocumentElement.OuterXML);
+			// The last bytes of a document are read, with and without a trailing newline.
+			d = Load(Encoding.ASCII.GetBytes("<?xml version=\"1.0\" encoding=\"ISO-2022-JP\"?>\n<doc>x</doc>\n"));
+			Assert.Equal("x", d.DocumentElement.TextContent);
+			d = Load(Encoding.ASCII.GetBytes("<?xml version=\"1.0\" encoding=\"ISO-2022-JP\"?>\n<doc a=\"\x1b$B4A;z\x1b(B\">x<b>\x1b$B$+$J\x1b(B</b>y</doc>"));
+			Assert.Equal("\u6f22\u5b57", d.DocumentElement.GetAttribute("a"));
+			Assert.Equal("x\u304b\u306ay", d.DocumentElement.TextContent);
 
 			// Both units of a character above U+FFFF are read and written, also at the cache window's last offset.
 			foreach (string x in new[] { "", new string('x', 4092) })
