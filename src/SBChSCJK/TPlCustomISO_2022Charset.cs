@@ -46,6 +46,9 @@ public class TPlCustomISO_2022Charset : TPlMixedCharset {
     if (FActive != null ? FActive.CanConvert(Char) : false)
       {
       Charset = FActive;
+      // After a single shift FActiveGroup is -1, and the group is found again from the index.
+      if (ActiveGroup < 0)
+        ActiveGroup = GetCharsetGroup(ActiveIndex);
       }
     else
       {
