@@ -63,9 +63,9 @@ namespace SBChSConv
 		{
 			TPlConvBuffer self = this;
 			int   Position = self.fPosition;
-			int   l = Str != null ? Str.Length : 0;
+			int   l = Str != null ? Str.Length - Shift : 0;
 			bool result = l > 0;
-			while (result && self.fSize < l)
+			while (result && self.fSize < Position + l)
 			{
 				self.GetByte(Stream, ref result);
 			}
@@ -75,8 +75,8 @@ namespace SBChSConv
 					int i = 0;
 					while (result && i < l)
 					{
-						// The comparison indexes from the saved Position, while the fill loop
-						// above only checks fSize against l.
+						// The comparison indexes from the saved Position, and the fill loop
+						// above makes fSize cover Position + l.
 						result = self.fData[i + Position] == Str[i + Shift];
 						i++;
 					}
@@ -156,10 +156,10 @@ namespace SBChSConv
 			if (Exists)
 			{
 				vResult = (uint)((uint)self.GetWide(Stream, ref Exists) << 16 | vResult);
-			}
-			if (!Exists)
-			{
-				self.ReturnBytes(2);
+				if (!Exists)
+				{
+					self.ReturnBytes(2);
+				}
 			}
 			return vResult;
 		}
