@@ -125,6 +125,7 @@ namespace SBChSConv
 			int   idx = 0, vResult = 0;
 			int   Tmp = fTail;
 			int   tb = fTailBits;
+			TPlUTF7State vState = fState;
 			Char = 0xFFFD;
 			do
 			{
@@ -201,6 +202,7 @@ namespace SBChSConv
 				{
 					self.Buffer.ReturnBytes(idx);
 				}
+				fState = vState;
 				idx = 0;
 			}
 			return idx;
