@@ -781,6 +781,12 @@ protected override void Initialize()
                                     Result = false;
                                 }
                             }
+                            // An unprotected key cannot be retried with another passphrase, so a
+                            // failed attempt ends the loop for this key.
+                            if (!Result && key.Protection == TSBPGPProtectionType.ptNone)
+                            {
+                                BadPassphrase = true;
+                            }
                             // The passphrase is cleared after each attempt so the key is not left
                             // unlocked.
                             key.Passphrase = "";
