@@ -109,13 +109,14 @@ namespace SBXMLAdES {
 
             TElXMLDOMElement element = Document.CreateElementNS(this.FNamespaceURI, this.FName);
 
-            // Id and URI are always written, even when empty, unlike the other classes here, which
-            // skip an empty Id.
-            element["Id"] = FID;
-            element["URI"] = FURI;
+            // Id and URI are written only when not empty, like the other classes here.
+            if (!string.IsNullOrEmpty(FID))
+                element["Id"] = FID;
+            if (!string.IsNullOrEmpty(FURI))
+                element["URI"] = FURI;
 
             // A child that is null or empty is not written, so saving right after Clear yields an
-            // element with attributes only.
+            // empty element.
             if ((FCertificateValues != null) && !FCertificateValues.IsEmpty()) {
                 if (Formatter != null)
                     Formatter.AppendElement(element, FCertificateValues, Document);
