@@ -39,7 +39,7 @@ namespace SBXMLAdES
 		
 		public override bool IsEmpty()
 		{
-			return (this.FSignature != null);
+			return (this.FSignature == null);
 		}
 		
 		public override void  LoadFromXML(TElXMLDOMElement Element)
