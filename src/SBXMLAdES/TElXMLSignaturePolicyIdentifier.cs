@@ -144,9 +144,9 @@ namespace SBXMLAdES
 					XElement.AppendChild(XSElement);
 			}
 			else if (Formatter != null)
-				Formatter.AppendElement(XElement, (TElXMLCustomElement) FSignaturePolicyId, Document);
+				Formatter.AppendElement(XElement, (TElXMLCustomElement) SignaturePolicyId, Document);
 			else
-				XElement.AppendChild(FSignaturePolicyId.SaveToXML(Document));
+				XElement.AppendChild(SignaturePolicyId.SaveToXML(Document));
 			
 			return XElement;
 		}
