@@ -12,7 +12,8 @@ namespace SBCustomCertStorage
 	[Flags]
 	public enum TSBCertificateLookupCriteria
 	{
-		/// <summary>Every attribute of the lookup's IssuerRDN is in the certificate's issuer name.</summary>
+		/// <summary>Every attribute of the lookup's IssuerRDN is in the certificate's issuer name, and every
+		/// attribute of its SubjectRDN in the certificate's subject name.</summary>
 		clcMatchSubjectPart = 1,
 		clcMatchSerialNumber = 2,
 		/// <summary>The certificate's digest with CertificateHashAlgorithm equals CertificateHash.</summary>
@@ -32,6 +33,7 @@ namespace SBCustomCertStorage
 	public class TElCertificateLookup : TSBComponentBase
 	{
 		private readonly TElRelativeDistinguishedName FIssuerRDN = new TElRelativeDistinguishedName();
+		private readonly TElRelativeDistinguishedName FSubjectRDN = new TElRelativeDistinguishedName();
 
 		public TElCertificateLookup(TSBComponentBase Owner) : base(Owner)
 		{
@@ -49,6 +51,11 @@ namespace SBCustomCertStorage
 			get { return FIssuerRDN; }
 		}
 
+		public TElRelativeDistinguishedName SubjectRDN
+		{
+			get { return FSubjectRDN; }
+		}
+
 		public byte[] SerialNumber { get; set; }
 
 		public byte[] CertificateHash { get; set; }
@@ -57,19 +64,9 @@ namespace SBCustomCertStorage
 
 		internal bool Matches(TElX509Certificate Cert)
 		{
-			if ((Criteria & (int)TSBCertificateLookupCriteria.clcMatchSubjectPart) != 0)
-			{
-				for (int i = 0; i < FIssuerRDN.Count; i++)
-				{
-					string v = SBRDN.__Global.GetRDNStringValue(FIssuerRDN, i).Trim();
-					bool found = false;
-					for (int j = 0; j < Cert.IssuerRDN.Count && !found; j++)
-						found = SBUtils.__Global.CompareContent(FIssuerRDN.get_OIDs(i), Cert.IssuerRDN.get_OIDs(j))
-							&& string.Equals(v, SBRDN.__Global.GetRDNStringValue(Cert.IssuerRDN, j).Trim(), StringComparison.OrdinalIgnoreCase);
-					if (!found)
-						return false;
-				}
-			}
+			if ((Criteria & (int)TSBCertificateLookupCriteria.clcMatchSubjectPart) != 0
+				&& !(ContainsAll(Cert.IssuerRDN, FIssuerRDN) && ContainsAll(Cert.SubjectRDN, FSubjectRDN)))
+				return false;
 			if ((Criteria & (int)TSBCertificateLookupCriteria.clcMatchSerialNumber) != 0
 				&& !SBUtils.__Global.CompareContent(Trimmed(SerialNumber), Trimmed(Cert.SerialNumber)))
 				return false;
@@ -85,6 +82,21 @@ namespace SBCustomCertStorage
 					return false;
 				}
 				if (!SBUtils.__Global.CompareContent(h, CertificateHash))
+					return false;
+			}
+			return true;
+		}
+
+		private static bool ContainsAll(TElRelativeDistinguishedName Name, TElRelativeDistinguishedName Part)
+		{
+			for (int i = 0; i < Part.Count; i++)
+			{
+				string v = SBRDN.__Global.GetRDNStringValue(Part, i).Trim();
+				bool found = false;
+				for (int j = 0; j < Name.Count && !found; j++)
+					found = SBUtils.__Global.CompareContent(Part.get_OIDs(i), Name.get_OIDs(j))
+						&& string.Equals(v, SBRDN.__Global.GetRDNStringValue(Name, j).Trim(), StringComparison.OrdinalIgnoreCase);
+				if (!found)
 					return false;
 			}
 			return true;

@@ -1037,14 +1037,14 @@ namespace SBXMLAdESIntf {
         protected void HandleCACertificateNeeded(Object Sender, TElX509Certificate Certificate, ref TElX509Certificate CACertificate)
         {
             TElCertificateLookup Lookup;
-            // The lookup matches on subject parts, with IssuerRDN taken from the certificate's
-            // SubjectRDN, and is resolved through DoCertificateNeeded.
+            // The lookup matches on subject parts, with SubjectRDN taken from the certificate's
+            // IssuerRDN, and is resolved through DoCertificateNeeded.
             Lookup = new TElCertificateLookup(null);
             try
             {
                 Lookup.Criteria = (Int32) TSBCertificateLookupCriteria.clcMatchSubjectPart;
                 Lookup.Options = (Int32) (TSBCertificateLookupOption.cloStoreInMemory | TSBCertificateLookupOption.cloUseStorages);
-                Lookup.IssuerRDN.Assign(Certificate.SubjectRDN);
+                Lookup.SubjectRDN.Assign(Certificate.IssuerRDN);
                 DoCertificateNeeded(Lookup, ref CACertificate);
             }
             finally
