@@ -121,6 +121,7 @@ namespace SBXMLCore
 					if (this[i-1].NodeName == Name)
 					{
 						TElXMLDOMNode result = this[i-1];
+						RemoveAt(i-1);
 						result.fParentNode = null;
 						return result;
 					}
@@ -214,6 +215,7 @@ namespace SBXMLCore
 					if ((this[i-1].NamespaceURI == aNSURI) && (this[i-1].LocalName == aName))
 					{
 						TElXMLDOMNode result = this[i-1];
+						RemoveAt(i-1);
 						result.fParentNode = null;
 						return result;
 					}
@@ -715,12 +717,16 @@ namespace SBXMLCore
 		protected internal override void SetNodeValue(string aValue)
 		{
 			// Setting a value marks the attribute as specified. The new text node takes the place
-			// of the first child only.
+			// of all existing children.
 			fSpecified = true;
 			TElXMLDOMText t = new TElXMLDOMText(fOwnerDocument);
 			t.fNodeValue = aValue;
 			if (fFirstChild != null)
 			{
+				while (fFirstChild.NextSibling != null)
+				{
+					RemoveChild(fFirstChild.NextSibling);
+				}
 				ReplaceChild(t, fFirstChild);
 			}
 			else
@@ -784,7 +790,7 @@ namespace SBXMLCore
 			}
 			get
 			{
-				return fNodeValue;
+				return GetNodeValue();
 			}
 		}
 		
