@@ -348,12 +348,13 @@ namespace SBXMLCore
                             {
                                 tempLength2 = 0;
                             }
-                            // When the reference starts at index 0 or the lookup gives "", the
-                            // text before the '&' is not added. An unknown reference therefore
-                            // drops itself and everything before it.
-                            if (((tempLength2 > 0) 
-                                        && (i > 0)) 
-                                        == true)
+                            // When the lookup gives "", the reference is kept as written. The
+                            // text before the '&' is always kept.
+                            if (tempLength2 == 0)
+                            {
+                                s = hs.Substring(i, (Start - i + 1));
+                            }
+                            if (i > 0)
                             {
                                 s = (hs.Substring(0, i) + s);
                             }
@@ -432,16 +433,18 @@ namespace SBXMLCore
                     {
                         this.Parser().RaiseExc("TElXMLDOMDocumentType: entity value or external ID expected");
                     }
-                    // This branch always requires NDATA after a general external ID, so a general
-                    // external entity without NDATA raises here.
+                    // NDATA after a general external ID is optional; when present it names the
+                    // notation of an unparsed entity.
                     this.Parser().SkipBlank();
-                    this.Parser().ExpectString("NDATA");
-                    this.Parser().SkipBlank();
-                    if (!this.Parser().GetNMtok(ref name))
+                    if (this.Parser().CheckFor("NDATA", false))
                     {
-                        this.Parser().RaiseExc("TElXMLDOMDocumentType: NDATA value expected");
+                        this.Parser().SkipBlank();
+                        if (!this.Parser().GetNMtok(ref name))
+                        {
+                            this.Parser().RaiseExc("TElXMLDOMDocumentType: NDATA value expected");
+                        }
+                        ent.fNotationName = name;
                     }
-                    ent.fNotationName = name;
                 }
             }
             this.Parser().SkipBlank();
