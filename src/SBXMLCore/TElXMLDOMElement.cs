@@ -1380,8 +1380,9 @@ public class TElXMLDOMElement : TElXMLDOMNode {
 
   /// <summary>
   /// For every element of the clone, declares the namespace of its own prefix and of each prefixed
-  /// attribute when that namespace is not in scope. Prefixes in the inclusive list are skipped
-  /// because their declarations were kept. Prefix updating is paused while declarations are added,
+  /// attribute when that namespace is not in scope. Prefixes in the inclusive list are skipped for
+  /// attributes because their declarations were kept, but an element's own inclusive prefix whose
+  /// declaration lay outside the subtree is still declared. Prefix updating is paused while declarations are added,
   /// so SetAttributeNS cannot rename prefixes mid-loop. It is switched back on before recursing
   /// into the children.
   /// </summary>
@@ -1407,7 +1408,9 @@ public class TElXMLDOMElement : TElXMLDOMNode {
         }
       }
 
-      if (!found)
+      // A kept inclusive declaration would already be in scope here, so a listed prefix reaches
+      // this point only when its declaration lay outside the subtree.
+      if (!found || !Element.HasAttribute("xmlns:" + b))
         Element.SetAttributeNS("", "xmlns:" + b, Element.NamespaceURI);
     }
 
