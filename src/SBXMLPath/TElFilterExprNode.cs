@@ -54,7 +54,7 @@ namespace SBXMLPath
 							iIndexSquareBraket = iIndexSquareBraket + 1;
 							// Only the first top-level '[' marks where the primary ends. Later
 							// brackets belong to the predicate text.
-							if (iIndexBraket == 0 && iIndexSquareBraket == 1) 
+							if (iIndexBraket == 0 && iIndexSquareBraket == 1 && sPrimary.Length == 0) 
 								sPrimary = TElXPathNode.CutSpaceTail(sQuery.Substring(0, i - 1));
 							break;
 						case '/':
