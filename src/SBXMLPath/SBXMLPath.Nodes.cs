@@ -777,8 +777,9 @@ namespace SBXMLPath
 					}
 					else
 					{
+						// Text after the local name, as in the call "p:f()", makes it no name test.
 						string TmpStr = TElXPathNode.GetNCName(__Global.ElCopy(RestString, 2, __Global.ElLength(RestString)-1), ref RestString);
-						if (__Global.ElLength(TmpStr) > 0)
+						if ((__Global.ElLength(TmpStr) > 0) && (__Global.ElLength(RestString) == 0))
 						{
 							(Result as TElStepNode).m_nNodeTestType = 1;
 							(Result as TElStepNode).m_sNodeTestNamePrefix = Name;

@@ -38,8 +38,8 @@ namespace SBXMLPath
 			if (sQuery[0] == COLON_ELSYMBOL)
 			{
 
-				sPrefix = GetNCName(sQuery, ref sQuery);
-				if (sPrefix.Length == 0)
+				sPrefix = GetNCName(sQuery.Substring(1), ref sQuery);
+				if ((sPrefix.Length == 0) || (sQuery.Length == 0))
 					return retVal;
 
 			}
