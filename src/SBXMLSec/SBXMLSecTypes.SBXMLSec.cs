@@ -884,11 +884,11 @@ namespace SBXMLSec
 				FOrders.Add(OID);
 			}
 			int _stop2;
-			_stop2 = Index + 1;
+			_stop2 = (Index < 0 ? FOrders.Count : Index + 1);
 			// Walks from the end down to Index + 1, removing later copies of this OID, so each OID
 			// keeps a single place, the one just set. Going backwards keeps the indices still to
-			// visit valid while items are removed. With a negative Index the loop starts at 0, so
-			// the OID just appended at the end is removed as well.
+			// visit valid while items are removed. With a negative Index the loop is skipped, so
+			// the OID just appended at the end stays.
 			for (int I = FOrders.Count - 1; I >= _stop2; I--)
 			{
 				if (SBUtils.__Global.CompareContent((FOrders[I] as byte[]), OID ))
