@@ -167,7 +167,7 @@ namespace SBXMLSig
 				{
 					for (i = 0; i <= this.FQualifyingPropertiesReferences.Count-1; i++)
 					{
-						if (this.FQualifyingPropertiesReferences[i].QualifyingProperties != null)
+						if (this.FQualifyingPropertiesReferences[i].QualifyingProperties != null && SBXMLUtils.__Global.FindChildElementByLocalName(this.FQualifyingPropertiesReferences[i].QualifyingProperties, "SignedProperties") != null)
 						{
 							TempRef.RefType = SBXMLAdES.__Global.GetXAdESReferenceType(SBXMLAdES.__Global.GetXAdESVersion(this.FQualifyingPropertiesReferences[i].QualifyingProperties.NamespaceURI));
 							TempRef.URINode = SBXMLUtils.__Global.FindChildElementByLocalName(this.FQualifyingPropertiesReferences[i].QualifyingProperties, "SignedProperties");
@@ -178,9 +178,9 @@ namespace SBXMLSig
 								(TempRef.URINode as TElXMLDOMElement)["Id"] = SignedPropertiesID;
 							}
 							TempRef.URI = string.Concat("#", SignedPropertiesID);
-							// Only the first reference that holds loaded QualifyingProperties is
-							// used. The check above guarantees that a SignedProperties element
-							// exists in exactly one of them.
+							// Only the reference whose loaded QualifyingProperties hold
+							// SignedProperties is used. The check above guarantees that a
+							// SignedProperties element exists in exactly one of them.
 							break;
 						}
 					}
@@ -362,7 +362,7 @@ namespace SBXMLSig
 								{
 									ChildEl = TempObject.DataList[Index] as TElXMLDOMElement;
 									TempNode = ObjectNode.FirstChild;
-									while (TempNode != null && TempNode.NodeValue != ChildEl.NodeName && TempNode.NamespaceURI != ChildEl.NamespaceURI)
+									while (TempNode != null && (TempNode.LocalName != ChildEl.LocalName || TempNode.NamespaceURI != ChildEl.NamespaceURI))
 									{
 										TempNode = TempNode.NextSibling;
 									}
