@@ -354,7 +354,7 @@ namespace SBXMLSig
 															}
 															else
 															{
-																if (tmpStr1 == "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160")
+																if (tmpStr1 == "http://www.w3.org/2001/04/xmldsig-more#rsa-ripemd160" || tmpStr1 == "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160")
 																{
 																	s.FSignatureMethodType = 0;
 																	s.FSignatureMethod = 6;

@@ -267,7 +267,7 @@ namespace SBXMLSig
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512";
 						break;
 					case 6:
-						alg = "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160";
+						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-ripemd160";
 						break;
 					case 8:
 						alg = SBXMLDefs.__Global.xmlSignatureAlgorithmGOSTR341094_GOSTR3411.DefaultVersion;
