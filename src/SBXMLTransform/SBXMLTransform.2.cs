@@ -299,6 +299,7 @@ public class TElXMLTransformChain : TElXMLCustomElement
             throw(new EElXMLTransformError("Invalid XML element."));
 
         FXMLElement = Element;
+        FTransforms.Clear();
 
         TElXMLDOMNode node = Element.FirstChild;
         while (node != null)
