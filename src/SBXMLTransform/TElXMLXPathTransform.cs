@@ -179,7 +179,7 @@ public class TElXMLXPathTransform : TElXMLTransform
 			
 			// Walks ancestors outward so that the nearest declaration of a prefix wins; a prefix
 			// already present is never overwritten.
-			TElXMLDOMNode p = Element.ParentNode;
+			TElXMLDOMNode p = Element;
 			while (p != null) {
 				// Node type 1 is an element; other node kinds carry no namespace declarations.
 				if (p.NodeType == 1) {
