@@ -679,7 +679,7 @@ namespace SBXMLUtils
 				}
 
 				Result = Result.Replace("'", "");
-				Result = Result.Replace("\\\"", "");
+				Result = Result.Replace("\"", "");
 			}
 
 			return Result;
