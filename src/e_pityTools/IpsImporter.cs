@@ -23,7 +23,7 @@ namespace e_pityTools
          RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
          RegistryKey rs = rk.OpenSubKey(@"SOFTWARE\IPSPI\FromIPS\Params");
          string val = null;
-         if (rs != null) val = rs.GetValue("LastPath").ToString();
+         if (rs != null && rs.GetValue("LastPath") != null) val = rs.GetValue("LastPath").ToString();
          string dir = val != null ? Directory.GetParent(val).FullName : null;
          string fileName = dir + "\\biuro.exe";
          // The dir null check is needed because null + "\\biuro.exe" yields "\\biuro.exe". That is
@@ -452,7 +452,8 @@ namespace e_pityTools
 
                   //sekcja –  Rodzaj działalności, jeżeli działalność to ....
                   danestWariant.RodzajDzialalnosci = danestDtaParser.GetSetting("wariant-" + warKey, "rodzDzial");
-                  danestWariant.RodzajDzialalnosci = danestDtaParser.GetSetting("wariant-" + warKey, "rodzDzial_2");
+                  if (string.IsNullOrEmpty(danestWariant.RodzajDzialalnosci))
+                     danestWariant.RodzajDzialalnosci = danestDtaParser.GetSetting("wariant-" + warKey, "rodzDzial_2");
                   danestWariant.KGN = danestDtaParser.GetSetting("wariant-" + warKey, "KGN");
                   danestWariant.EKD = danestDtaParser.GetSetting("wariant-" + warKey, "EKD");
 
