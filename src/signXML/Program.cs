@@ -318,7 +318,7 @@ namespace signXML
 			X509Certificate2Collection	allvalid;
 			X509Certificate2Collection	selvalid;
 			X509Certificate2		cert;
-			RSACryptoServiceProvider	skey;
+			RSA	skey;
 
 			store = new X509Store(StoreLocation.CurrentUser);
 			// This constructor opens the personal "My" store of the current user. OpenExistingOnly
@@ -356,9 +356,7 @@ namespace signXML
                   Console.Write("Press any key to continue . . . ");
                   Console.ReadKey(true);
 				}
-				// The cast needs the private key to be backed by RSACryptoServiceProvider. A key
-				// of any other type makes the cast throw here.
-				skey = (RSACryptoServiceProvider)(cert.PrivateKey);
+				skey = cert.GetRSAPrivateKey();
 				if ( czy_test ) 
 				{ Console.WriteLine("5. po pobraniu private key"); 
                   Console.Write("Press any key to continue . . . ");
@@ -391,7 +389,7 @@ namespace signXML
 			X509Certificate2Collection	allvalid;
 			X509Certificate2Collection	selvalid;
 			X509Certificate2		cert;
-			RSACryptoServiceProvider	skey;
+			RSA	skey;
 
 			store = new X509Store(StoreLocation.CurrentUser);
 			store.Open(OpenFlags.OpenExistingOnly);
@@ -420,7 +418,7 @@ namespace signXML
                   Console.Write("Press any key to continue . . . ");
                   Console.ReadKey(true);
 				}
-				skey = (RSACryptoServiceProvider)(cert.PrivateKey);
+				skey = cert.GetRSAPrivateKey();
 				if ( czy_test ) 
 				{ Console.WriteLine("5. po pobraniu private key"); 
                   Console.Write("Press any key to continue . . . ");
