@@ -17,13 +17,13 @@ public class PgpStreamTests
 	static readonly byte[] Data = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
 	static readonly PgpSecretKeyRing Ring = MakeRing(), OtherRing = MakeRing();
 
-	static PgpSecretKeyRing MakeRing()
+	static PgpSecretKeyRing MakeRing(bool unprotected = false)
 	{
 		var kpg = GeneratorUtilities.GetKeyPairGenerator("RSA");
 		kpg.Init(new RsaKeyGenerationParameters(BigInteger.ValueOf(65537), new SecureRandom(), 1024, 12));
 		var kp = new PgpKeyPair(PublicKeyAlgorithmTag.RsaGeneral, kpg.GenerateKeyPair(), DateTime.UtcNow);
-		return new PgpKeyRingGenerator(PgpSignature.PositiveCertification, kp, "t", SymmetricKeyAlgorithmTag.Aes128,
-			KeyPass.ToCharArray(), true, null, null, new SecureRandom()).GenerateSecretKeyRing();
+		return new PgpKeyRingGenerator(PgpSignature.PositiveCertification, kp, "t", unprotected ? SymmetricKeyAlgorithmTag.Null : SymmetricKeyAlgorithmTag.Aes128,
+			unprotected ? new char[0] : KeyPass.ToCharArray(), true, null, null, new SecureRandom()).GenerateSecretKeyRing();
 	}
 
 	static TElPGPKeyring Keyring(PgpSecretKeyRing ring, bool secret)
@@ -160,6 +160,13 @@ public class PgpStreamTests
 		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Decrypt(byKey, Keyring(Ring, true), null, "wrong", out name)).Message);
 		// with no passphrase handler the empty passphrase is tried once, and the call ends
 		Assert.Equal(msg, Assert.Throws<EElPGPDecryptionStreamException>(() => Run(new TElPGPDecryptingStream(), byPass)).Message);
+		// an unprotected key whose session key does not decrypt is tried once
+		PgpSecretKeyRing open = MakeRing(true);
+		byKey = Encrypt(Keyring(open, false), null, true);
+		byKey[20] ^= 1;
+		var run = System.Threading.Tasks.Task.Run(() => Assert.Throws<EElPGPDecryptionStreamException>(() => Decrypt(byKey, Keyring(open, true), null, null, out name)));
+		Assert.True(run.Wait(60000));
+		Assert.Equal(msg, run.Result.Message);
 	}
 
 	[Fact]

@@ -204,6 +204,10 @@ namespace Security.Tests
 
 			n2.RemoveAttribute("k");
 			Assert.False(n2.HasAttribute("k"));
+			TElXMLDOMAttr a = Load(Encoding.UTF8.GetBytes("<r a='x&amp;y'/>")).DocumentElement.GetAttributeNode("a");
+			Assert.Equal("x&y", a.Value);
+			a.Value = "z";
+			Assert.Equal("z", a.Value);
 			Assert.Same(r2.ChildNodes[1], d2.GetElementsByTagName("r")[0].ChildNodes[1]);
 		}
 

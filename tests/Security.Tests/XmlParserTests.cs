@@ -43,9 +43,11 @@ namespace Security.Tests
 		[Fact]
 		public void ReadsTheInternalSubset()
 		{
-			TElXMLDOMDocument d = Load("<!DOCTYPE r [<!ENTITY e \"val\"><!ATTLIST r d CDATA \"def\">]><r z='1' xmlns='urn:x'><a/>&e;</r>");
+			TElXMLDOMDocument d = Load("<!DOCTYPE r [<!ENTITY e \"val\"><!ENTITY x SYSTEM \"x.xml\"><!ENTITY f \"a&u;b\"><!ATTLIST r d CDATA \"def\">]><r z='1' xmlns='urn:x'><a/>&e;</r>");
 			Assert.Equal("r", d.DocumentType.NodeName);
 			Assert.Equal("val", d.LookupEntityByRef("e"));
+			// an unknown reference in an entity value is kept, with the text before it
+			Assert.Equal("a&u;b", d.LookupEntityByRef("f"));
 			// Canonical form: entities expanded, DTD default attribute added, attributes sorted, empty tags opened.
 			Assert.Equal("<r xmlns=\"urn:x\" d=\"def\" z=\"1\"><a></a>val</r>", d.DocumentElement.GetOuterXMLCanonical(1));
 		}

@@ -135,6 +135,7 @@ namespace Security.Tests
 		[InlineData("//book[@id='b3']/preceding::book[1]", "b2")]     // a reverse axis counts from the context node
 		[InlineData("(//book[@id='b1'] | //book[@id='b2'])/title", "title,title")]
 		[InlineData("(//*[starts-with(name(), 'a')])[1]", "author")]
+		[InlineData("(//book)[2][1]", "b2")]
 		[InlineData("$cheap", "b1,b3")]                               // a variable holding a node set
 		[InlineData("//title[../@id = $cheap/@id]/..", "b1,b3")]
 		public void SelectsAsNetOnBooksOnShelves(string Expr, string Expected)
@@ -160,7 +161,8 @@ namespace Security.Tests
 			TElXMLNodeSet set = new TElXMLNodeSet(false);
 			q.ProcessQuery("//book[here()]", set, Doc, new TElXMLNamespaceMap(), null);
 			q.ProcessQuery("//book[nothere()]", set, Doc, new TElXMLNamespaceMap(), null);
-			Assert.Equal(2, set.Count);
+			q.ProcessQuery("//book[my:here()]", set, Doc, new TElXMLNamespaceMap(), null);
+			Assert.Equal(4, set.Count);
 		}
 	}
 }

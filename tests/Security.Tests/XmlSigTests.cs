@@ -243,13 +243,14 @@ namespace Security.Tests
 			{
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA256Url, new XmlDsigEnvelopedSignatureTransform(), new XmlDsigExcC14NTransform()));
 				sx.AddReference(Ref("#i1", SignedXml.XmlDsigSHA1Url));
+				sx.AddReference(Ref("#xpointer(id(\"i1\"))", SignedXml.XmlDsigSHA1Url));
 				sx.AddReference(Ref("#b64", SignedXml.XmlDsigSHA512Url, new XmlDsigBase64Transform()));
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, XPath("not(ancestor-or-self::p:item or ancestor-or-self::ds:Signature)")));
 				sx.AddReference(Ref("", SignedXml.XmlDsigSHA1Url, new XmlDsigEnvelopedSignatureTransform(), XPath("not(ancestor-or-self::p:item)")));
 			});
 			Verifier v = Load(xml);
 			Assert.Equal(SBXMLSec.__Global.xstEnveloped, v.SignatureType);
-			Assert.Equal(5, v.References.Count);
+			Assert.Equal(6, v.References.Count);
 			Assert.Equal((short)3, v.SignatureMethod);
 			Assert.Equal("signer", v.KeyName);
 			Assert.True(v.ReferencesValid());
@@ -392,6 +393,10 @@ namespace Security.Tests
 			net = NetOutput(new XmlDsigC14NTransform(), xp.GetOutput());
 			var lx = new TElXMLXPathTransform { XPath = "not(ancestor-or-self::p:item)" };
 			lx.NamespaceMap.AddNamespace("p", "urn:p");
+			Assert.Equal(Encoding.UTF8.GetString(net), Encoding.UTF8.GetString(LibOutput(lx, Lib(Body).DocumentElement)));
+			// the prefix declared on the Transform element itself
+			lx = new TElXMLXPathTransform();
+			lx.LoadFromXML(Lib("<Transform xmlns=\"" + Dsig + "\" xmlns:p=\"urn:p\" Algorithm=\"http://www.w3.org/TR/1999/REC-xpath-19991116\"><XPath>not(ancestor-or-self::p:item)</XPath></Transform>").DocumentElement);
 			Assert.Equal(Encoding.UTF8.GetString(net), Encoding.UTF8.GetString(LibOutput(lx, Lib(Body).DocumentElement)));
 
 			var b = new XmlDsigBase64Transform();
