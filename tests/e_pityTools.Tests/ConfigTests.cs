@@ -52,5 +52,8 @@ public class ConfigTests : IDisposable
    {
       Registry.LocalMachine.DeleteSubKey(ParamsKey, false);
       Assert.Contains("<IsInstalled>False</IsInstalled>", Config());
+      // the key without its LastPath value
+      Registry.LocalMachine.CreateSubKey(ParamsKey).Dispose();
+      Assert.Contains("<IsInstalled>False</IsInstalled>", Config());
    }
 }
