@@ -22,13 +22,13 @@ namespace SBXMLCore
         protected internal string fSystemID;
         protected internal string fInternalSubset;
         /// <summary>
-        /// Holds tRandomData pairs of entity name (s1) and replacement text (s2). A name may
+        /// Holds TInternalEntity pairs of entity name and replacement text. A name may
         /// repeat; lookups scan from the end, so the latest declaration wins.
         /// </summary>
         protected internal System.Collections.ArrayList fIntEnts;
         /// <summary>
-        /// Holds tRandomData2 triples of element name (s1), attribute name (s2) and default value
-        /// (s3), one per ATTLIST attribute that has a quoted default.
+        /// Holds TDefaultAttribute triples of element name, attribute name and default value, one
+        /// per ATTLIST attribute that has a quoted default.
         /// </summary>
         protected internal System.Collections.ArrayList fDefAttrs;
         
@@ -257,9 +257,9 @@ namespace SBXMLCore
             {
                 do
                 {
-                    if ((((tRandomData) (this.fIntEnts[i])).s1 == aRef))
+                    if ((((TInternalEntity) (this.fIntEnts[i])).Name == aRef))
                     {
-                        Result = ((tRandomData) (this.fIntEnts[i])).s2;
+                        Result = ((TInternalEntity) (this.fIntEnts[i])).Value;
                         break;
                     }
                     i--;
@@ -394,9 +394,9 @@ namespace SBXMLCore
                 this.Parser().SkipBlank();
                 if (this.GetQuoted(ref value, false))
                 {
-                    tRandomData _u = new tRandomData();
-                    _u.s1 = name;
-                    _u.s2 = value;
+                    TInternalEntity _u = new TInternalEntity();
+                    _u.Name = name;
+                    _u.Value = value;
                     this.fIntEnts.Add(_u);
                 }
                 else
@@ -419,9 +419,9 @@ namespace SBXMLCore
                 this.Parser().SkipBlank();
                 if (this.GetQuoted(ref value, false))
                 {
-                    tRandomData _u = new tRandomData();
-                    _u.s1 = name;
-                    _u.s2 = value;
+                    TInternalEntity _u = new TInternalEntity();
+                    _u.Name = name;
+                    _u.Value = value;
                     this.fIntEnts.Add(_u);
                 }
                 else
@@ -793,10 +793,10 @@ namespace SBXMLCore
                             {
                                 this.Parser().RaiseExc("TElXMLDOMDocumentType: default value missed");
                             }
-                            tRandomData2 _u = new tRandomData2();
-                            _u.s1 = s;
-                            _u.s2 = att;
-                            _u.s3 = def;
+                            TDefaultAttribute _u = new TDefaultAttribute();
+                            _u.ElementName = s;
+                            _u.AttributeName = att;
+                            _u.Value = def;
                             this.fDefAttrs.Add(_u);
                         }
                     }
@@ -1178,9 +1178,9 @@ namespace SBXMLCore
             {
                 do
                 {
-                    tRandomData d = new tRandomData();
-                    d.s1 = ((tRandomData) (this.fIntEnts[i])).s1;
-                    d.s2 = ((tRandomData) (this.fIntEnts[i])).s2;
+                    TInternalEntity d = new TInternalEntity();
+                    d.Name = ((TInternalEntity) (this.fIntEnts[i])).Name;
+                    d.Value = ((TInternalEntity) (this.fIntEnts[i])).Value;
                     Result.fIntEnts.Add(d);
                     i++;
                 }
@@ -1192,10 +1192,10 @@ namespace SBXMLCore
             {
                 do
                 {
-                    tRandomData2 d = new tRandomData2();
-                    d.s1 = ((tRandomData2) (this.fDefAttrs[i1])).s1;
-                    d.s2 = ((tRandomData2) (this.fDefAttrs[i1])).s2;
-                    d.s3 = ((tRandomData2) (this.fDefAttrs[i1])).s3;
+                    TDefaultAttribute d = new TDefaultAttribute();
+                    d.ElementName = ((TDefaultAttribute) (this.fDefAttrs[i1])).ElementName;
+                    d.AttributeName = ((TDefaultAttribute) (this.fDefAttrs[i1])).AttributeName;
+                    d.Value = ((TDefaultAttribute) (this.fDefAttrs[i1])).Value;
                     Result.fDefAttrs.Add(d);
                     i1++;
                 }

@@ -262,10 +262,10 @@ public class TElXMLDOMElement : TElXMLDOMNode {
         {
           // The entry's s1 is compared with the local name only, because fNodeName no longer holds
           // the prefix after parsing.
-          if (fNodeName == (def_atts[aa] as tRandomData2).s1 && !HasAttribute((def_atts[aa] as tRandomData2).s2))
+          if (fNodeName == (def_atts[aa] as TDefaultAttribute).ElementName && !HasAttribute((def_atts[aa] as TDefaultAttribute).AttributeName))
           {
-            TElXMLDOMAttr a = fOwnerDocument.CreateAttribute((def_atts[aa] as tRandomData2).s2);
-            a.Value = (def_atts[aa] as tRandomData2).s3;
+            TElXMLDOMAttr a = fOwnerDocument.CreateAttribute((def_atts[aa] as TDefaultAttribute).AttributeName);
+            a.Value = (def_atts[aa] as TDefaultAttribute).Value;
             sorted_atts.Add(a);
             defaulted_atts.Add(a);
           }
@@ -866,21 +866,21 @@ public class TElXMLDOMElement : TElXMLDOMNode {
           {
             int stop = def_atts.Count - 1; for(int aa = 0; aa <= stop; aa++)
             {
-              if (e.NodeName == (def_atts[aa] as tRandomData2).s1 && !e.HasAttribute((def_atts[aa] as tRandomData2).s2) && !copy.HasAttribute((def_atts[aa] as tRandomData2).s2))
+              if (e.NodeName == (def_atts[aa] as TDefaultAttribute).ElementName && !e.HasAttribute((def_atts[aa] as TDefaultAttribute).AttributeName) && !copy.HasAttribute((def_atts[aa] as TDefaultAttribute).AttributeName))
               {
-                string pfx = SBXMLCore.__Global.nsGetPrefix((def_atts[aa] as tRandomData2).s2);
+                string pfx = SBXMLCore.__Global.nsGetPrefix((def_atts[aa] as TDefaultAttribute).AttributeName);
                 if (pfx == "xmlns")
-                  copy.SetAttributeNS("", (def_atts[aa] as tRandomData2).s2, (def_atts[aa] as tRandomData2).s3);
+                  copy.SetAttributeNS("", (def_atts[aa] as TDefaultAttribute).AttributeName, (def_atts[aa] as TDefaultAttribute).Value);
                 else
                 if (pfx == "xml")
                 {
-                  pfx = SBXMLCore.__Global.nsGetLocalName((def_atts[aa] as tRandomData2).s2);
+                  pfx = SBXMLCore.__Global.nsGetLocalName((def_atts[aa] as TDefaultAttribute).AttributeName);
                   if (pfx == "base" && ((xml_base == null || xml_base.Length == 0)))
-                    xml_base = (def_atts[aa] as tRandomData2).s3;
+                    xml_base = (def_atts[aa] as TDefaultAttribute).Value;
                   if (pfx == "lang" && ((xml_lang == null || xml_lang.Length == 0)))
-                    xml_lang = (def_atts[aa] as tRandomData2).s3;
+                    xml_lang = (def_atts[aa] as TDefaultAttribute).Value;
                   if (pfx == "space" && ((xml_space == null || xml_space.Length == 0)))
-                    xml_space = (def_atts[aa] as tRandomData2).s3;
+                    xml_space = (def_atts[aa] as TDefaultAttribute).Value;
                 }
               }
             }

@@ -148,18 +148,18 @@ namespace SBXMLCore
 		public int StoredPos;
 	}
 
-	/// <summary>An internal entity: s1 name, s2 value.</summary>
-	internal class tRandomData
+	/// <summary>An internal entity of the DTD.</summary>
+	internal class TInternalEntity
 	{
-		public string s1;
-		public string s2;
+		public string Name;
+		public string Value;
 	}
 
-	/// <summary>A default attribute of the DTD: s1 element, s2 attribute, s3 value.</summary>
-	internal class tRandomData2
+	/// <summary>A default attribute of the DTD.</summary>
+	internal class TDefaultAttribute
 	{
-		public string s1;
-		public string s2;
-		public string s3;
+		public string ElementName;
+		public string AttributeName;
+		public string Value;
 	}
 }
