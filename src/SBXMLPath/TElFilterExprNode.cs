@@ -21,25 +21,25 @@ namespace SBXMLPath
 		public static TElXPathNode CreateNode(string sQuery, ref string sQueryTail, TElXPath XPath)
 		{
 			string sPrimary = "", sPredicate = "";
-			int iBraket = -1, iDoubleKavichki = -1, iIndexBraket = 0, iIndexSquareBraket = 0;
+			int iApostrophe = -1, iQuote = -1, iIndexBraket = 0, iIndexSquareBraket = 0;
 			bool bStop = false;
 			int i = 1;
 			while (i <= sQuery.Length) {
-				if (iBraket != -1) {
+				if (iApostrophe != -1) {
 					if (sQuery[i-1] == '\'') 
-						iBraket = -1;
+						iApostrophe = -1;
 				}
-				else if (iDoubleKavichki != -1) {
+				else if (iQuote != -1) {
 					if (sQuery[i-1] == '"') 
-						iDoubleKavichki = -1;
+						iQuote = -1;
 				}
 				else {
 					switch (sQuery[i-1]) {
 						case '\'':
-							iBraket = i;
+							iApostrophe = i;
 							break;
 						case '"':
-							iDoubleKavichki = i;
+							iQuote = i;
 							break;
 						case '(':
 							iIndexBraket = iIndexBraket + 1;

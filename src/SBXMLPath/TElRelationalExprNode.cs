@@ -22,27 +22,27 @@ namespace SBXMLPath
 		/// </summary>
 		public static TElXPathNode CreateNode(string sQuery, TElXPath XPath)
 		{
-			int iStart = 1, iBraket = -1, iDoubleKavichki = -1, iIndexBraket = 0, iIndexSquareBraket = 0;
+			int iStart = 1, iApostrophe = -1, iQuote = -1, iIndexBraket = 0, iIndexSquareBraket = 0;
 			TElXPathNode lpNode = null;
 			int i = 1;
 			while (i <= sQuery.Length) {
 				// While inside a single-quoted literal, only the closing quote is looked at, so
 				// operators inside a string never split the expression.
-				if (iBraket != -1) {
+				if (iApostrophe != -1) {
 					if (sQuery[i-1] == '\'') 
-						iBraket = -1;
+						iApostrophe = -1;
 				}
-				else if (iDoubleKavichki != -1) {
+				else if (iQuote != -1) {
 					if (sQuery[i-1] == '"') 
-						iDoubleKavichki = -1;
+						iQuote = -1;
 				}
 				else {
 					switch (sQuery[i-1]) {
 						case '\'':
-							iBraket = i;
+							iApostrophe = i;
 							break;
 						case '"':
-							iDoubleKavichki = i;
+							iQuote = i;
 							break;
 						case '(':
 							iIndexBraket = iIndexBraket + 1;
