@@ -164,17 +164,7 @@ namespace SBXMLCore
             }
             this.Parser().Write(("<!DOCTYPE " 
                             + (this.fNodeName + "")));
-            string Tmp = this.fPublicID;
-            int tempLength1;
-            if (Tmp != null)
-            {
-                tempLength1 = Tmp.Length;
-            }
-            else
-            {
-                tempLength1 = 0;
-            }
-            if (tempLength1 > 0)
+            if (!string.IsNullOrEmpty(this.fPublicID))
             {
                 this.Parser().Write(" ");
                 this.Parser().Write("PUBLIC");
@@ -182,17 +172,7 @@ namespace SBXMLCore
                                 + ("\"" 
                                 + (this.fPublicID 
                                 + ("\"" + "")))));
-                string Tmp1 = this.fSystemID;
-                int tempLength2;
-                if (Tmp1 != null)
-                {
-                    tempLength2 = Tmp1.Length;
-                }
-                else
-                {
-                    tempLength2 = 0;
-                }
-                if (tempLength2 > 0)
+                if (!string.IsNullOrEmpty(this.fSystemID))
                 {
                     this.Parser().Write((" "
                                     + ("\"" 
@@ -202,17 +182,7 @@ namespace SBXMLCore
             }
             else
             {
-                string Tmp2 = this.fSystemID;
-                int tempLength3;
-                if (Tmp2 != null)
-                {
-                    tempLength3 = Tmp2.Length;
-                }
-                else
-                {
-                    tempLength3 = 0;
-                }
-                if (tempLength3 > 0)
+                if (!string.IsNullOrEmpty(this.fSystemID))
                 {
                     this.Parser().Write(" ");
                     this.Parser().Write("SYSTEM");
@@ -222,17 +192,7 @@ namespace SBXMLCore
                                     + ("\"" + "")))));
                 }
             }
-            string Tmp3 = this.InternalSubset;
-            int tempLength4;
-            if (Tmp3 != null)
-            {
-                tempLength4 = Tmp3.Length;
-            }
-            else
-            {
-                tempLength4 = 0;
-            }
-            if (tempLength4 > 0)
+            if (!string.IsNullOrEmpty(this.InternalSubset))
             {
                 this.Parser().Write(" ");
                 // The stored subset has no brackets, so they are added back here. A subset of
@@ -312,17 +272,7 @@ namespace SBXMLCore
             // x = "Z", i = 1 and Start = 3 give "a" + "Z" + "b" = "aZb". Start must be greater
             // than 0, so a '&' with no later ';' is left as it is.
             int Start = -1;
-            string tempStr1 = hs;
-            int tempLength1;
-            if (tempStr1 != null)
-            {
-                tempLength1 = tempStr1.Length;
-            }
-            else
-            {
-                tempLength1 = 0;
-            }
-            int i = (tempLength1 - 1);
+            int i = ((hs == null) ? 0 : hs.Length) - 1;
             if ((i >= 0))
             {
                 do
@@ -338,19 +288,9 @@ namespace SBXMLCore
                                     == true))
                         {
                             string s = this.LookupEntityByRef(hs.Substring((i + 1), (Start - i - 1)));
-                            string tempStr2 = s;
-                            int tempLength2;
-                            if (tempStr2 != null)
-                            {
-                                tempLength2 = tempStr2.Length;
-                            }
-                            else
-                            {
-                                tempLength2 = 0;
-                            }
                             // When the lookup gives "", the reference is kept as written. The
                             // text before the '&' is always kept.
-                            if (tempLength2 == 0)
+                            if (string.IsNullOrEmpty(s))
                             {
                                 s = hs.Substring(i, (Start - i + 1));
                             }
@@ -819,17 +759,7 @@ namespace SBXMLCore
             }
             this.Parser().ExpectString(";");
             string value = this.LookupEntityByRef(name);
-            string tempStr1 = value;
-            int tempLength1;
-            if (tempStr1 != null)
-            {
-                tempLength1 = tempStr1.Length;
-            }
-            else
-            {
-                tempLength1 = 0;
-            }
-            if (tempLength1 > 0)
+            if (!string.IsNullOrEmpty(value))
             {
                 if (!this.Parser().PushData(value, name))
                 {
@@ -964,17 +894,7 @@ namespace SBXMLCore
             object tempObj2 = this.fNotations;
             SBUtils.__Global.FreeAndNil(ref tempObj2);
             this.fNotations = (tempObj2 as TElXMLDOMNamedNodeMap);
-            string tempStr1 = Value;
-            int tempLength1;
-            if (Value != null)
-            {
-                tempLength1 = tempStr1.Length;
-            }
-            else
-            {
-                tempLength1 = 0;
-            }
-            if (tempLength1 == 0)
+            if (string.IsNullOrEmpty(Value))
             {
                 this.fInternalSubset = "";
             }
