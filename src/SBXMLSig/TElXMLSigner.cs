@@ -215,25 +215,25 @@ namespace SBXMLSig
 			{
 				switch (FMACMethod)
 				{
-					case 0:
+					case SBXMLSec.__Global.xmmHMAC_MD5:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-md5";
 						break;
-					case 1:
+					case SBXMLSec.__Global.xmmHMAC_SHA1:
 						alg = "http://www.w3.org/2000/09/xmldsig#hmac-sha1";
 						break;
-					case 2:
+					case SBXMLSec.__Global.xmmHMAC_SHA224:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-sha224";
 						break;
-					case 3:
+					case SBXMLSec.__Global.xmmHMAC_SHA256:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256";
 						break;
-					case 4:
+					case SBXMLSec.__Global.xmmHMAC_SHA384:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-sha384";
 						break;
-					case 5:
+					case SBXMLSec.__Global.xmmHMAC_SHA512:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-sha512";
 						break;
-					case 6:
+					case SBXMLSec.__Global.xmmHMAC_RIPEMD160:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#hmac-ripemd160";
 						break;
 					default:
@@ -248,31 +248,31 @@ namespace SBXMLSig
 			{
 				switch (FSignatureMethod)
 				{
-					case 0:
+					case SBXMLSec.__Global.xsmDSS:
 						alg = "http://www.w3.org/2000/09/xmldsig#dsa-sha1";
 						break;
-					case 1:
+					case SBXMLSec.__Global.xsmRSA_MD5:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-md5";
 						break;
-					case 2:
+					case SBXMLSec.__Global.xsmRSA_SHA1:
 						alg = "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
 						break;
-					case 3:
+					case SBXMLSec.__Global.xsmRSA_SHA256:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
 						break;
-					case 4:
+					case SBXMLSec.__Global.xsmRSA_SHA384:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha384";
 						break;
-					case 5:
+					case SBXMLSec.__Global.xsmRSA_SHA512:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512";
 						break;
-					case 6:
+					case SBXMLSec.__Global.xsmRSA_RIPEMD160:
 						alg = "http://www.w3.org/2001/04/xmldsig-more#rsa-ripemd160";
 						break;
-					case 8:
+					case SBXMLSec.__Global.xsmGOST1994:
 						alg = SBXMLDefs.__Global.xmlSignatureAlgorithmGOSTR341094_GOSTR3411.DefaultVersion;
 						break;
-					case 9:
+					case SBXMLSec.__Global.xsmGOST2001:
 						alg = SBXMLDefs.__Global.xmlSignatureAlgorithmGOSTR34102001_GOSTR3411.DefaultVersion;
 						break;
 					default:
