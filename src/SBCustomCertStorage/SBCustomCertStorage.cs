@@ -12,8 +12,8 @@ namespace SBCustomCertStorage
 	[Flags]
 	public enum TSBCertificateLookupCriteria
 	{
-		/// <summary>Every attribute of the lookup's IssuerRDN is in the certificate's issuer name, and every
-		/// attribute of its SubjectRDN in the certificate's subject name.</summary>
+		/// <summary>Every attribute of the lookup's IssuerRDN is in the certificate's issuer name,
+		/// and every attribute of its SubjectRDN in its subject name.</summary>
 		clcMatchSubjectPart = 1,
 		clcMatchSerialNumber = 2,
 		/// <summary>The certificate's digest with CertificateHashAlgorithm equals CertificateHash.</summary>

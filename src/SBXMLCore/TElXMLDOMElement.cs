@@ -1382,8 +1382,8 @@ public class TElXMLDOMElement : TElXMLDOMNode {
   /// For every element of the clone, declares the namespace of its own prefix and of each prefixed
   /// attribute when that namespace is not in scope. Prefixes in the inclusive list are skipped for
   /// attributes because their declarations were kept, but an element's own inclusive prefix whose
-  /// declaration lay outside the subtree is still declared. Prefix updating is paused while declarations are added,
-  /// so SetAttributeNS cannot rename prefixes mid-loop. It is switched back on before recursing
+  /// declaration lay outside the subtree is still declared. Prefix updating is paused while
+  /// declarations are added, so SetAttributeNS cannot rename prefixes mid-loop. It is switched back on before recursing
   /// into the children.
   /// </summary>
   private void PrepareExclusiveNSDeclarations (TElXMLDOMElement Element, string[] Prefixes)
