@@ -2060,7 +2060,7 @@ namespace SBXMLPath
 				case (short) TNodeType.ntEqualityExprNode: 
 				case (short) TNodeType.ntRelationalExprNode: 
 					iType = (int) SBXMLPath.TResultType.rtBoolean;
-					Boolean = GetResultBoolean(Context, List);
+					Boolean = GetResultBoolean(Context, InList);
 					break;
 				
 				case ((short) TNodeType.ntLiteralNode):

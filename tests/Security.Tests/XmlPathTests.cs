@@ -68,6 +68,7 @@ namespace Security.Tests
 		[InlineData("//book[price div 2 = 5]", "b1")]
 		[InlineData("//book[-@year < -2000]", "b1")]
 		[InlineData("//book[@year=1999 or @year=2001][last()]", "b2")]
+		[InlineData("//book[(position() = last()) = true()]", "b2")]
 		[InlineData("//*[@year and @id='b1']", "b1")]
 		[InlineData("//book[1+1]", "b2")]
 		[InlineData("//book[3-1][4 - 2.5-0.5]", "b2")]
