@@ -360,9 +360,9 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
 		}
 		// Filter 2.0: each item's XPath, evaluated from the document, selects whole subtrees;
 		// in turn they are intersected with, subtracted from or joined to the input, which is
-		// every node of the document.
+		// every node of the given subtree.
 		SBXMLPath.TSBXPathCustomFunctionEvent Handler = new SBXMLPath.TSBXPathCustomFunctionEvent(HandleCustomFunction);
-		TElXMLNodeSet All = (TElXMLNodeSet)__Global.SelectNodes(Node, "(//. | //@* | //namespace::*)", new TElXMLNamespaceMap(), Handler);
+		TElXMLNodeSet All = (TElXMLNodeSet)__Global.SelectNodes(Node, "(.//. | .//@* | .//namespace::*)", new TElXMLNamespaceMap(), Handler);
 		TElXMLNodeSet[] Subtrees = new TElXMLNodeSet[FItems.Count];
 		tmp0 = FItems.Count - 1;
 		for (int n = 0; n <= tmp0; n++) {

@@ -299,12 +299,13 @@ public class TElXMLXPathTransform : TElXMLTransform
 		if (!string.IsNullOrEmpty(Self.XPath))
 		{
 			// The user expression becomes a predicate over all nodes, attributes and namespace
-			// nodes, so it acts as a per-node filter; an empty expression keeps everything.
-			Nodes = (TElXMLNodeSet)Node.SelectNodes(string.Concat("(//. | //@* | //namespace::*)[", Self.XPath, "]"), FFullNamespaceMap);
+			// nodes of the given subtree, so it acts as a per-node filter; an empty expression
+			// keeps everything.
+			Nodes = (TElXMLNodeSet)Node.SelectNodes(string.Concat("(.//. | .//@* | .//namespace::*)[", Self.XPath, "]"), FFullNamespaceMap);
 		}
 		else
 		{
-			Nodes = (TElXMLNodeSet)Node.SelectNodes("(//. | //@* | //namespace::*)", FFullNamespaceMap);
+			Nodes = (TElXMLNodeSet)Node.SelectNodes("(.//. | .//@* | .//namespace::*)", FFullNamespaceMap);
 		}
 		i_2 = 0;
 		i = Nodes.Count-1;
@@ -382,11 +383,11 @@ public class TElXMLXPathTransform : TElXMLTransform
 		}
 		if (!string.IsNullOrEmpty(Self.XPath))
 		{
-			Expr = string.Concat("(//. | //@* | //namespace::*)[", Self.XPath, "]");
+			Expr = string.Concat("(.//. | .//@* | .//namespace::*)[", Self.XPath, "]");
 		}
 		else
 		{
-			Expr = "(//. | //@* | //namespace::*)";
+			Expr = "(.//. | .//@* | .//namespace::*)";
 		}
 		tmp00 = Nodes.Length - 1;
 		j = 0;

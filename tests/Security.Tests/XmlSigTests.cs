@@ -419,6 +419,14 @@ namespace Security.Tests
 			chain.Add(f);
 			d = Lib("<r><a>1</a><item><b/></item><secret>s</secret><Signature xmlns=\"" + Dsig + "\"/></r>");
 			Assert.Equal("<r><a>1</a></r>", Encoding.UTF8.GetString(chain.TransformData(d.DocumentElement)));
+			// on one element, and after a transform that hands on several subtrees, only those are filtered
+			var lx = new TElXMLXPathTransform { XPath = "not(self::b)" };
+			Assert.Equal("<a>1</a>", Encoding.UTF8.GetString(LibOutput(f, d.DocumentElement.FirstChild)));
+			Assert.Equal("<item></item>", Encoding.UTF8.GetString(LibOutput(lx, d.DocumentElement.ChildNodes[1])));
+			chain = new TElXMLTransformChain("");
+			chain.Add(new TElXMLXPathTransform { XPath = "ancestor-or-self::item or ancestor-or-self::secret" });
+			chain.Add(lx);
+			Assert.Equal("<item></item><secret>s</secret>", Encoding.UTF8.GetString(chain.TransformData(d.DocumentElement)));
 		}
 
 		[Theory]
