@@ -415,7 +415,8 @@ namespace e_pityTools
                   danestWariant.KodPocztowy = danestDtaParser.GetSetting("wariant-" + warKey, "kodPoczt_f");
                   danestWariant.Poczta = danestDtaParser.GetSetting("wariant-" + warKey, "poczta_f");
                   danestWariant.Telefon = danestDtaParser.GetSetting("wariant-" + warKey, "telefon_f");
-                  danestWariant.USNazwa = danestDtaParser.GetSetting("wariant-" + warKey, "US_f");
+                  if (!string.IsNullOrEmpty(danestDtaParser.GetSetting("wariant-" + warKey, "US_f")))
+                     danestWariant.USNazwa = danestDtaParser.GetSetting("wariant-" + warKey, "US_f");
                   try
                   {  //21-11-1963
                      string sDate = danestDtaParser.GetSetting("wariant-" + warKey, "dataUr");
@@ -431,8 +432,10 @@ namespace e_pityTools
                   danestWariant.Kraj = danestDtaParser.GetSetting("wariant-" + warKey, "kraj_f");
                   danestWariant.Wojewodztwo = danestDtaParser.GetSetting("wariant-" + warKey, "woj_f");
                   danestWariant.Gmina = danestDtaParser.GetSetting("wariant-" + warKey, "gmina_f");
-                  danestWariant.Powiat = danestDtaParser.GetSetting("wariant-" + warKey, "powiat_f");
-                  danestWariant.NIP = danestDtaParser.GetSetting("wariant-" + warKey, "NIP_f");
+                  if (!string.IsNullOrEmpty(danestDtaParser.GetSetting("wariant-" + warKey, "powiat_f")))
+                     danestWariant.Powiat = danestDtaParser.GetSetting("wariant-" + warKey, "powiat_f");
+                  if (!string.IsNullOrEmpty(danestDtaParser.GetSetting("wariant-" + warKey, "NIP_f")))
+                     danestWariant.NIP = danestDtaParser.GetSetting("wariant-" + warKey, "NIP_f");
                   danestWariant.PESEL = danestDtaParser.GetSetting("wariant-" + warKey, "pesel");
                   danestWariant.DONumer = danestDtaParser.GetSetting("wariant-" + warKey, "dowOsob");
                   danestWariant.PaszportNumer = danestDtaParser.GetSetting("wariant-" + warKey, "paszport");

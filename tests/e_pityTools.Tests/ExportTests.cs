@@ -16,7 +16,7 @@ public class ExportTests : IDisposable
       "P1/PODATNIK.INI", "[podatnik]\nnazwa=Zakład Kowalski Sp. z o.o.\n",
       "P1/SKON.DTA", "[nazwy]\n5=Żółw\n",
       "P1/KONT.DTA", "[Kontr_5]\nnazwa=Hurtownia Żółw S.A.\nmiejsc=Łódź\n",
-      "P1/DANEST.DTA", "[warianty]\n1=główny\n[wariant-1]\nNazwa=Zakład Kowalski Sp. z o.o.\nradio_nieFiz=1\ndataRozpDz=20-12-1991\n",
+      "P1/DANEST.DTA", "[warianty]\n1=główny\n[wariant-1]\nNazwa=Zakład Kowalski Sp. z o.o.\nradio_nieFiz=1\ndataRozpDz=20-12-1991\nNIP=5250001009\nUS=US Łódź-Bałuty\npowiat=łódzki\nNIP_f=\n",
       "P1/SPRA.DTA", "[nazwy]\n1=Nowak Anna\n",
       "P1/PRAC.DTA", "[prac_1]\nnazwisko=Nowak\ndataUr=21-11-1963\ndataKCh=1999-01-01\nkodTytUa=01\nkodTytUb=10\nkodTytUc=0\nkodTytUd=0\n",
       "P2/DANEST.DTA", "[warianty]\n1=osoba\n2=druga\n[wariant-1]\nnazwisko=Nowak\npesel=80010112345\ndataUr=31-02-1980\nmiejsceUr=Gdańsk\n[wariant-2]\nnazwisko=Nowak\n");
@@ -71,6 +71,7 @@ public class ExportTests : IDisposable
       Assert.Equal(Ms(1963, 11, 21), r[1].Element("dataUrodzenia").Value);
       Assert.Equal("1", r[2].Element("RodzajPodatnika").Value);
       Assert.Equal(Ms(1991, 12, 20), r[2].Element("dataRozpoczeciaDzial").Value);
+      Assert.Equal(new[] { "5250001009", "US Łódź-Bałuty", "łódzki" }, new[] { "NIP", "USNazwa", "Powiat" }.Select(n => r[2].Element(n)?.Value));
    }
 
    [Fact]
