@@ -514,6 +514,7 @@ namespace SBXMLSig
 					}
 					catch
 					{
+						throw;
 					}
 				}
 			}

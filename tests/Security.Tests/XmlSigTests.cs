@@ -675,6 +675,10 @@ namespace Security.Tests
 			sx.LoadXml((XmlElement)back.GetElementsByTagName("Signature", Dsig)[0]);
 			Assert.True(sx.CheckSignature(Rsa));
 			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => new Signer { SignatureType = SBXMLSec.__Global.xstEnveloping, KeyData = kd }.SignInto(null, SignedXml.XmlDsigRSASHA1Url));
+			// a reference whose digest cannot be made stops the signing
+			s = new Signer { SignatureMethod = 2, KeyData = kd };
+			s.References.Add(new TElXMLReference { URI = "#none" });
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => s.SignInto(Lib("<r/>").DocumentElement, SignedXml.XmlDsigRSASHA1Url));
 		}
 
 		[Fact]
