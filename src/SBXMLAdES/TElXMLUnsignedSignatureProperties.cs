@@ -570,8 +570,8 @@ using SB_BASE_NS = TElXMLAdESElement;
 				{
 					return Result;
 				}
-				// Version 1.4.1 archive timestamps and timestamp validation data are loaded but
-				// never written here.
+				// Version 1.4.1 timestamp validation data and archive timestamps follow the main
+				// archive timestamps.
 				if (FArchiveTimestamps != null)
 				{
 					int __FORLIMIT4 = FArchiveTimestamps.Count - 1;
@@ -585,6 +585,38 @@ using SB_BASE_NS = TElXMLAdESElement;
 						else
 						{
 							TElXMLDOMElement El = FArchiveTimestamps[i].SaveToXML(Document);
+							Result.AppendChild(El);
+						}
+					}
+				}
+				if (FTimeStampValidationDataList != null)
+				{
+					int __FORLIMIT5 = FTimeStampValidationDataList.Count - 1;
+					for (int i = 0; i <= __FORLIMIT5; i++)
+					{
+						if (Formatter != null)
+						{
+							Formatter.AppendElement((Result) as TElXMLDOMElement, FTimeStampValidationDataList[i], Document);
+						}
+						else
+						{
+							TElXMLDOMElement El = FTimeStampValidationDataList[i].SaveToXML(Document);
+							Result.AppendChild(El);
+						}
+					}
+				}
+				if (FArchiveTimestampsV141 != null)
+				{
+					int __FORLIMIT6 = FArchiveTimestampsV141.Count - 1;
+					for (int i = 0; i <= __FORLIMIT6; i++)
+					{
+						if (Formatter != null)
+						{
+							Formatter.AppendElement((Result) as TElXMLDOMElement, FArchiveTimestampsV141[i], Document);
+						}
+						else
+						{
+							TElXMLDOMElement El = FArchiveTimestampsV141[i].SaveToXML(Document);
 							Result.AppendChild(El);
 						}
 					}

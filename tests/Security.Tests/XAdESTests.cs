@@ -325,6 +325,11 @@ namespace Security.Tests
 			int reasons;
 			Assert.Equal(TSBXAdESValidity.xsvValid, Validate(x, out reasons));
 			Assert.InRange(x.CertifiedSigningTime, DateTime.UtcNow.AddMinutes(-5), x.LastArchivalTime);
+			// saved again, the properties keep both
+			var usp = x.QualifyingProperties.UnsignedProperties.UnsignedSignatureProperties;
+			var back = new SBXMLAdES.TElXMLUnsignedSignatureProperties(usp.XAdESVersion);
+			back.LoadFromXML(usp.SaveToXML(new TElXMLDOMDocument(), null));
+			Assert.Equal(new[] { 1, 1 }, new[] { back.ArchiveTimestampsV141.Count, back.TimeStampValidationDataList.Count });
 		}
 	}
 }
