@@ -31,6 +31,11 @@ namespace SBXMLCore
         /// per ATTLIST attribute that has a quoted default.
         /// </summary>
         protected internal System.Collections.ArrayList fDefAttrs;
+        /// <summary>
+        /// Longest value, in characters, that a quoted value may reach once its references are
+        /// expanded.
+        /// </summary>
+        protected internal const int MaxExpandedLength = 10000000;
         
         protected internal TElXMLDOMDocumentType(TElXMLDOMDocument aOwner) : base(aOwner)
         {
@@ -232,7 +237,8 @@ namespace SBXMLCore
         /// <summary>
         /// Reads a value quoted with ' or " into hs, then expands &amp;name; references against
         /// internal entities. If the quote is missing, it raises when RaiseIfNotQuoted is true and
-        /// otherwise returns false with hs unchanged. A missing closing quote always raises.
+        /// otherwise returns false with hs unchanged. A missing closing quote always raises, and
+        /// so does an expansion longer than MaxExpandedLength.
         /// </summary>
         protected internal bool GetQuoted(ref string hs, [System.Runtime.InteropServices.DefaultParameterValue(true)] bool RaiseIfNotQuoted)
         {
@@ -301,6 +307,10 @@ namespace SBXMLCore
                             if (((Start + 1) < hs.Length))
                             {
                                 s = (s + hs.Substring((Start + 1)));
+                            }
+                            if (s.Length > MaxExpandedLength)
+                            {
+                                this.Parser().RaiseExc("entity expansion too large");
                             }
                             hs = s;
                         }
