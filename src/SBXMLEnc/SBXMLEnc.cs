@@ -410,6 +410,7 @@ namespace SBXMLEnc
                                     int to2_ = NestedNodes.Length - 1;
                                     for (int v = 0; v <= to2_; v++)
                                         par.InsertBefore(NestedNodes[v].CloneNode(true), DecryptedNodes[j]);
+                                    par.RemoveChild(NestedSet[k]);
                                     obj = NestedNodes;
                                     SBUtils.__Global.FreeAndNil(ref obj);
                                 }
